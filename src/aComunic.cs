@@ -2423,7 +2423,7 @@ public class aComunic : Activity
                         if (publico.apiready == false)
                         {
                             string[] linhas=null;
-                            linhas = comandos.Split("_#_");
+                            linhas = comandos.Split(new[] { "_#_" }, StringSplitOptions.None);
                             qry = "START TRANSACTION;";
                             await Task.Run(() => { cmd = new MySqlCommand(qry, con); cmd.ExecuteNonQuery(); cmd.Dispose(); });
                             
@@ -2604,7 +2604,7 @@ public class aComunic : Activity
                     }
                     i += 1;
                 }
-            linhas = comandos.Split("_#_");
+            linhas = comandos.Split(new[] { "_#_" }, StringSplitOptions.None);
              if (publico.remoto)
             {
                 servidor = config.GetString("servremoto", ""); serv.servidor = config.GetString("servremoto", "");

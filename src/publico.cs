@@ -1105,7 +1105,7 @@ namespace DaltaTro
             try
             {
                 ha = (int)tinta.TextSize;
-                lst = texto.Split(" ");
+                lst = texto.Split(' ');
                 for (c = 0; c < lst.Length; ++c)
                 {
                     t2 = t2 + lst[c].Trim() + " ";

@@ -102,6 +102,9 @@ namespace DaltaTro.PegaCEP {
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
+    public delegate void GetCEPCompletedEventHandler(object sender, GetCEPCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.9032.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public class GetCEPCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
