@@ -83,7 +83,7 @@ namespace DaltaTro
             editar.PutLong("produto",Convert.ToInt32(0));
             editar.Apply();
 
-            grupo = config.GetString("grupo", ""); ;
+            grupo = config.GetString("grupocat", ""); ;
             indice = 0; // inicia com o primeiro
             // tamanho becomes the last valid index, so an empty table gives -1 and the wrap-around
             // code keeps indice at 0.

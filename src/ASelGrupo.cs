@@ -43,9 +43,9 @@ namespace DaltaTro
             config = PreferenceManager.GetDefaultSharedPreferences(this);
             editar = config.Edit();
 
-            // Stores the group of the tapped row under "grupo"; the position indexes the same list
+            // Stores the group of the tapped row under "grupocat" (the "grupo" setting is the import filter, a long); the position indexes the same list
             // given to the adapter, so rows and data stay aligned.
-            editar.PutString("grupo", lista[posicao].Grupo.ToString());
+            editar.PutString("grupocat", lista[posicao].Grupo.ToString());
             // Apply writes in the background, before the catalogue starts.
             editar.Apply();
 

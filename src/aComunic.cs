@@ -2553,6 +2553,25 @@ public class aComunic : Activity
         DataTable tmp = null;
         try
         {
+            if (publico.remoto)
+            {
+                servidor = config.GetString("servremoto", ""); serv.servidor = config.GetString("servremoto", "");
+            }
+            else
+            {
+                servidor = config.GetString("servidor", ""); serv.servidor = config.GetString("servidor", "");
+            }
+            
+            if (publico.apiready == false)
+            {
+                user = config.GetString("user", "");
+                senha = config.GetString("senha", "");
+                esquema = config.GetString("esquema", "");
+                porta = config.GetLong("porta", 3306);
+
+                cs = @"Server = " + servidor + "; Port = " + porta.ToString() + "; database = " + esquema + "; User Id = " + user + "; Password = " + senha + "; charset = utf8";
+                await Task.Run(() => { con = new MySqlConnection(cs); con.Open(); });
+            }
             try
             {
                 qry = "SELECT Id, UID FROM carregamento WHERE ((Vendedor = " + vendedor.ToString() + ") AND (Acertado = False)) ORDER BY Id DESC;";
@@ -2605,24 +2624,8 @@ public class aComunic : Activity
                     i += 1;
                 }
             linhas = comandos.Split(new[] { "_#_" }, StringSplitOptions.None);
-             if (publico.remoto)
-            {
-                servidor = config.GetString("servremoto", ""); serv.servidor = config.GetString("servremoto", "");
-            }
-            else
-            {
-                servidor = config.GetString("servidor", ""); serv.servidor = config.GetString("servidor", "");
-            }
-            
             if (publico.apiready == false)
             {
-                user = config.GetString("user", "");
-                senha = config.GetString("senha", "");
-                esquema = config.GetString("esquema", "");
-                porta = config.GetLong("porta", 3306);
-
-                cs = @"Server = " + servidor + "; Port = " + porta.ToString() + "; database = " + esquema + "; User Id = " + user + "; Password = " + senha + "; charset = utf8";
-                await Task.Run(() => { con = new MySqlConnection(cs); con.Open(); });
                 await Task.Run(() => { cmd = new MySqlCommand("START TRANSACTION", con); cmd.ExecuteNonQuery(); cmd.Dispose(); });
                 for (i = 0; i < linhas.Length; i++)
                 {

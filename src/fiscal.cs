@@ -59,7 +59,7 @@ namespace DaltaTro
             try
             {
                 string formato = "0." + new string('0', decimais);
-                string valorConvertido = valor.ToString(formato);
+                string valorConvertido = valor.ToString(formato, System.Globalization.CultureInfo.InvariantCulture);
                 return valorConvertido;
             }
             catch (System.Exception x)

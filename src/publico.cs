@@ -504,7 +504,7 @@ namespace DaltaTro
 
             int i = 0;
             int j = 0;
-            int larg = 32;
+            int larg = 48;
             var db = new MeuDB();
             if (!publico.t80mm)
             {

@@ -157,6 +157,41 @@ namespace DaltaTro
 			public const int listContas = 0x7f0804a2;
 			public const int tTotal = 0x7f0804a3;
 			public const int bReceber = 0x7f0804a4;
+			public const int EdCliNome = 0x7f080e00;
+			public const int EdCliFantasia = 0x7f080e01;
+			public const int EdCliCNPJ = 0x7f080e02;
+			public const int EdCliIE = 0x7f080e03;
+			public const int EdCliCEP = 0x7f080e04;
+			public const int EdCliLogradouro = 0x7f080e05;
+			public const int EdCliNumero = 0x7f080e06;
+			public const int EdCliComplemento = 0x7f080e07;
+			public const int EdCliBairro = 0x7f080e08;
+			public const int EdCliCidade = 0x7f080e09;
+			public const int EdCliUF = 0x7f080e0a;
+			public const int EdCliFone1 = 0x7f080e0b;
+			public const int EdCliFone2 = 0x7f080e0c;
+			public const int EdCliEMail = 0x7f080e0d;
+			public const int EdCliPreco = 0x7f080e0e;
+			public const int bExcluirCli = 0x7f080e0f;
+			public const int tCodCli = 0x7f080e10;
+			public const int EdPrdPreco1 = 0x7f080e11;
+			public const int EdPrdPreco2 = 0x7f080e12;
+			public const int EdSql = 0x7f080e13;
+			public const int bExecSql = 0x7f080e14;
+			public const int tResSql = 0x7f080e15;
+			public const int EdFotoProd = 0x7f080e16;
+			public const int bFotografar = 0x7f080e17;
+			public const int tVenPedido = 0x7f080700;
+			public const int tVenCliente = 0x7f080701;
+			public const int tVenPagto = 0x7f080702;
+			public const int tVenTotal = 0x7f080703;
+			public const int bVenCliente = 0x7f080704;
+			public const int bVenItem = 0x7f080705;
+			public const int bVenPagto = 0x7f080706;
+			public const int bVenGravar = 0x7f080707;
+			public const int bVenImprimir = 0x7f080708;
+			public const int bVenContrato = 0x7f080709;
+			public const int lVenItens = 0x7f08070a;
 			// new ids
 		}
 
@@ -197,6 +232,11 @@ namespace DaltaTro
 			public const int aselprodutos = 0x7f0b04a0;
 			public const int avervendas = 0x7f0b04a1;
 			public const int acontas = 0x7f0b04a2;
+			public const int aEdCliente = 0x7f0b0e00;
+			public const int aEdProduto = 0x7f0b0e01;
+			public const int asql = 0x7f0b0e02;
+			public const int capturafoto = 0x7f0b0e03;
+			public const int avendas = 0x7f0b0700;
 			// new ids
 		}
 

@@ -14,7 +14,6 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -42,7 +42,7 @@ namespace Android.OS
     {
         public static string DirectoryDocuments => "Documents";
 
-        /// <summary>The public folder of that type, under the app's data folder (created on demand).</summary>
+        /// <summary>The public folder of that type, under the app's data folder.</summary>
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
         {
             string root = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "storage");

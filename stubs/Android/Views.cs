@@ -23,8 +23,6 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
-        Cancel = 3,
         Mask = 0xff,
     }
 
@@ -52,8 +50,8 @@ namespace Android.Views
     {
         public View(Context context) { Context = context; }
 
-        public Context Context { get; }
-        public int Id { get; set; }
+        internal readonly Context Context;
+        internal int Id;
         /// <summary>The id name from the layout (android:id="@+id/x"), for the screen and the console.</summary>
         internal string IdName;
         internal ViewGroup ParentView;
@@ -68,14 +66,13 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
+            internal LongClickEventArgs(bool handled) { Handled = handled; }
+            internal bool Handled;
         }
 
         public class TouchEventArgs : EventArgs
         {
-            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-            public bool Handled { get; set; }
+            internal TouchEventArgs(MotionEvent e) { Event = e; }
             public MotionEvent Event { get; }
         }
 

@@ -137,23 +137,23 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            internal ItemClickEventArgs(AdapterView parent, View view, int position, long id)
             { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            internal readonly AdapterView Parent;
+            internal readonly View View;
             public int Position { get; }
-            public long Id { get; }
+            internal readonly long Id;
         }
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            internal ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
             { Handled = handled; Parent = parent; View = view; Position = position; Id = id; }
-            public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            internal bool Handled;
+            internal readonly AdapterView Parent;
+            internal readonly View View;
             public int Position { get; }
-            public long Id { get; }
+            internal readonly long Id;
         }
     }
 
@@ -205,8 +205,8 @@ namespace Android.Widget
 
         public class MenuItemClickEventArgs : EventArgs
         {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; }
-            public bool Handled { get; set; }
+            internal MenuItemClickEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; }
+            internal bool Handled;
             public IMenuItem Item { get; }
         }
 
