@@ -180,6 +180,7 @@ namespace DaltaTro
         UsarCatalogo = config.GetBoolean("catalogo", false);
 
         publico.t80mm = config.GetBoolean("80mm", false);
+        publico.DispSelecionado = config.GetString("impressora", "");
         publico.patac = config.GetBoolean("preco", false);
         publico.remoto = config.GetBoolean("acesso", false);
         publico.espera = config.GetInt("espera", 30);

@@ -531,7 +531,7 @@ public class aComunic : Activity
             }
             else
             {
-                if (rota > 0) { qry += "INNER JOIN clientes c ON r.Cliente = c.Cliente WHERE ((c.Rota = " + rota.ToString() + ") AND (r.Condicao = 'A') "; }
+                if (rota > 0) { qry += "INNER JOIN clientes c ON r.Cliente = c.Cliente WHERE ((c.Rota = " + rota.ToString() + ") AND (r.Condicao = 'A')) "; }
                 else { qry += "WHERE (r.Condicao = 'A') "; }
             }
             qry += "ORDER BY r.Controle;";
@@ -1764,7 +1764,7 @@ public class aComunic : Activity
             {
                 try
                 {
-                    prx = Convert.ToInt32(tab.Rows[0].ItemArray[0]);
+                    prx = Convert.ToInt64(tab.Rows[0].ItemArray[0]);
                     prx++;
                 }
                 catch (Exception e1)
@@ -2725,6 +2725,7 @@ public class aComunic : Activity
                     qry = "DELETE FROM Vendas WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";
                     db.ExecutarCMD(qry);
                     GC.Collect();
+                    prx++;
                 }                
             }
         }

@@ -2423,7 +2423,7 @@ namespace DaltaTro
         {
             var db = new MeuDB();
             elog reg = new elog();
-            reg.hora = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
+            reg.hora = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
             reg.modulo = modulo;
             reg.mensagem = merro;
             reg.detalhes = derro;

@@ -87,7 +87,9 @@ namespace DaltaTro.Tests
     [Fact]
     public void AoAbrirVerificaOServidorEOBotaoTrocaEntreOEnderecoLocalEORemoto()
     {
-      AbrirComunic();
+      Device.Start(typeof(MainActivity));
+      Assert.True(publico.apiready);
+      Rodar("click btncomunic");
       Assert.True(publico.apiready);
       Assert.DoesNotContain("Servidor inacessível", Tela);
       Assert.Contains("btnAltServ Button \"Servidor Local\"", Tela);
@@ -96,10 +98,13 @@ namespace DaltaTro.Tests
       Assert.Contains("btnAltServ Button \"Servidor Remoto\"", Tela);
       Assert.Equal("ATENÇÃO: Servidor inacessível...", Erro);
       Assert.False(publico.apiready);
-      Assert.Equal(Desligado, serv.servidor);
       Assert.True(PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetBoolean("acesso", false));
 
-      Rodar("click btnAltServ");
+      Rodar("back");
+      Assert.Contains("Versão " + publico.versao + " - Remoto", Tela);
+      Assert.Equal(Desligado, serv.servidor);
+
+      Rodar("click btncomunic", "click btnAltServ");
       Assert.Contains("btnAltServ Button \"Servidor Local\"", Tela);
       Assert.Equal("", Erro);
       Assert.True(publico.apiready);
@@ -112,12 +117,26 @@ namespace DaltaTro.Tests
       Configurar(Desligado, pedidos: false);
       ProdutoLocal();
 
-      AbrirComunic();
+      Device.Start(typeof(MainActivity));
+      Assert.False(publico.apiready);
+      Rodar("click btncomunic");
       Assert.Equal("ATENÇÃO: Servidor inacessível...", Erro);
 
       Rodar("click btnImpPrd");
       Assert.StartsWith("Importar Produtos: ", Erro);
       Assert.NotNull(db.LocalizarUmProduto(10));
+    }
+
+    [Fact]
+    public void QuandoOServidorNaoAbreOBancoDoEsquemaMostraAMensagemDeleEFicaSemApi()
+    {
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutString("esquema", "esquema_inexistente").Apply();
+
+      AbrirComunic();
+
+      Assert.Matches("Toast: .*Unknown database 'esquema_inexistente'", Device.Log.ToString());
+      Assert.Equal("ATENÇÃO: Servidor inacessível...", Erro);
+      Assert.False(publico.apiready);
     }
 
     // ------------------------------------------------------------------ imports
@@ -161,6 +180,21 @@ namespace DaltaTro.Tests
       Assert.Equal("Importadas 1 contas...", Erro);
       Contas c = db.LocalizarUmaConta(9001);
       Assert.Equal((101L, new DateTime(2024, 6, 1), 150.0, 100.0, "A", 3L), (c.Cliente, c.Vencto, c.VlrOriginal, c.VlrSaldo, c.Status, c.carteira));
+      Assert.Null(db.LocalizarUmaConta(9002));
+    }
+
+    [Fact]
+    public void ParaTodosOsVendedoresDeUmaRotaImportaAsContasDosClientesDaRota()
+    {
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutBoolean("sovendedor", false).PutLong("rota", 3).Apply();
+      ServidorBD.Executar("INSERT INTO clientes (Cliente, Nome, Rota) VALUES (101, 'ANA LIMA', 3), (102, 'BETO SOUZA', 4)");
+      ServidorBD.Executar("INSERT INTO areceber (Controle, Cliente, Valor, Condicao, Carteira) VALUES (9001, 101, 150, 'A', 3), (9002, 102, 80, 'A', 3)");
+
+      AbrirComunic();
+      Rodar("click btnImpCta", "dialog Sim");
+
+      Assert.Equal("Importadas 1 contas...", Erro);
+      Assert.NotNull(db.LocalizarUmaConta(9001));
       Assert.Null(db.LocalizarUmaConta(9002));
     }
 
@@ -296,6 +330,22 @@ namespace DaltaTro.Tests
     }
 
     [Fact]
+    public void ONumeroDoOrcamentoSegueOUltimoDoVendedorMesmoAcimaDoVendedor21()
+    {
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutLong("vendedor", 22).Apply();
+      ServidorBD.Executar("INSERT INTO orcamentos (Orcamento, UID) VALUES (2200000001, 'DE OUTRO APARELHO')");
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 1, 2.5);
+
+      AbrirComunic();
+      Rodar("click btnExpVen");
+
+      Assert.Equal("1 vendas exportadas.", Erro);
+      Assert.Equal(db.LocalizarUmaVenda(1).uid, ServidorBD.Valor("SELECT UID FROM orcamentos WHERE Orcamento = 2200000002"));
+    }
+
+    [Fact]
     public void ExportaAsVendasComoPedidosComEstoqueContasACaixaERecebimentos()
     {
       Configurar("127.0.0.1", pedidos: true);
@@ -373,7 +423,9 @@ namespace DaltaTro.Tests
     public void EnviaOsPedidosComoEmpenhosEApagaOsDoAparelho()
     {
       ClienteLocal(101, "ANA LIMA");
+      ClienteLocal(102, "BETO SOUZA");
       VendaLocal(1, 101, 3, 2.5);
+      VendaLocal(2, 102, 1, 2.5);
       ProdutoNoServidor(10, "AGUA 500ML", 1, 40);
       ServidorBD.Executar("INSERT INTO empenho (Id, Funcionario) VALUES (4, 9)");
 
@@ -384,14 +436,16 @@ namespace DaltaTro.Tests
       Assert.Equal("+++ Envio Terminado +++", Erro);
 
       // The sending runs in the background: wait for it to delete the sale from the device.
-      for (int i = 0; i < 100 && db.LocalizarUmaVenda(1) != null; i++) Thread.Sleep(100);
-      Assert.Null(db.LocalizarUmaVenda(1));
-      Assert.Empty(db.ListarItens(1));
-      DataRow e = ServidorBD.Ler("SELECT * FROM empenho WHERE Id = 5").Rows[0];
-      Assert.Equal((7, 101L), (e["Funcionario"], e["Area"]));
-      Assert.Equal("5 10 AGUA 500ML 3,000", string.Join(",", ServidorBD.Ler("SELECT * FROM empenhoitens").Rows.Cast<DataRow>().Select(r => r["Empenho"] + " " + r["Produto"] + " " + r["Descricao"] + " " + r["Qtde"])));
-      Assert.Equal("EMPENHO 3,000 EMPENHO00000005", string.Join(",", ServidorBD.Ler("SELECT * FROM movtoprodutos").Rows.Cast<DataRow>().Select(r => r["Operacao"] + " " + r["QtdeSaida"] + " " + r["UID"])));
-      Assert.Equal(37m, ServidorBD.Valor("SELECT Estoque FROM produtos WHERE CodProduto = 10"));
+      for (int i = 0; i < 100 && db.LocalizarUmaVenda(2) != null; i++) Thread.Sleep(100);
+      Assert.Empty(db.ListarVendas());
+      Assert.Empty(db.ListarItensGeral());
+      Assert.Equal(new[] { "5 7 101", "6 7 102" },
+        ServidorBD.Ler("SELECT Id, Funcionario, Area FROM empenho WHERE Id > 4 ORDER BY Id").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
+      Assert.Equal(new[] { "5 10 AGUA 500ML 3,000", "6 10 AGUA 500ML 1,000" },
+        ServidorBD.Ler("SELECT * FROM empenhoitens ORDER BY Empenho").Rows.Cast<DataRow>().Select(r => r["Empenho"] + " " + r["Produto"] + " " + r["Descricao"] + " " + r["Qtde"]));
+      Assert.Equal(new[] { "EMPENHO 3,000 EMPENHO00000005", "EMPENHO 1,000 EMPENHO00000006" },
+        ServidorBD.Ler("SELECT * FROM movtoprodutos ORDER BY UID").Rows.Cast<DataRow>().Select(r => r["Operacao"] + " " + r["QtdeSaida"] + " " + r["UID"]));
+      Assert.Equal(36m, ServidorBD.Valor("SELECT Estoque FROM produtos WHERE CodProduto = 10"));
     }
 
     // ------------------------------------------------------------------ without the API: straight to MySQL
