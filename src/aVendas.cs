@@ -345,6 +345,20 @@ namespace DaltaTro
         }
 
         /// <summary>
+        /// Automatic sending (setting automatico): the customers first, since orders of a customer
+        /// still new are skipped, then the sales as orders or quotes, as aComunic's settings ask.
+        /// </summary>
+        private async void EnviarAutomatico()
+        {
+            await operacoes.ExportarClientes(this, publico.rota, config.GetBoolean("sovendedor", false));
+            if (config.GetBoolean("exppedidos", false))
+                await operacoes.ExportarPedidos(this, config.GetBoolean("naofinanceiro", false));
+            else
+                await operacoes.ExportarVendas(this);
+            Toast.MakeText(this, operacoes.erro, ToastLength.Long).Show();
+        }
+
+        /// <summary>
         /// IncluirVenda for a new sale (then it counts as saved, so saving again updates it),
         /// AtualiarVendas for one already stored.
         /// </summary>
@@ -372,6 +386,8 @@ namespace DaltaTro
                     }
                 }
                 Toast.MakeText(this, "Venda gravada...", ToastLength.Long).Show();
+                if (publico.envioauto)
+                    EnviarAutomatico();
             }
             catch (Exception ex)
             {

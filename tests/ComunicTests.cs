@@ -330,6 +330,25 @@ namespace DaltaTro.Tests
     }
 
     [Fact]
+    public void ComEnvioAutomaticoGravarAVendaJaAEnviaAoServidor()
+    {
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 1000, 2.5);
+      db.con.Execute("UPDATE Vendas SET uid = ''");
+      var e = PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit();
+      e.PutBoolean("automatico", true);
+      e.Apply();
+
+      Device.Start(typeof(MainActivity));
+      Rodar("click btnverven", "item listVendas 0", "click bVenGravar");
+
+      Assert.Contains("Toast: 1 vendas exportadas.", Device.Log.ToString());
+      Assert.Equal(101L, ServidorBD.Valor("SELECT Cliente FROM orcamentos"));
+      Assert.True(db.LocalizarUmaVenda(1).Troca);
+    }
+
+    [Fact]
     public void ONumeroDoOrcamentoSegueOUltimoDoVendedorMesmoAcimaDoVendedor21()
     {
       PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutLong("vendedor", 22).Apply();
