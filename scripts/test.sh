@@ -6,4 +6,4 @@ cd "$(dirname "$0")/.."
 bash scripts/instalar.sh
 bash stubs/Servidor/setup.sh --seed --servidor
 dados=$(mktemp -d -t daltatro-teste.XXXX)
-DOTNET_CLI_HOME="$HOME" HOME="$dados" LANG=pt_BR.UTF-8 dotnet test DaltaTro.sln --no-build -nologo
+DOTNET_CLI_UI_LANGUAGE=en DOTNET_CLI_HOME="$HOME" HOME="$dados" LANG=pt_BR.UTF-8 dotnet test DaltaTro.sln --no-build -nologo
