@@ -85,9 +85,9 @@ namespace DaltaTro
 
             grupo = config.GetString("grupocat", ""); ;
             indice = 0; // inicia com o primeiro
-            // tamanho becomes the last valid index, so an empty table gives -1 and the wrap-around
-            // code keeps indice at 0.
-            tamanho = db.QtosProdutos();
+            // tamanho becomes the last valid index among the group's products that match the search,
+            // so an empty group gives -1 and the wrap-around code keeps indice at 0.
+            tamanho = db.QtosProdutosGrupo(grupo, pesquisarpor);
             tamanho--;
             bNAnt.Click += Anterior;
             bNProx.Click += Proximo;
@@ -178,8 +178,8 @@ namespace DaltaTro
                 dspr = db.ListarProdutosGrupo(grupo, indice, pesquisarpor);
                 if (dspr == null)
                 {
-                    // On no result the previous product stays on screen and indice is left
-                    // unchanged.
+                    // On an error the previous product stays on screen; indice keeps the caller's
+                    // new value, which the wrap-around keeps within the group's products.
                     return;
                 }
                 if (dspr.Count < 1)
@@ -316,6 +316,7 @@ namespace DaltaTro
         void Ultimo(object sender, EventArgs e)
         {
             pesquisarpor = "";
+            tamanho = db.QtosProdutosGrupo(grupo, pesquisarpor) - 1;
             View view = base.LayoutInflater.Inflate (Resource.Layout.cotText, null); 
             Android.App.AlertDialog.Builder alert = new AlertDialog.Builder(this); 
             alert.SetTitle("Pesquisar.");
@@ -327,6 +328,7 @@ namespace DaltaTro
             });
             alert.SetPositiveButton("Pesquisar", (senderAlert, args) => { 
                 pesquisarpor =tPesqPor.Text; 
+                tamanho = db.QtosProdutosGrupo(grupo, pesquisarpor) - 1;
                 // A new search restarts at the first match because indices refer to the filtered
                 // list.
                 indice = 0;

@@ -156,7 +156,7 @@ namespace DaltaTro
                         return;
                     }
                 }
-                if (novo && db.ChecarCPF(doc))
+                if (novo && doc != "" && db.ChecarCPF(doc))
                 {
                     Toast.MakeText(this, "CPF/CNPJ já cadastrado...", ToastLength.Long).Show();
                     return;

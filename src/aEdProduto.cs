@@ -3,6 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Widget;
+using Android.Views;
 using Android.Preferences;
 using Android.Content.PM;
 using DaltaTro.Resources.DataHelper;
@@ -11,7 +12,8 @@ namespace DaltaTro
 {
     /// <summary>
     /// Shows the product whose code ACatalogo wrote in the pref "produto"; its prices can be
-    /// changed only while the price release (publico.liberapreco, aConfig's menu) is on.
+    /// changed only while the price release (publico.liberapreco, aConfig's menu) is on, and its
+    /// cost is shown only while the cost release (publico.liberacusto) is on.
     /// </summary>
     [Activity(Label = "Produto", ScreenOrientation = ScreenOrientation.Portrait)]
     public class aEdProduto : Activity
@@ -24,6 +26,7 @@ namespace DaltaTro
         TextView tDProd;
         EditText tPreco1;
         EditText tPreco2;
+        TextView tCusto;
         Button bGravar;
         TextView tErro;
 
@@ -40,6 +43,8 @@ namespace DaltaTro
             tDProd = FindViewById<TextView>(Resource.Id.tDProd);
             tPreco1 = FindViewById<EditText>(Resource.Id.EdPrdPreco1);
             tPreco2 = FindViewById<EditText>(Resource.Id.EdPrdPreco2);
+            tCusto = FindViewById<TextView>(Resource.Id.tPrdCusto);
+            tCusto.Visibility = publico.liberacusto ? ViewStates.Visible : ViewStates.Gone;
             tErro = FindViewById<TextView>(Resource.Id.tErro);
             bGravar = FindViewById<Button>(Resource.Id.bGravar);
             bGravar.Click += GravarClick;
@@ -58,6 +63,7 @@ namespace DaltaTro
                 tDProd.Text = pr.Descricao.ToString().Trim();
                 tPreco1.Text = pr.Preco1.ToString("0.00");
                 tPreco2.Text = pr.Preco2.ToString("0.00");
+                tCusto.Text = "Custo R$ " + pr.Custo.ToString("0.00");
             }
             catch (Exception e)
             {

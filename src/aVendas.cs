@@ -347,6 +347,8 @@ namespace DaltaTro
         /// <summary>
         /// Automatic sending (setting automatico): the customers first, since orders of a customer
         /// still new are skipped, then the sales as orders or quotes, as aComunic's settings ask.
+        /// operacoes has only the API path, so it runs only when the server answered at start;
+        /// otherwise the sale waits for Comunicação.
         /// </summary>
         private async void EnviarAutomatico()
         {
@@ -386,7 +388,7 @@ namespace DaltaTro
                     }
                 }
                 Toast.MakeText(this, "Venda gravada...", ToastLength.Long).Show();
-                if (publico.envioauto)
+                if (publico.envioauto && publico.apiready)
                     EnviarAutomatico();
             }
             catch (Exception ex)

@@ -27,15 +27,19 @@ namespace DaltaTro.Tests
       Assert.IsType<ACatalogo>(Device.Current);
       Assert.Contains("tDProd TextView \"AGUA MINERAL\"", Tela);
       Assert.Contains("tPProd TextView \"R$ 2,50\"", Tela);
-      Rodar("click bNProx");
+      Rodar("click bNAnt");
       Assert.Contains("tCProd TextView \"000003\"", Tela);
+      Rodar("click bNProx");
+      Assert.Contains("tCProd TextView \"000001\"", Tela);
 
-      Rodar("click bNUlt", "type txtdad agua", "dialog Pesquisar");
-      Assert.Contains("tDProd TextView \"AGUA MINERAL\"", Tela);
+      Rodar("click bNUlt", "type txtdad suco", "dialog Pesquisar");
+      Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
+      Rodar("click bNAnt");
+      Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
 
       Rodar("click bNSel");
       Assert.Null(Device.Current);
-      Assert.Equal(1, PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetLong("produto", 0));
+      Assert.Equal(3, PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetLong("produto", 0));
     }
   }
 }

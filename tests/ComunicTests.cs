@@ -36,8 +36,8 @@ namespace DaltaTro.Tests
       var e = PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit();
       e.PutString("servidor", servidor);
       e.PutString("servremoto", Desligado);
-      e.PutString("user", "janus");
-      e.PutString("senha", "janus");
+      e.PutString("user", "vendedor");
+      e.PutString("senha", "vendedor");
       e.PutString("esquema", "sellerdb");
       e.PutLong("porta", 3306);
       e.PutLong("vendedor", 7);
@@ -346,6 +346,24 @@ namespace DaltaTro.Tests
       Assert.Contains("Toast: 1 vendas exportadas.", Device.Log.ToString());
       Assert.Equal(101L, ServidorBD.Valor("SELECT Cliente FROM orcamentos"));
       Assert.True(db.LocalizarUmaVenda(1).Troca);
+    }
+
+    [Fact]
+    public void ComEnvioAutomaticoESemServidorAVendaSoEGravada()
+    {
+      Configurar(Desligado, pedidos: false);
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 1000, 2.5);
+      db.con.Execute("UPDATE Vendas SET uid = ''");
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutBoolean("automatico", true).Apply();
+
+      Device.Start(typeof(MainActivity));
+      Rodar("click btnverven", "item listVendas 0", "click bVenGravar");
+
+      Assert.Contains("Toast: Venda gravada...", Device.Log.ToString());
+      Assert.DoesNotContain("Exportar", Device.Log.ToString());
+      Assert.False(db.LocalizarUmaVenda(1).Troca);
     }
 
     [Fact]

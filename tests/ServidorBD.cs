@@ -9,7 +9,7 @@ namespace DaltaTro.Tests
   /// </summary>
   static class ServidorBD
   {
-    const string Conexao = "Server=127.0.0.1; Port=3306; Database=sellerdb; User Id=janus; Password=janus; SslMode=None; CharSet=utf8mb4";
+    const string Conexao = "Server=127.0.0.1; Port=3306; Database=sellerdb; User Id=vendedor; Password=vendedor; SslMode=None; CharSet=utf8mb4";
 
     /// <summary>Runs one statement; the values go in as @p0, @p1 ...</summary>
     public static void Executar(string sql, params object[] valores)

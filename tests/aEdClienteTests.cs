@@ -62,6 +62,17 @@ namespace DaltaTro.Tests
     }
 
     [Fact]
+    public void ClienteSemDocumentoEGravadoMesmoComOutroSemDocumentoJaCadastrado()
+    {
+      db.IncluirCliente(Cliente(123, "LOJA UM", ""));
+      Device.Start(typeof(aClientes));
+      Rodar("click bNovo", "type EdCliNome LOJA DOIS", "click bGravar");
+
+      Assert.IsType<aClientes>(Device.Current);
+      Assert.Equal("LOJA DOIS", db.LocalizarUmCliente(99000124).Nome);
+    }
+
+    [Fact]
     public void ToqueLongoEditaUmClienteDoServidorQueSaiComoAtualizado()
     {
       db.IncluirCliente(Cliente(123, "LOJA UM", "52998224725"));

@@ -12,7 +12,7 @@ namespace DaltaTro.Tests
 
     public aEdProdutoTests()
     {
-      db.IncluirProduto(new Produtos { Produto = 3, Descricao = "SUCO DE UVA", Grupo = "BEBIDAS", Unidade = "UN", Preco1 = 7.9, Preco2 = 7, Disponivel = 12, Imagem = "", Image1 = "" });
+      db.IncluirProduto(new Produtos { Produto = 3, Descricao = "SUCO DE UVA", Grupo = "BEBIDAS", Unidade = "UN", Preco1 = 7.9, Preco2 = 7, Custo = 4.2, Disponivel = 12, Imagem = "", Image1 = "" });
       var editar = PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit();
       editar.PutString("grupocat", "BEBIDAS");
       editar.Apply();
@@ -48,6 +48,27 @@ namespace DaltaTro.Tests
       Rodar("longclick bNSel");
       Assert.Contains("EdPrdPreco1 EditText \"7,90\" (desabilitado)", Tela);
       Assert.Contains("bGravar Button \"Gravar\" (desabilitado)", Tela);
+    }
+
+    [Fact]
+    public void ALiberacaoDoCustoMostraOCustoEBloqueadaOEsconde()
+    {
+      try
+      {
+        Device.Start(typeof(aConfig));
+        Rodar("click tOpcoes", "menu oLibCusto");
+        Device.Start(typeof(ACatalogo));
+        Rodar("longclick bNSel");
+        Assert.Contains("tPrdCusto TextView \"Custo R$ 4,20\"", Tela);
+
+        Device.Start(typeof(aConfig));
+        Rodar("click tOpcoes", "menu oLibCusto");
+        Device.Start(typeof(ACatalogo));
+        Rodar("longclick bNSel");
+        Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
+        Assert.DoesNotContain("tPrdCusto", Tela);
+      }
+      finally { publico.liberacusto = false; }
     }
   }
 }

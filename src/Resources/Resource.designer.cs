@@ -181,6 +181,7 @@ namespace DaltaTro
 			public const int tResSql = 0x7f080e15;
 			public const int EdFotoProd = 0x7f080e16;
 			public const int bFotografar = 0x7f080e17;
+			public const int tPrdCusto = 0x7f080e18;
 			public const int tVenPedido = 0x7f080700;
 			public const int tVenCliente = 0x7f080701;
 			public const int tVenPagto = 0x7f080702;

@@ -39,8 +39,8 @@ namespace Servidor
         {
             dbHost = Env("DB_HOST", "127.0.0.1");
             dbPort = Env("DB_PORT", "3306");
-            dbUser = Env("DB_USER", "janus");
-            dbPass = Env("DB_PASS", "janus");
+            dbUser = Env("DB_USER", "vendedor");
+            dbPass = Env("DB_PASS", "vendedor");
             dbPadrao = Env("DB_NAME", "sellerdb");
             var prefixos = Env("SERVIDOR_PREFIXOS", "http://127.0.0.1:63313/ http://localhost:63313/")
                 .Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);

@@ -3,12 +3,12 @@
 # Usage: stubs/Servidor/setup.sh [--seed] [--servidor]
 #   --seed      also load seed.sql (one company, wallets, a product group)
 #   --servidor  also build (if needed) and start Servidor.exe in the background on port 63313
-# Environment (defaults): DB_HOST=127.0.0.1 DB_PORT=3306 DB_USER=janus DB_PASS=janus DB_NAME=sellerdb
+# Environment (defaults): DB_HOST=127.0.0.1 DB_PORT=3306 DB_USER=vendedor DB_PASS=vendedor DB_NAME=sellerdb
 # Run as root (uses MariaDB's root@localhost socket login). Drops and recreates DB_NAME every time.
 set -e
 AQUI="$(cd "$(dirname "$0")" && pwd)"
 DB_HOST="${DB_HOST:-127.0.0.1}"; DB_PORT="${DB_PORT:-3306}"
-DB_USER="${DB_USER:-janus}"; DB_PASS="${DB_PASS:-janus}"; DB_NAME="${DB_NAME:-sellerdb}"
+DB_USER="${DB_USER:-vendedor}"; DB_PASS="${DB_PASS:-vendedor}"; DB_NAME="${DB_NAME:-sellerdb}"
 SEED=0; SERVIDOR=0
 for a in "$@"; do case "$a" in --seed) SEED=1;; --servidor) SERVIDOR=1;; esac; done
 

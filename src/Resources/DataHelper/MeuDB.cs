@@ -832,6 +832,28 @@ namespace DaltaTro.Resources.DataHelper
         }
 
         /// <summary>
+        /// Counts the products that ListarProdutosGrupo can return for the same group and search
+        /// text, so that its last offset is the count less one.
+        /// </summary>
+        public int QtosProdutosGrupo(string filtro, string descricao)
+        {
+            try
+            {
+                LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
+                con = new SQLiteConnection(LocalDB);
+                resultado = "OK";
+                String des = "%" + descricao.Trim().Replace(" ", "%") + "%";
+                qry = "SELECT COUNT(*) FROM Produtos WHERE ((? = '') OR (Grupo = ?)) AND ((? = '') OR (Descricao LIKE ?));";
+                return con.ExecuteScalar<int>(qry, filtro.Trim(), filtro.Trim(), descricao.Trim(), des);
+            }
+            catch (Exception error)
+            {
+                resultado = "Erro (QtosProdutosGrupo): " + error.Message;
+                return 0;
+            }
+        }
+
+        /// <summary>
         /// Counts by loading every product code. A failure returns 0, the same as an empty table.
         /// </summary>
         public int QtosProdutos()
