@@ -103,8 +103,8 @@ namespace DaltaTro
         private void ItemLongClick()
         {
             editar = config.Edit();
-            // Uses the product on screen; dspr is null or empty until MontarTela finds a row, so
-            // this throws if nothing was listed.
+            // Uses the product on screen; dspr keeps it when a search finds nothing, and is null
+            // only while nothing has been listed yet.
             editar.PutLong("produto",Convert.ToInt64(dspr[0].Produto)); // pega o codigo selecionado
             editar.Apply();
             Intent i = new Intent(this, typeof(aEdProduto));
@@ -175,18 +175,20 @@ namespace DaltaTro
             try
             {
                 GC.Collect();
-                dspr = db.ListarProdutosGrupo(grupo, indice, pesquisarpor);
-                if (dspr == null)
+                List<Produtos> lista = db.ListarProdutosGrupo(grupo, indice, pesquisarpor);
+                if (lista == null)
                 {
-                    // On an error the previous product stays on screen; indice keeps the caller's
-                    // new value, which the wrap-around keeps within the group's products.
+                    // On an error or no result the previous product stays on screen and dspr keeps
+                    // its row; indice keeps the caller's new value, which the wrap-around keeps
+                    // within the group's products.
                     return;
                 }
-                if (dspr.Count < 1)
+                if (lista.Count < 1)
                 {
                     return;
 
                 }
+                dspr = lista;
 
                 // A new product always starts on its main photo, so the next middle tap shows
                 // Image1.

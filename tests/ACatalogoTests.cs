@@ -36,6 +36,8 @@ namespace DaltaTro.Tests
       Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
       Rodar("click bNAnt");
       Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
+      Rodar("click bNUlt", "type txtdad chocolate", "dialog Pesquisar");
+      Assert.Contains("tDProd TextView \"SUCO DE UVA\"", Tela);
 
       Rodar("click bNSel");
       Assert.Null(Device.Current);
