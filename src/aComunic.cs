@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Xml;
 using Android.App;
@@ -319,7 +320,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Cliente: Erro api..."; 
                 publico.gravarelog("comunic", "Importar Cliente Erro Api", "Importar Cliente Erro Api");
                 return;  }
@@ -398,7 +399,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Importar CC: Erro api...";  return; }
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar CC: API: " + publico.dados.erro; return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -540,7 +541,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Contas: Erro api..."; return; }
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar Contas: API: " + publico.dados.erro; return; }
                 tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -648,7 +649,7 @@ public class aComunic : Activity
             {
                 
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if ( result == true)
                 {
                     if (publico.dados.erro.Trim() == "")
@@ -698,7 +699,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Importar Produtos: Erro api...";
                         publico.processando = false;
                         return;
@@ -783,7 +784,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Importar Alternativas: Erro api...";
                         publico.processando = false;
                         return;
@@ -878,7 +879,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Importar C.Barras: Erro api...";
                         publico.processando = false;
                         return;
@@ -932,7 +933,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Grades: Erro api...";
                     publico.processando = false;
                     return;
@@ -1020,7 +1021,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Imagens: Erro api...";  return; }
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar Imagens: API: " + publico.dados.erro; return; }
                 tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -1109,7 +1110,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Empresa: Erro api..."; return; }
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar Empresa: API: " + publico.dados.erro; return; }
                 tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -1125,15 +1126,15 @@ public class aComunic : Activity
             juros = 0;
             if (publico.apiready == true)
             {
-                qry = "SELECT JurosMensais FROM conf_gerais WHERE Filial = " + filial.ToString() + ";";
+                qry = "SELECT JurosMensais FROM conf_gerais WHERE Filial = " + (filial == 0 ? 1 : filial).ToString() + ";";
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == true)
                 {
                     if (publico.dados.erro.Trim() == "")
                     {
                         tmp = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
-                        if (tmp != null)
+                        if (tmp != null && tmp.Rows.Count > 0)
                         {
                             juros = double.Parse(tmp.Rows[0]["JurosMensais"].ToString());
                             tmp.Dispose();
@@ -1177,7 +1178,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Importar Carteiras: Erro api...";  return; }
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar Carteiras: API: " + publico.dados.erro;  return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -1286,7 +1287,7 @@ public class aComunic : Activity
                     if (publico.apiready == true)
                     {
                         s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";                        
-                        Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                        result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                         if (result == false) { tErro.Text = "Exportar Clientes(1): Erro api...";
                             publico.gravarelog("comunic", "Exportar Cliente api..", "Exportar Cliente api");
                             return;
@@ -1316,7 +1317,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Importar Prx.Cliente: Erro api...";  return; }
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Importar Prx.Cliente: API: " + publico.dados.erro;  return; }
                 
@@ -1378,7 +1379,7 @@ public class aComunic : Activity
                             if (publico.apiready == true)
                             {
                                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                 if (result == false) { tErro.Text = "Cliente Existe: Erro api...";
                                     publico.gravarelog("comunic", "Cliente existe api", "");
                                     return;
@@ -1451,7 +1452,7 @@ public class aComunic : Activity
                             if (publico.apiready == true)
                             {
                                 s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                 if (result == false) { tErro.Text = "Exportar Clientes(2): Erro api...";
                                     publico.gravarelog("comunic", "Exportar Clientes 2 api", "");
                                     return;
@@ -1478,7 +1479,7 @@ public class aComunic : Activity
                                 if (publico.apiready == true)
                                 {
                                     s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                     if (result == false) { tErro.Text = "Exportar Clientes(3): Erro api...";  return; }
                                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Exportar Clientes(3): API: " + publico.dados.erro;  return; }
                                     GC.Collect();
@@ -1550,7 +1551,7 @@ public class aComunic : Activity
                                 if (publico.apiready == true)
                                 {
                                     s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                     if (result == false) { tErro.Text = "Exportar Obras(1): Erro api...";  return; }
                                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Exportar Obras(1): API: " + publico.dados.erro;  return; }
                                     GC.Collect();
@@ -1575,7 +1576,7 @@ public class aComunic : Activity
                         if (publico.apiready == true)
                         {
                             s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                            Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                            result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                             if (result == false) { tErro.Text = "Cliente Existe: Erro api...";  return; }                            
                             if (publico.dados.erro.Trim() != "") { tErro.Text = "Cliente Existe: API: " + publico.dados.erro; return; }
                             tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -1626,7 +1627,7 @@ public class aComunic : Activity
                                 if (publico.apiready == true)
                                 {
                                     s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                     if (result == false) { tErro.Text = "Exportar Obras(2): Erro api...";  return; }                                    
                                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Exportar Obras(2): API: " + publico.dados.erro; return; }
                                     GC.Collect();
@@ -1747,7 +1748,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Proximo Orçamento: Erro api...";  return; }                
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Proximo Orçamento: API: " + publico.dados.erro;  return; }
                 
@@ -1814,7 +1815,7 @@ public class aComunic : Activity
                             if (publico.apiready == true)
                             {
                                 s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                 if (result == false) { tErro.Text = "Orçamento Existe: Erro api...";  return; }
                                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Orçamento Existe: API: " + publico.dados.erro; return; }
 
@@ -1851,14 +1852,14 @@ public class aComunic : Activity
                             qry = "INSERT INTO `orcamentos` (`Orcamento`,`Cliente`,`Data`,`Nota`,`ValorTotal`,`Desconto`,`Acrescimo`,`Observacoes`,`Filial`,`Realizado`,`VlrMercadoria`,`Vendedor`, `Avulso`, `Pedido`, `UID`, Auxiliar) VALUES (";
                             qry += prx.ToString() + ", " + lven[i].Cliente.ToString() + ", '" + String.Format("{0:yyyy-MM-dd HH:mm:ss}", lven[i].Data) + "',";
                             qry += "'AND" + String.Format("{0:0000000}", prx - baixo) + "', ";
-                            m = String.Format("{0:N2}", lven[i].VlrTotal); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                            m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lven[i].VlrTotal); m = m.Replace(".", ""); m = m.Replace(",", ".");
                             qry += m + ", ";
-                            m = String.Format("{0:N2}", lven[i].VlrDesconto); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                            m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lven[i].VlrDesconto); m = m.Replace(".", ""); m = m.Replace(",", ".");
                             qry += m + ", ";
-                            m = String.Format("{0:N2}", lven[i].VlrFrete); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                            m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lven[i].VlrFrete); m = m.Replace(".", ""); m = m.Replace(",", ".");
                             qry += m + ", ";
                             qry += "'Pagto: " + Escapar(lven[i].FormaPagto.Trim()) + "; " + Escapar(lven[i].Obs.Trim()) + "; " + Escapar(s) + "'," + filial.ToString() + ",'S',";
-                            m = String.Format("{0:N2}", lven[i].VlrMerc); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                            m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lven[i].VlrMerc); m = m.Replace(".", ""); m = m.Replace(",", ".");
                             qry += m + ", ";
                             qry += vendedor.ToString() + ", '', 0, '" + uid.Trim() + "', 0);";
                             comandos = qry + "_#_";
@@ -1874,13 +1875,13 @@ public class aComunic : Activity
                                     p = db.LocalizarUmProduto(lite[x].Produto);
                                     qry = @"INSERT INTO `orcamentositens` (`Orcamento`,`ItemNo`,`Produto`,`Qtde`,`VlrUnitario`,`VlrTotal`,`Vendedor`,`Descricao`,`Grade`, `Unidade`, `VlrOriginal`, `Situacao`, `DataSit`, `Responsavel`) VALUES (";
                                     qry += prx.ToString() + ", " + (x + 1).ToString() + ", " + lite[x].Produto.ToString() + ", ";
-                                    m = String.Format("{0:N2}", lite[x].Qtde); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                                    m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lite[x].Qtde); m = m.Replace(".", ""); m = m.Replace(",", ".");
                                     qry += m + ", ";
-                                    m = String.Format("{0:N2}", lite[x].Unitario); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                                    m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lite[x].Unitario); m = m.Replace(".", ""); m = m.Replace(",", ".");
                                     qry += m + ", ";
-                                    m = String.Format("{0:N2}", lite[x].Total); m = m.Replace(".", ""); m = m.Replace(",", ".");
+                                    m = String.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", lite[x].Total); m = m.Replace(".", ""); m = m.Replace(",", ".");
                                     qry += m + ", ";
-                                    qry += filial.ToString() + ", '" + Escapar(p.Descricao.ToString()) + "', '" + Escapar(lite[x].Grade.ToString()) + "', 'UN'," + m + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
+                                    qry += vendedor.ToString() + ", '" + Escapar((p != null ? p.Descricao : lite[x].Descricao).ToString()) + "', '" + Escapar(lite[x].Grade.ToString()) + "', 'UN'," + m + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
                                     comandos = comandos + qry + "_#_";
                                     if (publico.apiready == false)
                                     {
@@ -1891,7 +1892,7 @@ public class aComunic : Activity
                             if (publico.apiready == true)
                             {
                                 s = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + publico.TextoTo64(comandos) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                                 if (result == false) { tErro.Text = "Gravar Orçamento " + prx.ToString() + ": Erro api...";
                         
                             return;
@@ -1998,7 +1999,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Ler Conta: Erro api...";  return; }
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Ler Conta: API: " + publico.dados.erro;  return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2017,7 +2018,7 @@ public class aComunic : Activity
                     if (publico.apiready == true)
                     {
                         s = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                        Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                        result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                         if (result == false) { tErro.Text = "Incluir Conta: Erro api...";  return; }
                         if (publico.dados.erro.Trim() != "") { tErro.Text = "Incluir Conta: API: " + publico.dados.erro;  return; }
                         GC.Collect();
@@ -2027,7 +2028,7 @@ public class aComunic : Activity
                     if (publico.apiready == true) 
                     { 
                         s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                        Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                        result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                         if (result == false) { tErro.Text = "Ler Conta: Erro api...";  return; }
                         if (publico.dados.erro.Trim() != "") { tErro.Text = "Ler Conta(1): API: " + publico.dados.erro;  return; }
                         tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2062,7 +2063,7 @@ public class aComunic : Activity
                 {
                     tab = null;
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == true)
                     {
 
@@ -2095,7 +2096,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Ler Prx.Venda: Erro api...";  return; }                    
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Ler Prx.Venda: API: " + publico.dados.erro;  return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2137,7 +2138,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Ler Prx.Conta: Erro api...";  return; }                    
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Ler Prx.Conta: API: " + publico.dados.erro;  return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2179,7 +2180,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Ler Prx.Movto: Erro api...";  return; }                    
                     if (publico.dados.erro.Trim() != "") {tErro.Text = "Ler Prx.Movto: API: " + publico.dados.erro; return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2242,7 +2243,7 @@ public class aComunic : Activity
                         if (publico.apiready == true)
                         {
                             s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                            Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                            result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                             if (result == false) { tErro.Text = "Venda Existe: Erro api...";  return; }
                             if (publico.dados.erro.Trim() != "") { tErro.Text = "Venda Existe: API: " + publico.dados.erro; return; }
 
@@ -2412,9 +2413,9 @@ public class aComunic : Activity
                     }
                     catch (Exception e45)
                     {
-                        Toast.MakeText(this, "Exportar vendas (C): " + e45.Message + "\nVendas Exportadas...", ToastLength.Long).Show();                        
-                        Toast.MakeText(this, "Exportar vendas (C): " + e45.Message + "\nVendas Exportadas...", ToastLength.Long).Show();
-                        
+                        Toast.MakeText(this, "Exportar vendas (C): " + e45.Message + "\nVenda não transmitida...", ToastLength.Long).Show();                        
+                        Toast.MakeText(this, "Exportar vendas (C): " + e45.Message + "\nVenda não transmitida...", ToastLength.Long).Show();
+                        continue;
                     }
                     //5 - Gravando tudo numa transação...
 
@@ -2446,7 +2447,7 @@ public class aComunic : Activity
                         if (publico.apiready == true)
                         {
                             s = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + publico.TextoTo64(comandos) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                            Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                            result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                             if (result == false) { tErro.Text = "Gravar Venda " + prx.ToString() + ": Erro api...";  return; }                            
                             if (publico.dados.erro.Trim() != "") { tErro.Text = "Gravar Venda " + prx.ToString() + ": API: " + publico.dados.erro; return; }
                             GC.Collect();
@@ -2579,7 +2580,7 @@ public class aComunic : Activity
                 if (publico.apiready == true)
                 {
                     s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { tErro.Text = "Ler Carga: Erro api...";  return; }                    
                     if (publico.dados.erro.Trim() != "") { tErro.Text = "Ler Carga: API: " + publico.dados.erro; return; }
                     tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2640,7 +2641,7 @@ public class aComunic : Activity
             if (publico.apiready == true)
             {
                 s = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + publico.TextoTo64(comandos) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                 if (result == false) { tErro.Text = "Gravar Recebido: Erro api...";  return; }                
                 if (publico.dados.erro.Trim() != "") { tErro.Text = "Gravar Recebido: API: " + publico.dados.erro; return; }
                 GC.Collect();
@@ -2679,7 +2680,7 @@ public class aComunic : Activity
         {
             qry = "SELECT Id FROM empenho ORDER BY Id DESC LIMIT 0,1;";
             s = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(qry) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-            Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+            result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
             if (result == false) { Mostrar("Ler Carga: Erro api...");  return; }
             if (publico.dados.erro.Trim() != "") { Mostrar("Ler Carga: API: " + publico.dados.erro); return; }
             tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);
@@ -2717,7 +2718,7 @@ public class aComunic : Activity
                         linha = linha + qry + "_#_";
                     }
                     s = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + publico.TextoTo64(linha) + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(s, this, 0).Result; }).Wait(publico.espera) && result;
                     if (result == false) { Mostrar("Empenho " + i.ToString() + ": Erro api...");  return; }                    
                     if (publico.dados.erro.Trim() != "") { Mostrar("Empenho " + i.ToString() + ": API: " + publico.dados.erro); return; }
                     qry = "DELETE FROM VendasItens WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";

@@ -123,7 +123,7 @@ namespace DaltaTro
                 if (publico.apiready)
                 {
                     qs = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + publico.TextoTo64(query) + "\" }";
-                    Task.Run(() => { return result = publico.AcessarApi(qs, this, 0).Result; }).Wait(publico.espera);
+                    result = Task.Run(() => { return result = publico.AcessarApi(qs, this, 0).Result; }).Wait(publico.espera) && result;
                     if (!result) { ttitulo.Text = "Ler carregamento: Erro api..."; return null; }
                     if (publico.dados.erro.Trim() != "") { ttitulo.Text = "Ler carregamento: API: " + publico.dados.erro; return null; }
                     t = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), this);

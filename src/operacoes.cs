@@ -3,6 +3,7 @@ using Android.Widget;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -89,10 +90,10 @@ namespace DaltaTro
                             string envio = publico.TextoTo64(qry);
                             string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                            Task.Run(() =>
+                            result = Task.Run(() =>
                             {
                                 result = publico.AcessarApi(obj, contexto, 0).Result;
-                            }).Wait(publico.espera);
+                            }).Wait(publico.espera) && result;
                             if (!result)
                             {
                                 erro = "Exportar Clientes(1): Erro api...";
@@ -127,10 +128,10 @@ namespace DaltaTro
 
                     string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                    Task.Run(() =>
+                    result = Task.Run(() =>
                     {
                         result = publico.AcessarApi(obj, contexto, 0).Result;
-                    }).Wait(publico.espera);
+                    }).Wait(publico.espera) && result;
 
                     if (!result)
                     {
@@ -207,10 +208,10 @@ namespace DaltaTro
 
                                 string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                Task.Run(() =>
+                                result = Task.Run(() =>
                                 {
                                     result = publico.AcessarApi(obj, contexto, 0).Result;
-                                }).Wait(publico.espera);
+                                }).Wait(publico.espera) && result;
 
                                 if (!result)
                                 {
@@ -289,10 +290,10 @@ namespace DaltaTro
                                 string envio = publico.TextoTo64(qry);
                                 string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                Task.Run(() =>
+                                result = Task.Run(() =>
                                 {
                                     result = publico.AcessarApi(obj, contexto, 0).Result;
-                                }).Wait(publico.espera);
+                                }).Wait(publico.espera) && result;
 
                                 if (!result)
                                 {
@@ -325,10 +326,10 @@ namespace DaltaTro
                                     string envio = publico.TextoTo64(qry);
                                     string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                    Task.Run(() =>
+                                    result = Task.Run(() =>
                                     {
                                         result = publico.AcessarApi(obj, contexto, 0).Result;
-                                    }).Wait(publico.espera);
+                                    }).Wait(publico.espera) && result;
 
                                     if (!result)
                                     {
@@ -419,10 +420,10 @@ namespace DaltaTro
                                         string envio = publico.TextoTo64(qry);
                                         string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                        Task.Run(() =>
+                                        result = Task.Run(() =>
                                         {
                                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                                        }).Wait(publico.espera);
+                                        }).Wait(publico.espera) && result;
 
                                         if (!result)
                                         {
@@ -456,10 +457,10 @@ namespace DaltaTro
 
                                 string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                Task.Run(() =>
+                                result = Task.Run(() =>
                                 {
                                     result = publico.AcessarApi(obj, contexto, 0).Result;
-                                }).Wait(publico.espera);
+                                }).Wait(publico.espera) && result;
 
                                 if (!result)
                                 {
@@ -523,10 +524,10 @@ namespace DaltaTro
                                         string envio = publico.TextoTo64(qry);
                                         string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                        Task.Run(() =>
+                                        result = Task.Run(() =>
                                         {
                                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                                        }).Wait(publico.espera);
+                                        }).Wait(publico.espera) && result;
 
                                         if (!result)
                                         {
@@ -572,8 +573,8 @@ namespace DaltaTro
                                     {
                                         erro = "X Obras: " + ClasseLocal.resultado;
                                     }
-                                    r1++;
                                 }
+                                r1++;
                             }
                             erro = vtobrasV.Count.ToString() + " obras exportadas.\n";
                         }
@@ -619,10 +620,10 @@ namespace DaltaTro
 
                     string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                    Task.Run(() =>
+                    result = Task.Run(() =>
                     {
                         result = publico.AcessarApi(obj, contexto, 0).Result;
-                    }).Wait(publico.espera);
+                    }).Wait(publico.espera) && result;
 
                     if (!result)
                     {
@@ -703,10 +704,10 @@ namespace DaltaTro
 
                                 string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                Task.Run(() =>
+                                result = Task.Run(() =>
                                 {
                                     result = publico.AcessarApi(obj, contexto, 0).Result;
-                                }).Wait(publico.espera);
+                                }).Wait(publico.espera) && result;
 
                                 if (!result)
                                 {
@@ -754,24 +755,24 @@ namespace DaltaTro
                                 qry = "INSERT INTO `orcamentos` (`Orcamento`,`Cliente`,`Data`,`Nota`,`ValorTotal`,`Desconto`,`Acrescimo`,`Observacoes`,`Filial`,`Realizado`,`VlrMercadoria`,`Vendedor`, `Avulso`, `Pedido`, `UID`, Auxiliar) VALUES (";
                                 qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "',";
                                 qry = qry + "'AND" + string.Format("{0:0000000}", (r1 - r2)) + "', ";
-                                string valor = string.Format("{0:N2}", vtvendas[cont].VlrTotal);
+                                string valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtvendas[cont].VlrTotal);
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                valor = string.Format("{0:N2}", vtvendas[cont].VlrDesconto);
+                                valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtvendas[cont].VlrDesconto);
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                valor = string.Format("{0:N2}", vtvendas[cont].VlrFrete);
+                                valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtvendas[cont].VlrFrete);
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                qry = qry + "'Pagto: " + EscaparSql(vtvendas[cont].FormaPagto.Trim()) + "; " + EscaparSql(vtvendas[cont].Obs.Trim()) + "; " + EscaparSql(nota) + "',1,'S',";
-                                valor = string.Format("{0:N2}", vtvendas[cont].VlrMerc);
+                                qry = qry + "'Pagto: " + EscaparSql(vtvendas[cont].FormaPagto.Trim()) + "; " + EscaparSql(vtvendas[cont].Obs.Trim()) + "; " + EscaparSql(nota) + "'," + publico.filial.ToString() + ",'S',";
+                                valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtvendas[cont].VlrMerc);
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                qry = qry + publico.filial.ToString() + ", '', 0, '" + qtd.Trim() + "', 0);";
+                                qry = qry + publico.vendedor.ToString() + ", '', 0, '" + qtd.Trim() + "', 0);";
 
                                 cmd = qry + "_#_";
 
@@ -783,19 +784,19 @@ namespace DaltaTro
                                         troca = "7-" + cont2.ToString();
                                         qry = "INSERT INTO `orcamentositens` (`Orcamento`,`ItemNo`,`Produto`,`Qtde`,`VlrUnitario`,`VlrTotal`,`Vendedor`,`Descricao`,`Grade`, `Unidade`, `VlrOriginal`, `Situacao`, `DataSit`, `Responsavel`) VALUES (";
                                         qry = qry + r1.ToString() + ", " + (cont2 + 1).ToString() + ", " + vtitens[cont2].Produto.ToString() + ", ";
-                                        valor = string.Format("{0:N2}", vtitens[cont2].Qtde);
+                                        valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtitens[cont2].Qtde);
                                         valor = valor.Replace(".", "");
                                         valor = valor.Replace(",", ".");
                                         qry = qry + valor + ", ";
-                                        valor = string.Format("{0:N2}", vtitens[cont2].Unitario);
+                                        valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtitens[cont2].Unitario);
                                         valor = valor.Replace(".", "");
                                         valor = valor.Replace(",", ".");
                                         qry = qry + valor + ", ";
-                                        valor = string.Format("{0:N2}", vtitens[cont2].Total);
+                                        valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtitens[cont2].Total);
                                         valor = valor.Replace(".", "");
                                         valor = valor.Replace(",", ".");
                                         qry = qry + valor + ", ";
-                                        qry = qry + publico.filial.ToString() + ", '" + EscaparSql(((string)vtitens[cont2].Compl).ToString()) + "', '" + EscaparSql(((string)vtitens[cont2].Grade).ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
+                                        qry = qry + publico.vendedor.ToString() + ", '" + EscaparSql(((string)vtitens[cont2].Compl).ToString()) + "', '" + EscaparSql(((string)vtitens[cont2].Grade).ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
 
                                         cmd = cmd + qry + "_#_";
                                     }
@@ -807,10 +808,10 @@ namespace DaltaTro
 
                                     string obj = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                                    Task.Run(() =>
+                                    result = Task.Run(() =>
                                     {
                                         result = publico.AcessarApi(obj, contexto, 0).Result;
-                                    }).Wait(publico.espera);
+                                    }).Wait(publico.espera) && result;
 
                                     if (!result)
                                     {
@@ -903,10 +904,10 @@ namespace DaltaTro
                         string envio = publico.TextoTo64(qry);
                         string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                        Task.Run(() =>
+                        result = Task.Run(() =>
                         {
                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                        }).Wait(publico.espera);
+                        }).Wait(publico.espera) && result;
 
                         if (!result)
                         {
@@ -938,10 +939,10 @@ namespace DaltaTro
 
                             string obj = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                            Task.Run(() =>
+                            result = Task.Run(() =>
                             {
                                 result = publico.AcessarApi(obj, contexto, 0).Result;
-                            }).Wait(publico.espera);
+                            }).Wait(publico.espera) && result;
 
                             if (!result)
                             {
@@ -963,10 +964,10 @@ namespace DaltaTro
 
                             string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                            Task.Run(() =>
+                            result = Task.Run(() =>
                             {
                                 result = publico.AcessarApi(obj, contexto, 0).Result;
-                            }).Wait(publico.espera);
+                            }).Wait(publico.espera) && result;
 
                             if (!result)
                             {
@@ -1015,10 +1016,10 @@ namespace DaltaTro
 
                         string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                        Task.Run(() =>
+                        result = Task.Run(() =>
                         {
                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                        }).Wait(publico.espera);
+                        }).Wait(publico.espera) && result;
 
                         if (!result)
                         {
@@ -1063,10 +1064,10 @@ namespace DaltaTro
 
                         string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                        Task.Run(() =>
+                        result = Task.Run(() =>
                         {
                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                        }).Wait(publico.espera);
+                        }).Wait(publico.espera) && result;
 
                         if (!result)
                         {
@@ -1122,10 +1123,10 @@ namespace DaltaTro
 
                         string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                        Task.Run(() =>
+                        result = Task.Run(() =>
                         {
                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                        }).Wait(publico.espera);
+                        }).Wait(publico.espera) && result;
 
                         if (!result)
                         {
@@ -1181,10 +1182,10 @@ namespace DaltaTro
 
                         string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                        Task.Run(() =>
+                        result = Task.Run(() =>
                         {
                             result = publico.AcessarApi(obj, contexto, 0).Result;
-                        }).Wait(publico.espera);
+                        }).Wait(publico.espera) && result;
 
                         if (!result)
                         {
@@ -1274,10 +1275,10 @@ namespace DaltaTro
 
                             string obj = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                            Task.Run(() =>
+                            result = Task.Run(() =>
                             {
                                 result = publico.AcessarApi(obj, contexto, 0).Result;
-                            }).Wait(publico.espera);
+                            }).Wait(publico.espera) && result;
 
                             if (!result)
                             {
@@ -1457,7 +1458,9 @@ namespace DaltaTro
                     }
                     catch (Exception tr)
                     {
-                        erro = "Exportar vendas (C): " + tr.Message + "\nVendas Exportadas...";
+                        erro = "Exportar vendas (C): " + tr.Message;
+                        naotransm = naotransm + "Não Transmitido " + vtvendas[cont].IdVenda.ToString() + ": " + tr.Message + "\n";
+                        continue;
                     }
 
 
@@ -1471,10 +1474,10 @@ namespace DaltaTro
 
                             string obj = "{ \"tipo\" : \"TRANSACAO\", \"comando\" : \"" + envio + "\", \"nomebd\" : \"" + publico.nomebd.Trim() + "\" }";
 
-                            Task.Run(() =>
+                            result = Task.Run(() =>
                             {
                                 result = publico.AcessarApi(obj, contexto, 0).Result;
-                            }).Wait(publico.espera);
+                            }).Wait(publico.espera) && result;
 
                             if (!result)
                             {

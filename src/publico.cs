@@ -248,7 +248,7 @@ namespace DaltaTro
             try
             {
                 envio = "{ \"tipo\" : \"LERDADOS\", \"comando\" : \"" + TextoTo64(query) + "\", \"nomebd\" : \"" + nomebd.Trim() + "\" }";
-                Task.Run(() => result = AcessarApi(envio, contexto).Result).Wait(espera);
+                result = Task.Run(() => result = AcessarApi(envio, contexto).Result).Wait(espera) && result;
                 if (!result)
                 {
                     erro = "Erro api...";
@@ -285,7 +285,7 @@ namespace DaltaTro
             try
             {
                 envio = "{ \"tipo\" : \"EXECUTAR\", \"comando\" : \"" + TextoTo64(query) + "\", \"nomebd\" : \"" + nomebd.Trim() + "\" }";
-                Task.Run(() => result = AcessarApi(envio, contexto).Result).Wait(espera);
+                result = Task.Run(() => result = AcessarApi(envio, contexto).Result).Wait(espera) && result;
                 if (!result)
                 {
                     erro = "APIExec..";

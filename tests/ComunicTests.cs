@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Android.App;
@@ -275,6 +277,13 @@ namespace DaltaTro.Tests
       Empresa e = db.RetornarEmpresa(1);
       Assert.Equal(("EMPRESA TESTE LTDA", "01001000", "SAO PAULO", "11222333000181", "TE9HTw==", 3550308L, 2.5), (e.Nome, e.CEP, e.Cidade, e.CNPJ, e.Logo, e.codibge, e.juros));
       Assert.Equal(new[] { "1 DINHEIRO VIS", "3 A PRAZO PRZ" }, db.ListarCarteiras().OrderBy(c => c.Carteira).Select(c => c.Carteira + " " + c.Descricao + " " + c.Sigla));
+
+      // Branch 0 in the settings: the company and its interest are those of branch 1.
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutLong("filial", 0).Apply();
+      AbrirComunic();
+      Rodar("click btnImpEmp");
+      Assert.Equal("Dados importados...", Erro);
+      Assert.Equal(2.5, db.RetornarEmpresa(1).juros);
     }
 
     // ------------------------------------------------------------------ exports
@@ -323,10 +332,49 @@ namespace DaltaTro.Tests
       Assert.Equal((700000001L, 101L, "AND0000001", 2500m, 7, 1, "S"), (o["Orcamento"], o["Cliente"], o["Nota"], o["ValorTotal"], o["Vendedor"], o["Filial"], o["Realizado"]));
       Assert.Equal("Pagto: DINHEIRO; ENTREGAR CEDO; 0700000001", o["Observacoes"]);
       DataRow i = ServidorBD.Ler("SELECT * FROM orcamentositens").Rows[0];
-      Assert.Equal((700000001L, 1, 10L, 1000m, 2.5m, 2500m, "AGUA 500ML"), (i["Orcamento"], i["ItemNo"], i["Produto"], i["Qtde"], i["VlrUnitario"], i["VlrTotal"], i["Descricao"]));
+      Assert.Equal((700000001L, 1, 10L, 1000m, 2.5m, 2500m, 7, "AGUA 500ML"), (i["Orcamento"], i["ItemNo"], i["Produto"], i["Qtde"], i["VlrUnitario"], i["VlrTotal"], i["Vendedor"], i["Descricao"]));
       Vendas v = db.LocalizarUmaVenda(1);
       Assert.True(v.Troca);
       Assert.Equal(v.uid, o["UID"]);
+
+      // A product no longer on the device: the item goes with the description it was sold under.
+      db.ExecutarCMD("DELETE FROM Produtos");
+      VendaLocal(2, 101, 1, 2.5);
+      Rodar("click btnExpVen");
+      Assert.Equal("1 vendas exportadas.", Erro);
+      Assert.Equal("AGUA 500ML", ServidorBD.Valor("SELECT Descricao FROM orcamentositens WHERE Orcamento = 700000002"));
+    }
+
+    /// <summary>
+    /// On a device set to English numbers, the automatic sending and the screen's export send the
+    /// same amounts, with the seller and branch of the settings (branch 2 here).
+    /// </summary>
+    [Fact]
+    public void ComNumerosEmInglesOsOrcamentosSaemComOsMesmosValoresVendedorEFilial()
+    {
+      PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutLong("filial", 2).Apply();
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 1000, 2.5);
+      var cultura = System.Globalization.CultureInfo.CurrentCulture;
+      System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+      try
+      {
+        Device.Start(typeof(MainActivity));
+        operacoes.ExportarVendas(Application.Context).Wait();
+        Assert.Equal("1 vendas exportadas.", operacoes.erro);
+        VendaLocal(2, 101, 1000, 2.5);
+        Rodar("click btncomunic", "click btnExpVen");
+        Assert.Equal("1 vendas exportadas.", Erro);
+      }
+      finally
+      {
+        System.Globalization.CultureInfo.CurrentCulture = cultura;
+      }
+      Assert.Equal(new[] { "2500,00 2500,00 7 2", "2500,00 2500,00 7 2" },
+        ServidorBD.Ler("SELECT ValorTotal, VlrMercadoria, Vendedor, Filial FROM orcamentos ORDER BY Orcamento").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2] + " " + r[3]));
+      Assert.Equal(new[] { "1000,000 2500,00 7", "1000,000 2500,00 7" },
+        ServidorBD.Ler("SELECT Qtde, VlrTotal, Vendedor FROM orcamentositens ORDER BY Orcamento").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
     }
 
     [Fact]
@@ -418,6 +466,25 @@ namespace DaltaTro.Tests
       Assert.Equal((true, 700000001L), (local.Troca, local.registro));
     }
 
+    /// <summary>A payment in a wallet that is not on the device: the sale is neither sent nor marked as sent.</summary>
+    [Fact]
+    public void UmaVendaPagaNumaCarteiraQueNaoEstaNoAparelhoNaoETransmitida()
+    {
+      Configurar("127.0.0.1", pedidos: true);
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 2, 2.5);
+      db.IncluirPagto(new Pagamentos { venda = 1, carteira = 9, valor = 5, parcelas = "" });
+
+      AbrirComunic();
+      Rodar("click btnExpVen");
+      Assert.Contains("Toast: Exportar vendas (C): ", Device.Log.ToString());
+      operacoes.ExportarPedidos(Application.Context, false).Wait();
+      Assert.StartsWith("1 vendas exportadas.\nNão Transmitido 1: ", operacoes.erro);
+      Assert.Equal(0L, ServidorBD.Valor("SELECT COUNT(*) FROM vendas"));
+      Assert.False(db.LocalizarUmaVenda(1).Troca);
+    }
+
     [Fact]
     public void ExportaOsRecebimentosBaixandoAsContasENaCargaAberta()
     {
@@ -483,6 +550,56 @@ namespace DaltaTro.Tests
       Assert.Equal(new[] { "EMPENHO 3,000 EMPENHO00000005", "EMPENHO 1,000 EMPENHO00000006" },
         ServidorBD.Ler("SELECT * FROM movtoprodutos ORDER BY UID").Rows.Cast<DataRow>().Select(r => r["Operacao"] + " " + r["QtdeSaida"] + " " + r["UID"]));
       Assert.Equal(36m, ServidorBD.Valor("SELECT Estoque FROM produtos WHERE CodProduto = 10"));
+    }
+
+    /// <summary>
+    /// The wait runs out (1 s here) on a server that takes the request and never answers
+    /// (127.0.0.2, this machine too): each call is an error, not the answer of the call before it,
+    /// which had succeeded.
+    /// </summary>
+    [Fact]
+    public void UmServidorQueNaoRespondeNaEsperaDaErroEmVezDaRespostaAnterior()
+    {
+      ServidorBD.Executar("INSERT INTO filiais (Filial, RazaoSocial, CEP, CodCidade) VALUES (1, 'EMPRESA TESTE LTDA', 1001000, 3550308)");
+      ClienteLocal(101, "ANA LIMA");
+      ProdutoLocal();
+      VendaLocal(1, 101, 1, 2.5);
+      Device.Start(typeof(MainActivity));
+      operacoes.ExportarVendas(Application.Context).Wait();
+      Assert.Equal("1 vendas exportadas.", operacoes.erro);
+      Assert.NotNull(publico.APILer("SELECT 1 AS Um", Application.Context));
+      AbrirComunic();
+      Rodar("click btnImpEmp");
+      Assert.Equal("Dados importados...", Erro);
+      VendaLocal(2, 101, 1, 2.5);
+
+      var mudo = new TcpListener(IPAddress.Parse("127.0.0.2"), 63313);
+      mudo.Start();
+      try
+      {
+        PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutString("servidor", "127.0.0.2").Apply();
+        publico.espera = 1000;
+        Rodar("click btnExpVen");
+        Assert.Equal("Proximo Orçamento: Erro api...", Erro);
+        operacoes.ExportarVendas(Application.Context).Wait();
+        Assert.Equal("Proximo Orçamento: Erro api...", operacoes.erro);
+        Assert.False(db.LocalizarUmaVenda(2).Troca);
+        Assert.Null(publico.APILer("SELECT 2 AS Dois", Application.Context));
+        Assert.False(publico.APIExecutar("DELETE FROM clientes", Application.Context));
+
+        publico.tipoc = "C";
+        Device.Start(typeof(aconferencia));
+        (serv.servidor, publico.espera) = ("127.0.0.1", 30000);
+        Rodar("type tData 01/06/2024", "click bbuscar");
+        Assert.Contains("\"Não achou carregamento...\"", Tela);
+        (serv.servidor, publico.espera) = ("127.0.0.2", 1000);
+        Rodar("click bbuscar");
+        Assert.Contains("\"Ler carregamento: Erro api...\"", Tela);
+      }
+      finally
+      {
+        mudo.Stop();
+      }
     }
 
     // ------------------------------------------------------------------ without the API: straight to MySQL
