@@ -166,6 +166,7 @@ namespace DaltaTro
             try
             {
                 vCPis = 0;
+                xvPis = double.Parse(valor.ToString("0.00"));
                 xauxi = "<PIS><PISOutr><CST>" + cst.ToString("00") + "</CST>";
                 xauxi = xauxi + "<vBC>" + DoubleSQL(bcalculo, 2) + "</vBC>";
                 xauxi = xauxi + "<pPIS>" + "0" + "</pPIS>";
@@ -174,7 +175,7 @@ namespace DaltaTro
 
                 xaux.LoadXml(xauxi);
 
-                // Only xvPis is added here, and it stays 0 in this method.
+                // The given value, rounded as written, counts in the totals.
                 vPIS += xvPis;
                 vCPis = xvPis;
                 return xauxi;
@@ -269,6 +270,7 @@ namespace DaltaTro
             try
             {
                 vCCof = 0;
+                xvCof = double.Parse(valor.ToString("0.00"));
                 xauxi = "<COFINS><COFINSOutr><CST>" + cst.ToString("00") + "</CST>";
                 xauxi = xauxi + "<vBC>" + DoubleSQL(bcalculo, 2) + "</vBC>";
                 xauxi = xauxi + "<pCOFINS>" + "0" + "</pCOFINS>";
@@ -277,7 +279,7 @@ namespace DaltaTro
 
                 xaux.LoadXml(xauxi);
 
-                // Only xvCof is added here, and it stays 0 in this method.
+                // The given value, rounded as written, counts in the totals.
                 vCOFINS += xvCof;
                 vCCof = xvCof;
                 return xauxi;
@@ -333,7 +335,7 @@ namespace DaltaTro
         /// <summary>
         /// ICMS with tax substitution. The "reducao" and "streducao" arguments are the percentage
         /// of the base that is kept, not the percentage removed. That is why the XML writes 100
-        /// minus them as pRedBC and pRedBCST.
+        /// minus them as pRedBC and pRedBCST, or 0 when there is no reduction.
         /// </summary>
         public static string ICMS10(double valor, double aliquota, double reducao, double stmva, double streducao, double staliquota, double fcp = 0, double fcpst = 0)
         {
@@ -393,7 +395,7 @@ namespace DaltaTro
                     vFCP += xFCP;
                 }
                 xmlIcms = xmlIcms + "<modBCST>4</modBCST><pMVAST>" + DoubleSQL(stmva, 2) + "</pMVAST>";
-                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(100 - streducao, 2) + "</pRedBCST>";
+                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(streducao > 0 ? 100 - streducao : 0, 2) + "</pRedBCST>";
                 xmlIcms = xmlIcms + "<vBCST>" + DoubleSQL(xBaseST, 2) + "</vBCST>";
                 xmlIcms = xmlIcms + "<pICMSST>" + DoubleSQL(staliquota, 2) + "</pICMSST>";
                 xmlIcms = xmlIcms + "<vICMSST>" + DoubleSQL(xICMSST, 2) + "</vICMSST>";
@@ -456,14 +458,14 @@ namespace DaltaTro
                 xicms = double.Parse(xmlIcms);
 
                 xmlIcms = "<ICMS><ICMS20><orig>0</orig><CST>20</CST><modBC>3</modBC>";
-                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(100 - reducao, 2) + "</pRedBC>";
+                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(reducao > 0 ? 100 - reducao : 0, 2) + "</pRedBC>";
                 xmlIcms = xmlIcms + "<vBC>" + DoubleSQL(bicms, 2) + "</vBC>";
                 xmlIcms = xmlIcms + "<pICMS>" + DoubleSQL(aliquota, 2) + "</pICMS>";
                 xmlIcms = xmlIcms + "<vICMS>" + DoubleSQL(xicms, 2) + "</vICMS>";
                 if (fcp > 0)
                 {
-                    // Here FCP is calculated on the unreduced value, not on bicms.
-                    xFCP = valor * fcp / 100;
+                    // FCP uses the reduced ICMS base, as in the other methods.
+                    xFCP = bicms * fcp / 100;
                     xFCP = double.Parse(xFCP.ToString("0.00"));
                     xmlIcms = xmlIcms + "<pFCP>" + DoubleSQL(fcp, 2) + "</pFCP>";
                     xmlIcms = xmlIcms + "<vFCP>" + DoubleSQL(xFCP, 2) + "</vFCP>";
@@ -532,7 +534,7 @@ namespace DaltaTro
 
                 xmlIcms = "<ICMS><ICMS30><orig>0</orig><CST>30</CST><modBCST>4</modBCST>";
                 xmlIcms = xmlIcms + "<pMVAST>" + DoubleSQL(stmva, 2) + "</pMVAST>";
-                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(100 - streducao, 2) + "</pRedBCST>";
+                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(streducao > 0 ? 100 - streducao : 0, 2) + "</pRedBCST>";
                 xmlIcms = xmlIcms + "<vBCST>" + DoubleSQL(xBaseST, 2) + "</vBCST>";
                 xmlIcms = xmlIcms + "<pICMSST>" + DoubleSQL(staliquota, 2) + "</pICMSST>";
                 xmlIcms = xmlIcms + "<vICMSST>" + DoubleSQL(xICMSST, 2) + "</vICMSST>";
@@ -612,7 +614,7 @@ namespace DaltaTro
         }
         /// <summary>
         /// ICMS with deferral. Here "staliquota" is the deferred percentage, not an ST rate.
-        /// "reducao" is written to pRedBC as given, while other methods write 100 minus it.
+        /// "reducao" is the kept share, as in the other methods, so pRedBC is 100 minus it.
         /// </summary>
         public static string ICMS51(double valor, double aliquota, double reducao, double staliquota, double fcp = 0)
         {
@@ -651,7 +653,7 @@ namespace DaltaTro
                 xicms = icmso - staux;
 
                 xmlIcms = "<ICMS><ICMS51><orig>0</orig><CST>51</CST><modBC>3</modBC>";
-                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(reducao, 2) + "</pRedBC>";
+                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(reducao > 0 ? 100 - reducao : 0, 2) + "</pRedBC>";
                 xmlIcms = xmlIcms + "<vBC>" + DoubleSQL(bicms, 2) + "</vBC>";
                 xmlIcms = xmlIcms + "<pICMS>" + DoubleSQL(aliquota, 2) + "</pICMS>";
                 xmlIcms = xmlIcms + "<vICMSOp>" + DoubleSQL(icmso, 2) + "</vICMSOp>";
@@ -775,7 +777,7 @@ namespace DaltaTro
                 xICMSST = xICMSST - xicms;
 
                 xmlIcms = "<ICMS><ICMS70><orig>0</orig><CST>70</CST><modBC>3</modBC>";
-                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(100 - reducao, 2) + "</pRedBC>";
+                xmlIcms = xmlIcms + "<pRedBC>" + DoubleSQL(reducao > 0 ? 100 - reducao : 0, 2) + "</pRedBC>";
                 xmlIcms = xmlIcms + "<vBC>" + DoubleSQL(bicms, 2) + "</vBC>";
                 xmlIcms = xmlIcms + "<pICMS>" + DoubleSQL(aliquota, 2) + "</pICMS>";
                 xmlIcms = xmlIcms + "<vICMS>" + DoubleSQL(xicms, 2) + "</vICMS>";
@@ -789,7 +791,7 @@ namespace DaltaTro
                     vFCP += xFCP;
                 }
                 xmlIcms = xmlIcms + "<modBCST>4</modBCST><pMVAST>" + DoubleSQL(stmva, 2) + "</pMVAST>";
-                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(100 - streducao, 2) + "</pRedBCST>";
+                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(streducao > 0 ? 100 - streducao : 0, 2) + "</pRedBCST>";
                 xmlIcms = xmlIcms + "<vBCST>" + DoubleSQL(xBaseST, 2) + "</vBCST>";
                 xmlIcms = xmlIcms + "<pICMSST>" + DoubleSQL(staliquota, 2) + "</pICMSST>";
                 xmlIcms = xmlIcms + "<vICMSST>" + DoubleSQL(xICMSST, 2) + "</vICMSST>";
@@ -803,9 +805,9 @@ namespace DaltaTro
                     xmlIcms = xmlIcms + "<vFCPST>" + DoubleSQL(xFCPST, 2) + "</vFCPST>";
                     vFCPST += xFCPST;
                 }
-                // The relief here compares the full ST tax with the net ST due, which has the own
-                // ICMS already subtracted.
-                sticms = sticms - xICMSST;
+                // The relief compares the full ST tax with the ST tax on the reduced base, so the
+                // own ICMS subtracted from the ST due is added back.
+                sticms = double.Parse((sticms - xICMSST - xicms).ToString("0.00"));
                 if (sticms <= 0)
                 {
                     sticms = 0;
@@ -959,6 +961,7 @@ namespace DaltaTro
             {
                 vCBCST = 0;
                 vCVST = 0;
+                vCCre = 0;
                 if (reducao > 0)
                 {
                     xBaseST = valor * reducao / 100;
@@ -999,7 +1002,7 @@ namespace DaltaTro
 
                 xmlIcms = "<ICMS><ICMSSN201><orig>0</orig><CSOSN>201</CSOSN><modBCST>4</modBCST>";
                 xmlIcms = xmlIcms + "<pMVAST>" + DoubleSQL(stmva, 2) + "</pMVAST>";
-                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(100 - streducao, 2) + "</pRedBCST>";
+                xmlIcms = xmlIcms + "<pRedBCST>" + DoubleSQL(streducao > 0 ? 100 - streducao : 0, 2) + "</pRedBCST>";
                 xmlIcms = xmlIcms + "<vBCST>" + DoubleSQL(xBaseST, 2) + "</vBCST>";
                 xmlIcms = xmlIcms + "<pICMSST>" + DoubleSQL(staliquota, 2) + "</pICMSST>";
                 xmlIcms = xmlIcms + "<vICMSST>" + DoubleSQL(xICMSST, 2) + "</vICMSST>";
@@ -1012,6 +1015,8 @@ namespace DaltaTro
                 vST += xICMSST;
                 vCBCST = xBaseST;
                 vCVST = xICMSST;
+                vCredSN += xval;
+                vCCre = xval;
                 return xmlIcms;
             }
             catch (System.Exception x)
@@ -1045,8 +1050,7 @@ namespace DaltaTro
                 xICMSST = xICMSST - xvalor;
                 xICMSST = double.Parse(xICMSST.ToString("0.00"));
                 stred = streducao;
-                // When there is no reduction, pRedBCST is written as 0 here. ICMS201 writes 100 in
-                // that case.
+                // When there is no reduction, pRedBCST is written as 0, as in the other methods.
                 if (streducao > 0)
                 {
                     stred = 100 - streducao;
