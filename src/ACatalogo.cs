@@ -104,7 +104,9 @@ namespace DaltaTro
         {
             editar = config.Edit();
             // Uses the product on screen; dspr keeps it when a search finds nothing, and is null
-            // only while nothing has been listed yet.
+            // only while nothing has been listed yet, when there is no product to open.
+            if (dspr == null)
+                return;
             editar.PutLong("produto",Convert.ToInt64(dspr[0].Produto)); // pega o codigo selecionado
             editar.Apply();
             Intent i = new Intent(this, typeof(aEdProduto));
@@ -214,11 +216,16 @@ namespace DaltaTro
                     sca = (w / h);
                     h = Convert.ToSingle(width) / sca;
                     i = System.Convert.ToInt16(h);
-                    tIProd.SetImageBitmap(Bitmap.CreateScaledBitmap(image, width, i, true));
-                    // The scaled bitmap is a separate object, so the source can be released at
-                    // once to hold down memory between products.
-                    image.Recycle();
-                    image.Dispose();
+                    Bitmap escala = Bitmap.CreateScaledBitmap(image, width, i, true);
+                    tIProd.SetImageBitmap(escala);
+                    // The source is released at once to hold down memory between products, unless
+                    // it is already screen-wide: the scaler then returns the source itself, which
+                    // the ImageView now shows.
+                    if (escala != image)
+                    {
+                        image.Recycle();
+                        image.Dispose();
+                    }
                 }
                 else
                 {
@@ -248,6 +255,9 @@ namespace DaltaTro
             float w;
             int i;
             int ms;
+            // Nothing has been listed yet, so there is no photo to switch.
+            if (dspr == null)
+                return;
             if (qimg == 0)
             {
                 if (dspr[0].Image1.ToString().Trim() != "")
@@ -260,9 +270,14 @@ namespace DaltaTro
                     sca = (w / h);
                     h = Convert.ToSingle(ms) / sca;
                     i = System.Convert.ToInt16(h);
-                    tIProd.SetImageBitmap(Bitmap.CreateScaledBitmap(image, ms, i, true));
-                    image.Recycle();
-                    image.Dispose();
+                    Bitmap escala = Bitmap.CreateScaledBitmap(image, ms, i, true);
+                    tIProd.SetImageBitmap(escala);
+                    // A screen-wide photo comes back as the source itself, which stays on screen.
+                    if (escala != image)
+                    {
+                        image.Recycle();
+                        image.Dispose();
+                    }
                     qimg = 1;
                 }
             }
@@ -277,9 +292,14 @@ namespace DaltaTro
                     sca = (w / h);
                     h = Convert.ToSingle(ms) / sca;
                     i = System.Convert.ToInt16(h);
-                    tIProd.SetImageBitmap(Bitmap.CreateScaledBitmap(image, ms, i, true));
-                    image.Recycle();
-                    image.Dispose();
+                    Bitmap escala = Bitmap.CreateScaledBitmap(image, ms, i, true);
+                    tIProd.SetImageBitmap(escala);
+                    // A screen-wide photo comes back as the source itself, which stays on screen.
+                    if (escala != image)
+                    {
+                        image.Recycle();
+                        image.Dispose();
+                    }
                     qimg = 0;
                 }
             }
@@ -342,12 +362,16 @@ namespace DaltaTro
         }
         /// <summary>
         /// Writes the product code for the calling screen to read from preferences, then closes.
+        /// With nothing listed the code stays 0, as when leaving through the back link.
         /// </summary>
         void Selecionar(object sender, EventArgs e)
         {
-            editar = config.Edit();
-            editar.PutLong("produto", Convert.ToInt32(dspr[0].Produto)); // pega o codigo selecionado
-            editar.Apply();
+            if (dspr != null)
+            {
+                editar = config.Edit();
+                editar.PutLong("produto", Convert.ToInt32(dspr[0].Produto)); // pega o codigo selecionado
+                editar.Apply();
+            }
             Finish ();
         }
     }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Android.App;
 using Android.Host;
 using Android.Preferences;
@@ -42,6 +44,34 @@ namespace DaltaTro.Tests
       Rodar("click bNSel");
       Assert.Null(Device.Current);
       Assert.Equal(3, PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetLong("produto", 0));
+    }
+
+    [Fact]
+    public void GrupoSemProdutoNaTelaSaiSemEscolher()
+    {
+      // The group list shows "LIMPEZA " as it is stored, while the catalogue looks for "LIMPEZA".
+      new MeuDB().IncluirProduto(new Produtos { Produto = 4, Descricao = "DETERGENTE", Grupo = "LIMPEZA ", Unidade = "UN", Preco1 = 3, Preco2 = 2, Imagem = "", Image1 = "" });
+      Device.Start(typeof(ASelGrupo));
+      Rodar("item lGrupo 2");
+      Assert.Contains("tDProd TextView \"\"", Tela);
+
+      Rodar("longclick bNSel");
+      Assert.DoesNotContain("Erro", Device.Log.ToString());
+      Rodar("click bNSel");
+      Assert.Null(Device.Current);
+      Assert.Equal(0, PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetLong("produto", -1));
+    }
+
+    [Fact]
+    public void FotoDaLarguraDaTelaFicaNaTela()
+    {
+      var png = new MemoryStream();
+      using (var b = new System.Drawing.Bitmap(720, 360))
+        b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+      new MeuDB().IncluirProduto(new Produtos { Produto = 5, Descricao = "PIRULITO", Grupo = "DOCES", Unidade = "UN", Preco1 = 0.5, Preco2 = 0.4, Imagem = Convert.ToBase64String(png.ToArray()), Image1 = "" });
+      Device.Start(typeof(ASelGrupo));
+      Rodar("item lGrupo 1", "click bNProx");
+      Assert.Contains("tIProd ImageView (imagem 720x360)", Tela);
     }
   }
 }

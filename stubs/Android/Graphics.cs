@@ -181,9 +181,15 @@ namespace Android.Graphics
             Pixels = new int[0];
         }
 
-        /// <summary>A new bitmap of the given size: bilinear when filter is set, nearest pixel otherwise.</summary>
+        internal bool IsRecycled => recycled;
+
+        /// <summary>
+        /// A new bitmap of the given size: bilinear when filter is set, nearest pixel otherwise. Asked
+        /// for the source's own size it returns the source itself and creates none, as Android does.
+        /// </summary>
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
+            if (dstWidth == src.width && dstHeight == src.height) return src;
             var dst = new Bitmap(dstWidth, dstHeight);
             int sw = src.width, sh = src.height;
             for (int y = 0; y < dstHeight; y++)

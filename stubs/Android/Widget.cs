@@ -80,7 +80,12 @@ namespace Android.Widget
 
         public void SetImageBitmap(Android.Graphics.Bitmap bm) { Bitmap = bm; }
 
-        internal override string Describe() => Bitmap == null ? "(sem imagem)" : "(imagem " + Bitmap.Width + "x" + Bitmap.Height + ")";
+        /// <summary>Drawing a recycled bitmap throws, as Android's Canvas does.</summary>
+        internal override string Describe()
+        {
+            if (Bitmap != null && Bitmap.IsRecycled) throw new InvalidOperationException("Canvas: trying to use a recycled bitmap " + Bitmap);
+            return Bitmap == null ? "(sem imagem)" : "(imagem " + Bitmap.Width + "x" + Bitmap.Height + ")";
+        }
     }
 
     public class ProgressBar : View
