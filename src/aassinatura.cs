@@ -59,7 +59,8 @@ namespace DaltaTro
         {
             MemoryStream stream = new MemoryStream();
             Bitmap image = padview.GetImage(true,true);
-            System.Threading.Thread.Sleep(5000);
+            // The pause runs off the UI thread, so the screen keeps drawing and answering.
+            await System.Threading.Tasks.Task.Delay(5000);
             image.Compress(Bitmap.CompressFormat.Png, 100, stream);
             // ToArray copies the whole buffer whatever the position, so the rewind does not change
             // the bytes produced.

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -17,14 +18,16 @@ namespace DaltaTro
         }
 
         /// <summary>
-        /// Marks the app as loaded, then holds OnCreate until publico.fecharsplash is set true
-        /// elsewhere. Only then does the activity finish.
+        /// Marks the app as loaded, then waits until publico.fecharsplash is set true elsewhere.
+        /// Only then does the activity finish. The wait pauses without holding the UI thread, so
+        /// the splash draws, and each pass reads the flag afresh after its pause.
         /// </summary>
-        public void Fechar()
+        public async void Fechar()
         {
             publico.loaded = true;
             do
             {
+                await Task.Delay(100);
             } while (!publico.fecharsplash);
 
             Finish();
