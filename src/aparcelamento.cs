@@ -204,9 +204,9 @@ namespace DaltaTro
                     if (f != 0)
                     {
                         s = f.ToString("00") + "/" + dt.ToString("MM/yyyy");
-                        // Pins the date to day f of the computed month; a day that month lacks
-                        // (e.g. 31 in April) makes the parse throw.
-                        dt = DateTime.Parse(s);
+                        // Pins the date to day f of the computed month, or to its last day when
+                        // it lacks day f (e.g. 31 in April gives 30/04), whatever the culture.
+                        dt = new DateTime(dt.Year, dt.Month, Math.Min(f, DateTime.DaysInMonth(dt.Year, dt.Month)));
                     }
 
                     p.vencto = dt;

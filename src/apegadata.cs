@@ -33,11 +33,11 @@ namespace DaltaTro
             bok = FindViewById<Button>(Resource.Id.Button01);
             bok.Click += (s, e) =>
             {
-                // DatePicker months run from 0, hence the +1. The string is parsed back with the
-                // current culture, which has to read it as day/month/year.
+                // DatePicker months run from 0, hence the +1. The string is parsed back as
+                // day/month/year whatever the device's culture.
                 string ds = calendar.DayOfMonth.ToString("00") + "/" +
                     (calendar.Month + 1).ToString("00") + "/" + calendar.Year.ToString("0000");
-                publico.datasel = DateTime.Parse(ds);
+                publico.datasel = DateTime.ParseExact(ds, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 publico.selok = true;
                 this.Finish();
                 return;

@@ -1,6 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
 using Android.Host;
 using Android.Preferences;
 using DaltaTro.Resources.DataHelper;
@@ -93,6 +97,23 @@ namespace DaltaTro.Tests
     }
 
     [Fact]
+    public void Data_EscolhidaNumAparelhoComMesPrimeiroVemCerta()
+    {
+      var cultura = CultureInfo.CurrentCulture;
+      CultureInfo.CurrentCulture = new CultureInfo("en-US");
+      try
+      {
+        Device.Start(typeof(apegadata));
+        Rodar("type datePicker1 2030-05-10", "click Button01");
+      }
+      finally
+      {
+        CultureInfo.CurrentCulture = cultura;
+      }
+      Assert.Equal((true, new DateTime(2030, 5, 10)), (publico.selok, publico.datasel));
+    }
+
+    [Fact]
     public void Parcelamento_DivideOValorEOPagamentoLevaAsParcelas()
     {
       AbrirPagamentos(100);
@@ -113,6 +134,18 @@ namespace DaltaTro.Tests
       Assert.Contains("<par><vencto>" + d.AddDays(90).ToString("dd/MM/yyyy") + "</vencto><valor>33,33</valor>", p.parcelas);
       Rodar("click Button02");
       Assert.Equal("(A PRAZO R$ 100,00 - 3 parcelas)", publico.vpagtos);
+    }
+
+    [Fact]
+    public void Parcelamento_DiaFixoQueOMesNaoTemCaiNoUltimoDia()
+    {
+      AbrirPagamentos(120);
+      Rodar("click Button01", "item listView1 1");
+      Rodar("type blocoedit 12", "type blocoedit2 30", "type blocoedit3 31", "click Button01");
+
+      var plano = db.ListarParcelas();
+      Assert.Equal(12, plano.Count);
+      Assert.All(plano, p => Assert.Equal(DateTime.DaysInMonth(p.vencto.Year, p.vencto.Month), p.vencto.Day));
     }
 
     [Fact]
@@ -138,10 +171,33 @@ namespace DaltaTro.Tests
     public void Assinatura_GuardaAImagemEmPng()
     {
       Device.Start(typeof(aassinatura));
+      Activity tela = Device.Current;
+      string naEspera = null;
+      Task.Run(() => { Thread.Sleep(1000); tela.RunOnUiThread(() => naEspera = publico.b64assinado); });
       Rodar("click gravar");
 
+      // The screen ran other work while the save waited, before the signature was stored.
+      Assert.Equal("", naEspera);
       byte[] png = Convert.FromBase64String(publico.b64assinado);
       Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
+      Assert.Null(Device.Current);
+    }
+
+    [Fact]
+    public void Splash_ApareceEnquantoEsperaEFechaQuandoPedido()
+    {
+      publico.fecharsplash = false;
+      string naEspera = null;
+      Task.Run(() =>
+      {
+        Thread.Sleep(500);
+        Device.Current.RunOnUiThread(() => naEspera = Tela);
+        Thread.Sleep(500);
+        publico.fecharsplash = true;
+      });
+      Device.Start(typeof(splash));
+
+      Assert.Contains("TextView \"Carregando...\"", naEspera);
       Assert.Null(Device.Current);
     }
 
