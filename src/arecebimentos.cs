@@ -81,7 +81,7 @@ namespace DaltaTro
 
         /// <summary>
         /// Cancelling takes the amount back off the account, reopens it as 'A', then deletes the
-        /// receipt. If the delete fails, the account has already been changed.
+        /// receipt. If the delete fails, the account is put back as it was.
         /// </summary>
         private void Cancelar(long id, double valor, string uid)
         {
@@ -89,6 +89,7 @@ namespace DaltaTro
 
             try
             {
+                Contas conta = db.LocalizarUmaConta(id);
                 //Cancelar valor em Contas
                 s = "UPDATE Contas SET VlrPago = VlrPago - " +
                     valor.ToString("0.00").Replace(",", ".") +
@@ -109,6 +110,9 @@ namespace DaltaTro
                 {
                     Toast.MakeText(this, "RC: " + db.resultado, ToastLength.Long).Show();
                     Toast.MakeText(this, "RC: " + db.resultado, ToastLength.Long).Show();
+                    // The receipt stays, so its account goes back as it was and a later cancel
+                    // takes the amount off only once.
+                    db.con.Execute("UPDATE Contas SET VlrPago = ?, Status = ? WHERE (Id = ?);", conta.VlrPago, conta.Status, id);
                     return;
                 }
 
