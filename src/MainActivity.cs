@@ -231,9 +231,9 @@ namespace DaltaTro
         // OnActivityResult.
         Task.Run(() => { publico.requestBlePermissions(this, 1); }).Wait();
 
-        // Overwrites whatever tErro held, including a database error or the unreachable server
-        // warning set just before.
-        tErro.Text = publico.PegaIMEI(this);
+        // The device id follows whatever tErro held, so a database error or the unreachable
+        // server warning set just before stays in view.
+        tErro.Text = (tErro.Text + " " + publico.PegaIMEI(this)).Trim();
       }
       catch (System.Exception ex)
       {

@@ -181,9 +181,9 @@ namespace DaltaTro
             catch (System.Exception Error)
             {
                 Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
-                // Returning null from GetView makes the ListView throw, so any error here ends in
-                // a crash after the toast.
-                return null;
+                // The row goes back as far as it was filled; a null from GetView would make the
+                // ListView throw.
+                return view;
             }
 
 

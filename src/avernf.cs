@@ -71,12 +71,12 @@ namespace DaltaTro
                     return;
                 }).Wait();
 
-                // The returned task is not awaited, so a failure to open the file is not observed
-                // here.
+                // The viewer opens in the background; a failure to open the file is shown as a toast.
                 Xamarin.Essentials.Launcher.OpenAsync(new Xamarin.Essentials.OpenFileRequest
                 {
                     File = new Xamarin.Essentials.ReadOnlyFile(pdfLocation)
-                });
+                }).ContinueWith(t => RunOnUiThread(() => Toast.MakeText(this, t.Exception.InnerException.Message, ToastLength.Long).Show()),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
         }
     }
