@@ -2393,7 +2393,7 @@ public class aComunic : Activity
                                         d.LoadXml(w[f].parcelas); for (y = 0; y < d.GetElementsByTagName("par").Count; y++)
                                         {
                                             a.LoadXml(d.GetElementsByTagName("par").Item(y).OuterXml.ToString());
-                                            data = DateTime.Parse(a.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim());
+                                            data = DateTime.ParseExact(a.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
                                             p_valor = double.Parse(a.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
                                             qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID, VlrOriginal, CrtRecebido, Vendedor) VALUES (" + receber.ToString() + ", " + lven[i].Cliente.ToString() + ", 'PDV', '" + prx.ToString("00000000") + "', '" + lven[i].Data.ToString("yyyy-MM-dd") + "', '" + data.ToString("yyyy-MM-dd") + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + w[f].carteira.ToString() + ", " + prx.ToString() + ", " + filial.ToString() + ", 'ANDROID - " + Escapar(lven[i].Obs.Trim()) + "', NULL, '" + uid + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, " + vendedor.ToString() + ");";
                                             comandos = comandos + qry + "_#_";

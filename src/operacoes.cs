@@ -1436,7 +1436,7 @@ namespace DaltaTro
                                             for (rr1 = 0; rr1 < xpedpar.GetElementsByTagName("par").Count; rr1++)
                                             {
                                                 xdocpar.LoadXml(xpedpar.GetElementsByTagName("par").Item(rr1).OuterXml.ToString());
-                                                xvenc = DateTime.Parse(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim());
+                                                xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
                                                 xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
 
                                                 qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + ((string)qtd).ToString().Trim() + "');";

@@ -346,11 +346,12 @@ namespace DaltaTro.Tests
     }
 
     /// <summary>
-    /// On a device set to English numbers, the automatic sending and the screen's export send the
-    /// same amounts, with the seller and branch of the settings (branch 2 here).
+    /// On a device set to English numbers and dates, the automatic sending and the screen's export
+    /// send the same amounts, with the seller and branch of the settings (branch 2 here), and an
+    /// instalment falls due on the day it was given.
     /// </summary>
     [Fact]
-    public void ComNumerosEmInglesOsOrcamentosSaemComOsMesmosValoresVendedorEFilial()
+    public void EmInglesOrcamentosEParcelasSaemComOsMesmosValoresEDatas()
     {
       PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutLong("filial", 2).Apply();
       ClienteLocal(101, "ANA LIMA");
@@ -366,6 +367,18 @@ namespace DaltaTro.Tests
         VendaLocal(2, 101, 1000, 2.5);
         Rodar("click btncomunic", "click btnExpVen");
         Assert.Equal("1 vendas exportadas.", Erro);
+
+        db.IncluirCarteira(new Carteiras { Carteira = 3, Descricao = "A PRAZO", Sigla = "PRZ" });
+        foreach (int venda in new[] { 3, 4 })
+        {
+          VendaLocal(venda, 101, 1, 2.5);
+          db.IncluirPagto(new Pagamentos { venda = venda, carteira = 3, valor = 2.5, parcelas = "<parcelas><par><vencto>31/07/2030</vencto><valor>2.50</valor><obs></obs></par></parcelas>" });
+          if (venda == 3)
+            operacoes.ExportarPedidos(Application.Context, false).Wait();
+        }
+        PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutBoolean("exppedidos", true).Apply();
+        Rodar("back", "click btncomunic", "click btnExpVen");
+        Assert.Equal("1 vendas exportadas.\n", Erro);
       }
       finally
       {
@@ -375,6 +388,8 @@ namespace DaltaTro.Tests
         ServidorBD.Ler("SELECT ValorTotal, VlrMercadoria, Vendedor, Filial FROM orcamentos ORDER BY Orcamento").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2] + " " + r[3]));
       Assert.Equal(new[] { "1000,000 2500,00 7", "1000,000 2500,00 7" },
         ServidorBD.Ler("SELECT Qtde, VlrTotal, Vendedor FROM orcamentositens ORDER BY Orcamento").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
+      Assert.Equal(new[] { "2030-07-31 2,50", "2030-07-31 2,50" },
+        ServidorBD.Ler("SELECT DATE_FORMAT(Vencto, '%Y-%m-%d'), Valor FROM areceber ORDER BY Controle").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
     }
 
     [Fact]
