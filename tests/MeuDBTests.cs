@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using DaltaTro.Resources.DataHelper;
 using Xunit;
 
@@ -61,6 +64,36 @@ namespace DaltaTro.Tests
 
       Assert.Equal(new[] { "a", "b" }, db.ListarPagamentos(1).Select(p => p.uid).OrderBy(u => u));
       Assert.Equal(new[] { "c" }, db.ListarPagamentosOrfaos().Select(p => p.uid));
+    }
+
+    [DllImport("libc")]
+    static extern int readlink(string caminho, byte[] destino, int tamanho);
+
+    /// <summary>The handles this process holds open on the local database file.</summary>
+    static int Abertos() => Directory.GetFiles("/proc/self/fd").Count(fd =>
+    {
+      var b = new byte[4096];
+      int n = readlink(fd, b, b.Length);
+      return n > 0 && Encoding.UTF8.GetString(b, 0, n) == Path.Combine(Dados, "janusrs.db");
+    });
+
+    [Fact]
+    public void CadaChamadaFechaAConexaoDaAnterior()
+    {
+      int antes = Abertos();
+      for (int i = 0; i < 10; i++)
+        db.LocalizarUmCliente(7);
+      Assert.InRange(Abertos() - antes, 0, 1);
+    }
+
+    [Fact]
+    public void CopiaDoBancoTemOsMesmosBytes()
+    {
+      byte[] banco = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
+      File.WriteAllBytes(Path.Combine(Dados, "janusrs.db"), banco);
+
+      Assert.Equal(Dados, db.LocalArquivo());
+      Assert.Equal(banco, File.ReadAllBytes(Path.Combine(Dados, "janusrsbck" + DateTime.Now.ToString("MM") + ".db")));
     }
 
     [Fact]

@@ -26,7 +26,12 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public string resultado;
         private string qry;
-        public SQLiteConnection con;
+        private SQLiteConnection conexao;
+        /// <summary>
+        /// The connection of the most recent call. Setting a new one closes the one it replaces, so
+        /// each MeuDB keeps one file handle open.
+        /// </summary>
+        public SQLiteConnection con { get { return conexao; } set { conexao?.Dispose(); conexao = value; } }
         private SQLiteCommand cmd;
         private string LocalDB;
         /// <summary>
@@ -50,14 +55,14 @@ namespace DaltaTro.Resources.DataHelper
             string destino = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "janusrsbck" + DateTime.Now.ToString("MM") + ".db");
             try
             {
-                System.IO.BinaryReader r = new System.IO.BinaryReader(new System.IO.FileStream(LocalDB, System.IO.FileMode.Open));
-                System.IO.BinaryWriter w = new System.IO.BinaryWriter(new System.IO.FileStream(destino, System.IO.FileMode.Create));
+                using System.IO.BinaryReader r = new System.IO.BinaryReader(new System.IO.FileStream(LocalDB, System.IO.FileMode.Open));
+                using System.IO.BinaryWriter w = new System.IO.BinaryWriter(new System.IO.FileStream(destino, System.IO.FileMode.Create));
 
                 int len = 0;
                 byte[] buffer = new byte[2048];
                 while ((len = r.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    w.Write(buffer, 0, buffer.Length);
+                    w.Write(buffer, 0, len);
                 }
                 w.Flush();
             }
