@@ -69,6 +69,7 @@ namespace DaltaTro
             int j = 0, len = 0;
             string msgBuffer = "";
             string iso = "\n";
+            BluetoothSocket socket = null;
 
             try
             {
@@ -118,7 +119,7 @@ namespace DaltaTro
                 // Serial Port Profile UUID, the standard RFCOMM service that serial printers
                 // expose.
                 UUID uuid = UUID.FromString("00001101-0000-1000-8000-00805f9b34fb");
-                BluetoothSocket socket = bd.CreateInsecureRfcommSocketToServiceRecord(uuid);
+                socket = bd.CreateInsecureRfcommSocketToServiceRecord(uuid);
 
 
                 // Connect blocks, so it runs on a worker thread, but Wait still holds the caller
@@ -171,6 +172,7 @@ namespace DaltaTro
             }
             catch (System.Exception e)
             {
+                socket?.Close();
                 Toast.MakeText(contexto, e.Message, ToastLength.Long).Show();
                 Toast.MakeText(contexto, e.Message, ToastLength.Long).Show();
                 publico.gravarelog("Imprimir", e.Message, "");
@@ -307,6 +309,7 @@ namespace DaltaTro
                 {
                     Toast.MakeText(contexto, "BT Indisponivel...", ToastLength.Long).Show();
                     publico.gravarelog("PrintToBT", "BT Indisponível...", "");
+                    servico.Dispose();
                     return;
 
                 }
@@ -315,6 +318,7 @@ namespace DaltaTro
                 {
                     Toast.MakeText(contexto, "BT Desativado...", ToastLength.Long).Show();
                     publico.gravarelog("PrintToBT", "BT Desativado...", "");
+                    servico.Dispose();
                     return;
                 }
 
@@ -338,19 +342,20 @@ namespace DaltaTro
                 }).Wait();
 
 
-                // This sleep is not awaited, so the service is disposed at once, without the
-                // ten-second delay that Imprimir has.
+                // Waits ten seconds before disposing the service, as Imprimir does, which gives
+                // the printer time to take in the buffered data.
                 Task.Run(() =>
                 {
 
                     System.Threading.Thread.Sleep(10000);
-                });
+                }).Wait();
 
                 servico.Dispose();
 
             }
             catch (System.Exception e)
             {
+                servico?.Dispose();
                 Toast.MakeText(contexto, e.Message, ToastLength.Long).Show();
                 Toast.MakeText(contexto, e.Message, ToastLength.Long).Show();
                 publico.gravarelog("PrintToBT", e.Message, "");

@@ -119,7 +119,7 @@ namespace DaltaTro
             {
                 mailretorno mr;
                 var client = new HttpClient();
-                client.Timeout = new System.TimeSpan(0, 0, 10000);
+                client.Timeout = new System.TimeSpan(0, 0, 10);
                 var content = new StringContent(envio, Encoding.UTF8, "application/json");
                 url = "http://relay.example:8888/apis/apiemail.php";
                 var response2 = client.PostAsync(url, content).Result;
@@ -147,7 +147,7 @@ namespace DaltaTro
             {
                 mailretorno mr;
                 var client = new HttpClient();
-                client.Timeout = new System.TimeSpan(0, 0, 10000);
+                client.Timeout = new System.TimeSpan(0, 0, 10);
                 var content = new StringContent(envio, Encoding.UTF8, "application/json");
                 url = "https://www.vendor.example/apis/smail.php";
                 var response2 = client.PostAsync(url, content).Result;
@@ -354,7 +354,7 @@ namespace DaltaTro
                 Button okbt = dmessage.FindViewById<Button>(Resource.Id.btninsatu);
                 okbt.Click += delegate
                     {
-                        qtdelida = double.Parse(eqtd.Text);
+                        double.TryParse(eqtd.Text, out qtdelida);
                         dmessage.Dismiss();
                         dmessage.Dispose();
                         dmessage = null;
@@ -713,7 +713,7 @@ namespace DaltaTro
                     p = p + NoCentro(empresa.Fantasia, larg) + "\n";
                     p = p + NoCentro(empresa.Nome, larg) + "\n";
                     p = p + NoCentro(empresa.Logradouro + ", " + empresa.Numero, larg) + "\n";
-                    p = p + NoCentro(empresa.Complemento + " - " + empresa.Bairro, 48) + "\n";
+                    p = p + NoCentro(empresa.Complemento + " - " + empresa.Bairro, larg) + "\n";
                     p = p + NoCentro(empresa.Cidade + " - " + empresa.UF, larg) + "\n";
                     p = p + NoCentro("Fones: " + empresa.Fones, larg) + "\n";
                 }
@@ -1398,6 +1398,7 @@ namespace DaltaTro
                 if (empresa == null)
                 {
                     erro = db.resultado;
+                    return;
                 }
                 pagamentos = db.ListarPagamentos(pedido);
                 if (ven.Obra != 0)
@@ -2185,7 +2186,7 @@ namespace DaltaTro
                 {
                     Java.IO.File file = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments + Java.IO.File.Separator + "contrato_" + pedido.ToString() + ".pdf");
                     String toFile = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "PDF/contrato_" + pedido.ToString() + ".pdf");
-                    FileStream fsr = new FileStream(toFile, FileMode.Create);
+                    using FileStream fsr = new FileStream(toFile, FileMode.Create);
                     document.WriteTo(fsr);
                     fsr.Flush();
                     fsr.Close();

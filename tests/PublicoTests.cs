@@ -1,9 +1,13 @@
 using System;
+using Android.Host;
 using Xunit;
 
 namespace DaltaTro.Tests
 {
-  /// <summary>The document check digits and the text helpers the receipts are laid out with.</summary>
+  /// <summary>
+  /// The document check digits, the text helpers the receipts are laid out with and the quantity
+  /// dialog.
+  /// </summary>
   public class PublicoTests : Teste
   {
     [Theory]
@@ -55,6 +59,18 @@ namespace DaltaTro.Tests
       Assert.Equal("(11)98765-4321", publico.FormataFone("11987654321 / 1132221234"));
       Assert.Equal("", publico.FormataFone("123"));
       Assert.Equal("11222333000181", publico.LimparNumeros("11.222.333/0001-81"));
+    }
+
+    [Fact]
+    public void QuantidadeVaziaNaoDerrubaODialogo()
+    {
+      publico.contextoatual = Device.Start(typeof(MainActivity));
+      publico.GravarQtdeCarregada(12, "PARAFUSO 6MM");
+      Rodar("click btninsatu");
+
+      Assert.DoesNotContain("Erro", Device.Log.ToString());
+      Assert.Null(publico.dmessage);
+      Assert.Equal(0, publico.qtdelida);
     }
 
     [Fact]
