@@ -613,7 +613,10 @@ namespace DaltaTro.Tests
       }
       finally
       {
+        // The five calls still waiting fail once it stops, and log it: the next test starts after them.
+        double logs = db.RetornarDouble("SELECT COUNT(*) FROM elog WHERE modulo = 'API'");
         mudo.Stop();
+        for (int i = 0; i < 100 && db.RetornarDouble("SELECT COUNT(*) FROM elog WHERE modulo = 'API'") < logs + 5; i++) Thread.Sleep(100);
       }
     }
 
