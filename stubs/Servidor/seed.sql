@@ -1,6 +1,6 @@
 -- Stand-in of the back-office server: optional minimal data so the app's company/wallet/product imports find something.
--- The app needs at least: one filiais row (+ conf_gerais row for the same Filial, else
--- "Importar Empresa" aborts on the API path), carteiras rows whose Sigla is one of
+-- The app needs at least: one filiais row (+ a conf_gerais row for the same Filial, for the
+-- monthly interest the API path reads; without it the interest is 0), carteiras rows whose Sigla is one of
 -- VIS/PIX/CRD/CDB/CHQ/PRZ/CRP/VAL, products whose CodGrupo exists in gruposprodutos
 -- (INNER JOIN) and, for units/barcodes, in paraapp.
 INSERT INTO filiais (Filial, RazaoSocial, NomeFantasia, CEP, Endereco, Numero, Bairro, Cidade, UF, CNPJ, Telefones, CodCidade)
