@@ -17,8 +17,6 @@ using Java.IO;
 using Java.Lang;
 using System.IO;
 
-using static System.Net.WebRequestMethods;
-using static Android.Icu.Text.ListFormatter;
 
 using System.Net;
 using File = System.IO.File;

@@ -20,7 +20,6 @@ using Environment = Android.OS.Environment;
 using File = Java.IO.File;
 using FileNotFoundException = Java.IO.FileNotFoundException;
 using IOException = Java.IO.IOException;
-using ISO7816S2Exception = Java.Lang.Exception;
 using Android;
 
 using Android.App;

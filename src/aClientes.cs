@@ -11,7 +11,6 @@ using Android.Content.PM;
 using Android.Graphics.Drawables;
 using Java.IO;
 using Java.Math;
-using boolean = System.Boolean;
 using DaltaTro.Resources.DataHelper;
 using System.Collections.Generic;
 

@@ -46,15 +46,6 @@ namespace Android.Net
     public abstract class Uri : Java.Lang.Object { }
 }
 
-namespace Android.Icu.Text
-{
-    // Named by the app only in a `using static`; kept empty.
-    public sealed class ListFormatter
-    {
-        ListFormatter() { }
-    }
-}
-
 namespace AndroidX.Core.App
 {
     public class ActivityCompat : Java.Lang.Object
