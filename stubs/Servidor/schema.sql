@@ -1,6 +1,6 @@
 -- Stand-in of the back-office server: tables and columns the app's SQL names (load into the database named by nomebd / esquema).
--- MariaDB. Checked column by column against the SQL in src (aComunic.cs, publico.cs, aconferencia.cs, operacoes.cs)
--- and the catalogue shared/gaps/server.md (B, C). No CREATE DATABASE / USE: setup.sh creates the database and loads
+-- MariaDB. Checked column by column against the SQL in src (aComunic.cs, publico.cs, aconferencia.cs, operacoes.cs).
+-- No CREATE DATABASE / USE: setup.sh creates the database and loads
 -- this file into it (mariadb DBNAME < schema.sql).
 --   * Column ORDER matters for grade (read by position) and for recebimentos, carregamento_vendas,
 --     carregamento_recebidos and the aux_x* tables (written by INSERT ... SELECT without a column list).
