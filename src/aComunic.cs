@@ -19,7 +19,7 @@ public class aComunic : Activity
 {
     Button bImpCli, bImpPro, bImpEmp, bAltServ, bExpCli, bExpVen, bImpCta,bExpRec, bImpImg;
     Button bBackup, bEmpenho;
-    TextView tErro, tErroCompl, topcoes, tvoltar;
+    TextView tErro, tErroCompl, tvoltar;
     ISharedPreferences config;
     ISharedPreferencesEditor editar;
     DataTable tab;
@@ -33,12 +33,11 @@ public class aComunic : Activity
     Boolean sovend = false, exppedidos = false;
     long grupo;
     DaltaTro.Resources.DataHelper.MeuDB db = new DaltaTro.Resources.DataHelper.MeuDB();
-    string contas = "N", retorno = "";
+    string retorno = "";
     Boolean prodzero = true;
     ProgressBar pb;
     Boolean naofinan;
     Boolean result;
-    Intent isplash = null;
     AlertDialog.Builder alerta;
     Android.App.Dialog dialogo;
     protected override void OnCreate(Bundle savedInstanceState)
@@ -467,11 +466,9 @@ public class aComunic : Activity
         alerta.SetMessage("Isto apagará o registro de contas atual. Contas recebidas não transmitidas serão perdidas. Continuar?");
         alerta.SetNegativeButton("Não", (senderAlert, args) =>
         {
-            contas = "N";
         });
         alerta.SetPositiveButton("Sim", async (senderAlert, args) =>
         {
-            contas = "S";
             await ImportarContas();
         });
         Android.App.Dialog dialog = alerta.Create();//cria o objeto do alerta
