@@ -236,7 +236,6 @@ public class aComunic : Activity
     private async Task ImpCliClick(object sender, EventArgs e)
     {
         Clientes m;
-        Contas c;
         Boolean sovend = false;
         long vendedor = 0;
         XmlDocument d = new XmlDocument();
@@ -589,7 +588,6 @@ public class aComunic : Activity
         int j = 0, i = 0, y = 0;
         Produtos p = new Produtos();
         Grade gra = new Grade();
-        DataTable tmp = null;
         int prods = 0, grads = 0, cbars = 0, ualts = 0, impo = 0;
         Produtos a;
         ualternativa x;
@@ -977,7 +975,7 @@ public class aComunic : Activity
 
     private async Task ImpImgProdClick(object sender, EventArgs e)
     {
-        int j = 0, i = 0;
+        int i = 0;
         Produtos p = new Produtos();
         long codprod = 0;
         string s = "";
@@ -1213,7 +1211,7 @@ public class aComunic : Activity
     {
         long prx = 0;
         DataTable tb = null;
-        string ecpf = "", enome = "", s = "", apcpf = "";
+        string ecpf = "", enome = "", s = "";
         string m;
         Boolean cadastrar = false;
         string nt = "";
@@ -2548,7 +2546,6 @@ public class aComunic : Activity
         long carga = 0;
         string uidcarga = "";
         string s = "";
-        DataTable tmp = null;
         try
         {
             if (publico.remoto)
