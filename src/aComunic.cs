@@ -2308,7 +2308,7 @@ public class aComunic : Activity
                                     
                                     if (v[f].fator == 0) { v[f].fator = 1; }
                                 }
-                                catch (Exception e2456)
+                                catch (Exception)
                                 {
                                     v[f].fator = 1;
                                 }
