@@ -712,7 +712,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }                
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {                               
@@ -797,7 +797,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {
@@ -892,7 +892,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {
@@ -951,7 +951,7 @@ public class aComunic : Activity
                 db.ExecutarCMD("DELETE FROM Grade;");
                 for (i = 0; i < tab.Rows.Count; i++)
                 {
-                    gra.Id = Convert.ToInt32(i + 1);
+                    gra.Id = i + 1;
                     gra.Produto = Convert.ToInt32(tab.Rows[i].ItemArray[0]);
                     gra.Sigla = tab.Rows[i].ItemArray[2].ToString();
                     gra.Descricao = tab.Rows[i].ItemArray[1].ToString();
