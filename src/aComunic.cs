@@ -420,21 +420,21 @@ public class aComunic : Activity
                         {
                             d.LoadXml(tab.Rows[i]["Obs"].ToString());
                             if (d.GetElementsByTagName("endereco").Count > 0)
-                            { o.endereco = d.GetElementsByTagName("endereco").Item(0).InnerText.ToString().Trim(); }
+                            { o.endereco = d.GetElementsByTagName("endereco").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("numero").Count > 0)
-                            { o.numero = d.GetElementsByTagName("numero").Item(0).InnerText.ToString().Trim(); }
+                            { o.numero = d.GetElementsByTagName("numero").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("complemento").Count > 0)
-                            { o.complemento = d.GetElementsByTagName("complemento").Item(0).InnerText.ToString().Trim(); }
+                            { o.complemento = d.GetElementsByTagName("complemento").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("bairro").Count > 0)
-                            { o.bairro = d.GetElementsByTagName("bairro").Item(0).InnerText.ToString().Trim(); }
+                            { o.bairro = d.GetElementsByTagName("bairro").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("cidade").Count > 0)
-                            { o.cidade = d.GetElementsByTagName("cidade").Item(0).InnerText.ToString().Trim(); }
+                            { o.cidade = d.GetElementsByTagName("cidade").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("uf").Count > 0)
-                            { o.uf = d.GetElementsByTagName("uf").Item(0).InnerText.ToString().Trim(); }
+                            { o.uf = d.GetElementsByTagName("uf").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("contrato").Count > 0)
-                            { o.contrato = d.GetElementsByTagName("contrato").Item(0).InnerText.ToString().Trim(); }
+                            { o.contrato = d.GetElementsByTagName("contrato").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("pedido").Count > 0)
-                            { o.pedido = d.GetElementsByTagName("pedido").Item(0).InnerText.ToString().Trim(); }
+                            { o.pedido = d.GetElementsByTagName("pedido").Item(0).InnerText.Trim(); }
                         }
                         o.nova = false;
                         db.IncluirObra(o);
@@ -1531,15 +1531,15 @@ public class aComunic : Activity
                             if (lobras[i].uf == null) { lobras[i].uf = ""; }
                             if (lobras[i].contrato == null) { lobras[i].contrato = ""; }
                             if (lobras[i].pedido == null) { lobras[i].pedido = ""; }
-                            m = "<local><endereco>" + lobras[i].endereco.ToString().Trim() + "</endereco>";
-                            m += "<numero>" + lobras[i].numero.ToString().Trim() + "</numero>";
-                            m += "<complemento>" + lobras[i].complemento.ToString().Trim() + "</complemento>";
-                            m += "<bairro>" + lobras[i].bairro.ToString().Trim() + "</bairro>";
-                            m += "<cidade>" + lobras[i].cidade.ToString().Trim() + "</cidade>";
-                            m += "<uf>" + lobras[i].uf.ToString().Trim() + "</uf>";
-                            m += "<contrato>" + lobras[i].contrato.ToString().Trim() + "</contrato>";
-                            m += "<pedido>" + lobras[i].pedido.ToString().Trim() + "</pedido></local>";
-                            qry = "UPDATE clientescc SET Descricao = '" + Escapar(lobras[i].descricao.ToString().Trim()) + "', Obs = '" + Escapar(m.Trim()) + "' WHERE (Id = " + lobras[i].id.ToString() + ");";
+                            m = "<local><endereco>" + lobras[i].endereco.Trim() + "</endereco>";
+                            m += "<numero>" + lobras[i].numero.Trim() + "</numero>";
+                            m += "<complemento>" + lobras[i].complemento.Trim() + "</complemento>";
+                            m += "<bairro>" + lobras[i].bairro.Trim() + "</bairro>";
+                            m += "<cidade>" + lobras[i].cidade.Trim() + "</cidade>";
+                            m += "<uf>" + lobras[i].uf.Trim() + "</uf>";
+                            m += "<contrato>" + lobras[i].contrato.Trim() + "</contrato>";
+                            m += "<pedido>" + lobras[i].pedido.Trim() + "</pedido></local>";
+                            qry = "UPDATE clientescc SET Descricao = '" + Escapar(lobras[i].descricao.Trim()) + "', Obs = '" + Escapar(m.Trim()) + "' WHERE (Id = " + lobras[i].id.ToString() + ");";
                             try
                             {
                                 if (publico.apiready == false) { await Task.Run(() => { cmd = new MySqlCommand(qry, con); cmd.ExecuteNonQuery(); cmd.Dispose(); }); }
@@ -1606,15 +1606,15 @@ public class aComunic : Activity
                             if (lobras[i].uf == null) { lobras[i].uf = ""; }
                             if (lobras[i].contrato == null) { lobras[i].contrato = ""; }
                             if (lobras[i].pedido == null) { lobras[i].pedido = ""; }
-                            m = "<local><endereco>" + lobras[i].endereco.ToString().Trim() + "</endereco>";
-                            m += "<numero>" + lobras[i].numero.ToString().Trim() + "</numero>";
-                            m += "<complemento>" + lobras[i].complemento.ToString().Trim() + "</complemento>";
-                            m += "<bairro>" + lobras[i].bairro.ToString().Trim() + "</bairro>";
-                            m += "<cidade>" + lobras[i].cidade.ToString().Trim() + "</cidade>";
-                            m += "<uf>" + lobras[i].uf.ToString().Trim() + "</uf>";
-                            m += "<contrato>" + lobras[i].contrato.ToString().Trim() + "</contrato>";
-                            m += "<pedido>" + lobras[i].pedido.ToString().Trim() + "</pedido></local>";
-                            qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + prx.ToString() + ", " + lobras[i].cliente.ToString() + ", '" + Escapar(lobras[i].descricao.ToString().Trim()) + "', '";
+                            m = "<local><endereco>" + lobras[i].endereco.Trim() + "</endereco>";
+                            m += "<numero>" + lobras[i].numero.Trim() + "</numero>";
+                            m += "<complemento>" + lobras[i].complemento.Trim() + "</complemento>";
+                            m += "<bairro>" + lobras[i].bairro.Trim() + "</bairro>";
+                            m += "<cidade>" + lobras[i].cidade.Trim() + "</cidade>";
+                            m += "<uf>" + lobras[i].uf.Trim() + "</uf>";
+                            m += "<contrato>" + lobras[i].contrato.Trim() + "</contrato>";
+                            m += "<pedido>" + lobras[i].pedido.Trim() + "</pedido></local>";
+                            qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + prx.ToString() + ", " + lobras[i].cliente.ToString() + ", '" + Escapar(lobras[i].descricao.Trim()) + "', '";
                             qry += DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + Escapar(m.Trim()) + "', True, 0);";
                             try
                             {
@@ -1793,7 +1793,7 @@ public class aComunic : Activity
                         if ( c.Novo == false)
                         {
                             if (lven[i].Data <= DateTime.Parse("01/01/2010")) { lven[i].Data = DateTime.Now; }
-                            if (lven[i].uid == null || lven[i].uid.ToString() == "")
+                            if (lven[i].uid == null || lven[i].uid == "")
                             {
                                 lven[i].uid = Guid.NewGuid().ToString().Trim();
                                 qry = "UPDATE Vendas SET uid = '" + lven[i].uid.Trim() + "' WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";
@@ -2218,7 +2218,7 @@ public class aComunic : Activity
                     try
                     {
                         comandos = "";
-                        if (lven[i].uid == null || lven[i].uid.ToString() == "")
+                        if (lven[i].uid == null || lven[i].uid == "")
                         {
                             lven[i].uid = Guid.NewGuid().ToString().Trim();
                             qry = "UPDATE Vendas SET uid = '" + lven[i].uid.Trim() + "' WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";
@@ -2232,7 +2232,7 @@ public class aComunic : Activity
                         if (lven[i].Data <= DateTime.Parse("01/01/2010")) { lven[i].Data = DateTime.Now; }
                         Clientes c = db.LocalizarUmCliente(lven[i].Cliente);
                         if (c.Novo == true) { nt += "Não Transmitido " + lven[i].IdVenda.ToString() + "\n"; continue; }
-                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid.ToString() + "');";
+                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid + "');";
                         if (publico.apiready == false)
                         { await Task.Run(() => { dad = new MySqlDataAdapter(qry, con); tab = new DataTable(); dad.Fill(tab); dad.Dispose(); }); }
                         if (publico.apiready == true)
@@ -2345,7 +2345,7 @@ public class aComunic : Activity
                     }
                     catch (Exception e8)
                     {
-                        string jm = "Exportar vendas (6): " + e8.ToString() + "\n" + qry + "\n" + e8.StackTrace.ToString();
+                        string jm = "Exportar vendas (6): " + e8.ToString() + "\n" + qry + "\n" + e8.StackTrace;
                         elog l = new elog();
                         l.mensagem = jm;
                         l.hora = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
@@ -2387,9 +2387,9 @@ public class aComunic : Activity
                                     {
                                         d.LoadXml(w[f].parcelas); for (y = 0; y < d.GetElementsByTagName("par").Count; y++)
                                         {
-                                            a.LoadXml(d.GetElementsByTagName("par").Item(y).OuterXml.ToString());
-                                            data = DateTime.ParseExact(a.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
-                                            p_valor = double.Parse(a.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
+                                            a.LoadXml(d.GetElementsByTagName("par").Item(y).OuterXml);
+                                            data = DateTime.ParseExact(a.GetElementsByTagName("vencto").Item(0).InnerText.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
+                                            p_valor = double.Parse(a.GetElementsByTagName("valor").Item(0).InnerText.Trim());
                                             qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID, VlrOriginal, CrtRecebido, Vendedor) VALUES (" + receber.ToString() + ", " + lven[i].Cliente.ToString() + ", 'PDV', '" + prx.ToString("00000000") + "', '" + lven[i].Data.ToString("yyyy-MM-dd") + "', '" + data.ToString("yyyy-MM-dd") + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + w[f].carteira.ToString() + ", " + prx.ToString() + ", " + filial.ToString() + ", 'ANDROID - " + Escapar(lven[i].Obs.Trim()) + "', NULL, '" + uid + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, " + vendedor.ToString() + ");";
                                             comandos = comandos + qry + "_#_";
                                             receber++;
