@@ -28,7 +28,6 @@ namespace DaltaTro
         MeuDB db = new MeuDB();
         funcoes f = new funcoes();
         IList<Clientes> clientes;
-        Clientes cli;
         IList<ClienteRow> clirow;
         TextView tErro;
         Button bLoc;
