@@ -26,7 +26,6 @@ namespace DaltaTro
 	public class aClientes : Activity
 	{
         MeuDB db = new MeuDB();
-        funcoes f = new funcoes();
         IList<Clientes> clientes;
         IList<ClienteRow> clirow;
         TextView tErro;
