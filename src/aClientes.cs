@@ -152,8 +152,8 @@ namespace DaltaTro
             {
                 clirow = new List<ClienteRow>();
                 ClienteRow row;
-                string sql = tFiltro.Text.Trim();
-                clientes = db.ListarClientes(sql);
+                string filtro = tFiltro.Text.Trim();
+                clientes = db.ListarClientes(filtro);
                 // On a database error the list is left empty and the message shown, rather than
                 // raising.
                 if (db.resultado != "OK")
