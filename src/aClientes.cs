@@ -147,7 +147,7 @@ namespace DaltaTro
 
         private void MontarLista()
         {
-            int i = new int();
+            int i = 0;
             try
             {
                 clirow = new List<ClienteRow>();
