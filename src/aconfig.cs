@@ -156,7 +156,6 @@ namespace DaltaTro
         private void ConectarBlueTooth(object sender, EventArgs e)
         {
             Conectados lc;
-            int x = 0;
 
             try
             {
