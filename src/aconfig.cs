@@ -214,7 +214,7 @@ namespace DaltaTro
                 string s = "";
                 foreach (KeyValuePair<string, object> kp in n)
                 {
-                    s += kp.Key.ToString() + "=" + kp.Value.ToString() + "\n";
+                    s += kp.Key + "=" + kp.Value.ToString() + "\n";
                 }
                 tErro.Text = s;
                 publico.t80mm = t80mm.Checked;
