@@ -114,7 +114,7 @@ namespace DaltaTro
                         publico.liberapreco = lp;
                     }
                     if (arg1.Item.ItemId == Resource.Id.oFechar) { Finish(); }
-                    if (arg1.Item.ItemId == Resource.Id.oFotos) { var inf = new Intent(this, typeof(global::DaltaTro.capturafoto)); this.StartActivity(inf); }
+                    if (arg1.Item.ItemId == Resource.Id.oFotos) { var inf = new Intent(this, typeof(capturafoto)); this.StartActivity(inf); }
                 };
                 mnu.Show();
             };
