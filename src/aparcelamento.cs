@@ -92,7 +92,6 @@ namespace DaltaTro
             int i = 0;
             DateTime dt;
             DateTime dtw;
-            string s = "";
             double x;
             double r;
             Parcelas p = new Parcelas();
@@ -187,11 +186,6 @@ namespace DaltaTro
                     dt = dt.AddDays(7);
                 }
 
-                if (f != 0)
-                {
-                    s = f.ToString("00") + "/" + dt.ToString("MM/yyyy");
-                }
-
                 //Gravar
                 for (i = 1; i <= n; i++)
                 {
@@ -203,7 +197,6 @@ namespace DaltaTro
 
                     if (f != 0)
                     {
-                        s = f.ToString("00") + "/" + dt.ToString("MM/yyyy");
                         // Pins the date to day f of the computed month, or to its last day when
                         // it lacks day f (e.g. 31 in April gives 30/04), whatever the culture.
                         dt = new DateTime(dt.Year, dt.Month, Math.Min(f, DateTime.DaysInMonth(dt.Year, dt.Month)));
