@@ -262,7 +262,7 @@ namespace DaltaTro
         // Waits at most 4000 ms for the server check (the call itself gets 3); on timeout
         // resultado stays false and the menu opens marked as without server. The Wait result is
         // discarded on purpose.
-        var _ = Task.Run(() => resultado = publico.AcessarApi(comando, this, 3).Result).Wait(4000);
+        Task.Run(() => resultado = publico.AcessarApi(comando, this, 3).Result).Wait(4000);
 
         if (resultado)
         {
