@@ -28,13 +28,11 @@ namespace DaltaTro
 	   
 	{
         MeuDB db = new MeuDB();
-        Produtos pr = new Produtos();
         funcoes f =new funcoes();
         ISharedPreferences config;
         ISharedPreferencesEditor editar;
         string grupo = "";
         string pesquisarpor;
-        Button bNPrim;
         Button bNAnt;
         Button bNSel;
         Button bNProx;

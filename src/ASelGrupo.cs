@@ -19,7 +19,6 @@ namespace DaltaTro
         ListView lGrupo;
 
         //variaveis de função
-        GruposRow grupo;
         IList<GruposRow> lista;
 
         MeuDB db = new MeuDB();

@@ -49,7 +49,6 @@ namespace DaltaTro
     public class PrintToBT
     {
         private BluetoothDevice bd;
-        private Android.Content.Context appcontexto;
 
         private Com.ZJ.Btsdk.BluetoothService servico;
         private Android.Bluetooth.BluetoothDevice disp;
