@@ -64,9 +64,6 @@ namespace DaltaTro
         /// </summary>
         public void Imprimir(Android.Content.Context contexto)
         {
-            int j = 0, len = 0;
-            string msgBuffer = "";
-            string iso = "\n";
             BluetoothSocket socket = null;
 
             try
@@ -134,8 +131,6 @@ namespace DaltaTro
                 // Accents are folded first because the bytes are ASCII-encoded. Any character left
                 // outside ASCII becomes '?'.
                 mensagem = LimparTexto(mensagem);
-                msgBuffer = "";
-                len = 0;
                 byte[] arrayOfByte = System.Text.Encoding.ASCII.GetBytes(mensagem);
 
 
