@@ -77,7 +77,7 @@ namespace DaltaTro
             editar = config.Edit();
             // Resetting the chosen product to 0 means leaving through the back link reports no
             // selection; only Selecionar writes a real code.
-            editar.PutLong("produto",Convert.ToInt32(0));
+            editar.PutLong("produto",0);
             editar.Apply();
 
             grupo = config.GetString("grupocat", ""); ;
@@ -104,7 +104,7 @@ namespace DaltaTro
             // only while nothing has been listed yet, when there is no product to open.
             if (dspr == null)
                 return;
-            editar.PutLong("produto",Convert.ToInt64(dspr[0].Produto)); // pega o codigo selecionado
+            editar.PutLong("produto",dspr[0].Produto); // pega o codigo selecionado
             editar.Apply();
             Intent i = new Intent(this, typeof(aEdProduto));
             StartActivity(i);
@@ -193,10 +193,10 @@ namespace DaltaTro
                 // Image1.
                 qimg = 0;
                 tCProd.Text = string.Format("{0:000000}", dspr[0].Produto);
-                tDProd.Text = dspr[0].Descricao.ToString().Trim();
+                tDProd.Text = dspr[0].Descricao.Trim();
                 tPProd.Text = "R$ " + string.Format("{0:N2}", dspr[0].Preco1);
                 tIProd.SetImageBitmap(null);
-                if (dspr[0].Imagem.ToString().Trim() != "")
+                if (dspr[0].Imagem.Trim() != "")
                 {
                     Bitmap image;
                     float sca;
@@ -205,7 +205,7 @@ namespace DaltaTro
                     int i;
 
                     int width = Resources.DisplayMetrics.WidthPixels;
-                    image = f.B64ToImagem(dspr[0].Imagem.ToString());
+                    image = f.B64ToImagem(dspr[0].Imagem);
                     h = Convert.ToSingle(image.Height);
                     w = Convert.ToSingle(image.Width);
                     // Scales to full screen width keeping the aspect ratio: an 800x600 photo on a
@@ -257,11 +257,11 @@ namespace DaltaTro
                 return;
             if (qimg == 0)
             {
-                if (dspr[0].Image1.ToString().Trim() != "")
+                if (dspr[0].Image1.Trim() != "")
                 {
                      
                     ms = Resources.DisplayMetrics.WidthPixels;
-                    image = f.B64ToImagem(dspr[0].Image1.ToString());
+                    image = f.B64ToImagem(dspr[0].Image1);
                     h = Convert.ToSingle(image.Height);
                     w = Convert.ToSingle(image.Width);
                     sca = (w / h);
@@ -280,10 +280,10 @@ namespace DaltaTro
             }
             else
             {
-                if (dspr[0].Imagem.ToString().Trim()!="")
+                if (dspr[0].Imagem.Trim()!="")
                 {
                     ms = Resources.DisplayMetrics.WidthPixels;
-                    image = f.B64ToImagem(dspr[0].Imagem.ToString());
+                    image = f.B64ToImagem(dspr[0].Imagem);
                     h = Convert.ToSingle(image.Height);
                     w = Convert.ToSingle(image.Width);
                     sca = (w / h);

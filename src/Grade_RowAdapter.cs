@@ -92,7 +92,7 @@ namespace DaltaTro
 
             catch (System.Exception Error)
             {
-                Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(_context, Error.Message, ToastLength.Long).Show();
                 
                 // Returning a null view on error makes the list fail right after the toast.
                 return null;

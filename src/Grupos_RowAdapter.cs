@@ -78,7 +78,7 @@ namespace DaltaTro
 
             catch (System.Exception Error)
             {
-                Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(_context, Error.Message, ToastLength.Long).Show();
                 
                 // Same as the other adapters: a null view after the toast is not a valid row.
                 return null;

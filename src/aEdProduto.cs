@@ -60,7 +60,7 @@ namespace DaltaTro
                     return;
                 }
                 tCProd.Text = string.Format("{0:000000}", pr.Produto);
-                tDProd.Text = pr.Descricao.ToString().Trim();
+                tDProd.Text = pr.Descricao.Trim();
                 tPreco1.Text = pr.Preco1.ToString("0.00");
                 tPreco2.Text = pr.Preco2.ToString("0.00");
                 tCusto.Text = "Custo R$ " + pr.Custo.ToString("0.00");

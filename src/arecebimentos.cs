@@ -103,7 +103,7 @@ namespace DaltaTro
                 }
 
                 //Apagar em Recebimentos
-                s = "DELETE FROM Recebimentos WHERE (uid = '" + uid.ToString().Replace("'", "''") + "');";
+                s = "DELETE FROM Recebimentos WHERE (uid = '" + uid.Replace("'", "''") + "');";
 
 
                 if (!db.ExecutarCMD(s))
