@@ -70,8 +70,8 @@ namespace DaltaTro
             tIProd = FindViewById<ImageView>(Resource.Id.tIProd);
             tIProd.Touch += (s, e) => {  
                 x = e.Event.GetX();
-                MotionEventActions aCTION = e.Event.Action & MotionEventActions.Mask;
-                TocarImagem(x,aCTION);
+                MotionEventActions acao = e.Event.Action & MotionEventActions.Mask;
+                TocarImagem(x,acao);
             };
             config = PreferenceManager.GetDefaultSharedPreferences(this);
             editar = config.Edit();
