@@ -42,7 +42,7 @@ namespace DaltaTro
 
         public override View GetView(int position, View convertView,ViewGroup parent)
         {
-            GruposRow ffp = _items[position];
+            GruposRow grupo = _items[position];
             View view = convertView; //evitar chamadas de view desnecessárias.
             
 
@@ -69,7 +69,7 @@ namespace DaltaTro
                 }
 
                 //Use o nome das variávies que estão no layout axml
-                view.FindViewById<TextView>(Resource.Id.radiogrupos).Text = ffp.Grupo;
+                view.FindViewById<TextView>(Resource.Id.radiogrupos).Text = grupo.Grupo;
                
 
 
