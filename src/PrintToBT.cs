@@ -49,7 +49,6 @@ namespace DaltaTro
     public class PrintToBT
     {
         private BluetoothDevice bd;
-        private Android.Content.Context appcontexto;
 
         private Com.ZJ.Btsdk.BluetoothService servico;
         private Android.Bluetooth.BluetoothDevice disp;
@@ -65,9 +64,6 @@ namespace DaltaTro
         /// </summary>
         public void Imprimir(Android.Content.Context contexto)
         {
-            int j = 0, len = 0;
-            string msgBuffer = "";
-            string iso = "\n";
             BluetoothSocket socket = null;
 
             try
@@ -135,8 +131,6 @@ namespace DaltaTro
                 // Accents are folded first because the bytes are ASCII-encoded. Any character left
                 // outside ASCII becomes '?'.
                 mensagem = LimparTexto(mensagem);
-                msgBuffer = "";
-                len = 0;
                 byte[] arrayOfByte = System.Text.Encoding.ASCII.GetBytes(mensagem);
 
 

@@ -26,9 +26,7 @@ namespace DaltaTro
 	public class aClientes : Activity
 	{
         MeuDB db = new MeuDB();
-        funcoes f = new funcoes();
         IList<Clientes> clientes;
-        Clientes cli;
         IList<ClienteRow> clirow;
         TextView tErro;
         Button bLoc;
@@ -149,13 +147,13 @@ namespace DaltaTro
 
         private void MontarLista()
         {
-            int i = new int();
+            int i = 0;
             try
             {
                 clirow = new List<ClienteRow>();
                 ClienteRow row;
-                string sql = tFiltro.Text.Trim();
-                clientes = db.ListarClientes(sql);
+                string filtro = tFiltro.Text.Trim();
+                clientes = db.ListarClientes(filtro);
                 // On a database error the list is left empty and the message shown, rather than
                 // raising.
                 if (db.resultado != "OK")

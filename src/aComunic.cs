@@ -19,7 +19,7 @@ public class aComunic : Activity
 {
     Button bImpCli, bImpPro, bImpEmp, bAltServ, bExpCli, bExpVen, bImpCta,bExpRec, bImpImg;
     Button bBackup, bEmpenho;
-    TextView tErro, tErroCompl, topcoes, tvoltar;
+    TextView tErro, tErroCompl, tvoltar;
     ISharedPreferences config;
     ISharedPreferencesEditor editar;
     DataTable tab;
@@ -33,12 +33,11 @@ public class aComunic : Activity
     Boolean sovend = false, exppedidos = false;
     long grupo;
     DaltaTro.Resources.DataHelper.MeuDB db = new DaltaTro.Resources.DataHelper.MeuDB();
-    string contas = "N", retorno = "";
+    string retorno = "";
     Boolean prodzero = true;
     ProgressBar pb;
     Boolean naofinan;
     Boolean result;
-    Intent isplash = null;
     AlertDialog.Builder alerta;
     Android.App.Dialog dialogo;
     protected override void OnCreate(Bundle savedInstanceState)
@@ -237,7 +236,6 @@ public class aComunic : Activity
     private async Task ImpCliClick(object sender, EventArgs e)
     {
         Clientes m;
-        Contas c;
         Boolean sovend = false;
         long vendedor = 0;
         XmlDocument d = new XmlDocument();
@@ -422,21 +420,21 @@ public class aComunic : Activity
                         {
                             d.LoadXml(tab.Rows[i]["Obs"].ToString());
                             if (d.GetElementsByTagName("endereco").Count > 0)
-                            { o.endereco = d.GetElementsByTagName("endereco").Item(0).InnerText.ToString().Trim(); }
+                            { o.endereco = d.GetElementsByTagName("endereco").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("numero").Count > 0)
-                            { o.numero = d.GetElementsByTagName("numero").Item(0).InnerText.ToString().Trim(); }
+                            { o.numero = d.GetElementsByTagName("numero").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("complemento").Count > 0)
-                            { o.complemento = d.GetElementsByTagName("complemento").Item(0).InnerText.ToString().Trim(); }
+                            { o.complemento = d.GetElementsByTagName("complemento").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("bairro").Count > 0)
-                            { o.bairro = d.GetElementsByTagName("bairro").Item(0).InnerText.ToString().Trim(); }
+                            { o.bairro = d.GetElementsByTagName("bairro").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("cidade").Count > 0)
-                            { o.cidade = d.GetElementsByTagName("cidade").Item(0).InnerText.ToString().Trim(); }
+                            { o.cidade = d.GetElementsByTagName("cidade").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("uf").Count > 0)
-                            { o.uf = d.GetElementsByTagName("uf").Item(0).InnerText.ToString().Trim(); }
+                            { o.uf = d.GetElementsByTagName("uf").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("contrato").Count > 0)
-                            { o.contrato = d.GetElementsByTagName("contrato").Item(0).InnerText.ToString().Trim(); }
+                            { o.contrato = d.GetElementsByTagName("contrato").Item(0).InnerText.Trim(); }
                             if (d.GetElementsByTagName("pedido").Count > 0)
-                            { o.pedido = d.GetElementsByTagName("pedido").Item(0).InnerText.ToString().Trim(); }
+                            { o.pedido = d.GetElementsByTagName("pedido").Item(0).InnerText.Trim(); }
                         }
                         o.nova = false;
                         db.IncluirObra(o);
@@ -467,11 +465,9 @@ public class aComunic : Activity
         alerta.SetMessage("Isto apagará o registro de contas atual. Contas recebidas não transmitidas serão perdidas. Continuar?");
         alerta.SetNegativeButton("Não", (senderAlert, args) =>
         {
-            contas = "N";
         });
         alerta.SetPositiveButton("Sim", async (senderAlert, args) =>
         {
-            contas = "S";
             await ImportarContas();
         });
         Android.App.Dialog dialog = alerta.Create();//cria o objeto do alerta
@@ -592,7 +588,6 @@ public class aComunic : Activity
         int j = 0, i = 0, y = 0;
         Produtos p = new Produtos();
         Grade gra = new Grade();
-        DataTable tmp = null;
         int prods = 0, grads = 0, cbars = 0, ualts = 0, impo = 0;
         Produtos a;
         ualternativa x;
@@ -717,7 +712,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }                
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {                               
@@ -802,7 +797,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {
@@ -897,7 +892,7 @@ public class aComunic : Activity
                     }
                     GC.Collect();
                 }
-                j = Convert.ToInt32(tab.Rows.Count);
+                j = tab.Rows.Count;
                 if (j == 0) { break; }
                 if (tab.Rows.Count > 0 && inicio == 0)
                 {
@@ -956,7 +951,7 @@ public class aComunic : Activity
                 db.ExecutarCMD("DELETE FROM Grade;");
                 for (i = 0; i < tab.Rows.Count; i++)
                 {
-                    gra.Id = Convert.ToInt32(i + 1);
+                    gra.Id = i + 1;
                     gra.Produto = Convert.ToInt32(tab.Rows[i].ItemArray[0]);
                     gra.Sigla = tab.Rows[i].ItemArray[2].ToString();
                     gra.Descricao = tab.Rows[i].ItemArray[1].ToString();
@@ -980,7 +975,7 @@ public class aComunic : Activity
 
     private async Task ImpImgProdClick(object sender, EventArgs e)
     {
-        int j = 0, i = 0;
+        int i = 0;
         Produtos p = new Produtos();
         long codprod = 0;
         string s = "";
@@ -1216,7 +1211,7 @@ public class aComunic : Activity
     {
         long prx = 0;
         DataTable tb = null;
-        string ecpf = "", enome = "", s = "", apcpf = "";
+        string ecpf = "", enome = "", s = "";
         string m;
         Boolean cadastrar = false;
         string nt = "";
@@ -1536,15 +1531,15 @@ public class aComunic : Activity
                             if (lobras[i].uf == null) { lobras[i].uf = ""; }
                             if (lobras[i].contrato == null) { lobras[i].contrato = ""; }
                             if (lobras[i].pedido == null) { lobras[i].pedido = ""; }
-                            m = "<local><endereco>" + lobras[i].endereco.ToString().Trim() + "</endereco>";
-                            m += "<numero>" + lobras[i].numero.ToString().Trim() + "</numero>";
-                            m += "<complemento>" + lobras[i].complemento.ToString().Trim() + "</complemento>";
-                            m += "<bairro>" + lobras[i].bairro.ToString().Trim() + "</bairro>";
-                            m += "<cidade>" + lobras[i].cidade.ToString().Trim() + "</cidade>";
-                            m += "<uf>" + lobras[i].uf.ToString().Trim() + "</uf>";
-                            m += "<contrato>" + lobras[i].contrato.ToString().Trim() + "</contrato>";
-                            m += "<pedido>" + lobras[i].pedido.ToString().Trim() + "</pedido></local>";
-                            qry = "UPDATE clientescc SET Descricao = '" + Escapar(lobras[i].descricao.ToString().Trim()) + "', Obs = '" + Escapar(m.Trim()) + "' WHERE (Id = " + lobras[i].id.ToString() + ");";
+                            m = "<local><endereco>" + lobras[i].endereco.Trim() + "</endereco>";
+                            m += "<numero>" + lobras[i].numero.Trim() + "</numero>";
+                            m += "<complemento>" + lobras[i].complemento.Trim() + "</complemento>";
+                            m += "<bairro>" + lobras[i].bairro.Trim() + "</bairro>";
+                            m += "<cidade>" + lobras[i].cidade.Trim() + "</cidade>";
+                            m += "<uf>" + lobras[i].uf.Trim() + "</uf>";
+                            m += "<contrato>" + lobras[i].contrato.Trim() + "</contrato>";
+                            m += "<pedido>" + lobras[i].pedido.Trim() + "</pedido></local>";
+                            qry = "UPDATE clientescc SET Descricao = '" + Escapar(lobras[i].descricao.Trim()) + "', Obs = '" + Escapar(m.Trim()) + "' WHERE (Id = " + lobras[i].id.ToString() + ");";
                             try
                             {
                                 if (publico.apiready == false) { await Task.Run(() => { cmd = new MySqlCommand(qry, con); cmd.ExecuteNonQuery(); cmd.Dispose(); }); }
@@ -1611,15 +1606,15 @@ public class aComunic : Activity
                             if (lobras[i].uf == null) { lobras[i].uf = ""; }
                             if (lobras[i].contrato == null) { lobras[i].contrato = ""; }
                             if (lobras[i].pedido == null) { lobras[i].pedido = ""; }
-                            m = "<local><endereco>" + lobras[i].endereco.ToString().Trim() + "</endereco>";
-                            m += "<numero>" + lobras[i].numero.ToString().Trim() + "</numero>";
-                            m += "<complemento>" + lobras[i].complemento.ToString().Trim() + "</complemento>";
-                            m += "<bairro>" + lobras[i].bairro.ToString().Trim() + "</bairro>";
-                            m += "<cidade>" + lobras[i].cidade.ToString().Trim() + "</cidade>";
-                            m += "<uf>" + lobras[i].uf.ToString().Trim() + "</uf>";
-                            m += "<contrato>" + lobras[i].contrato.ToString().Trim() + "</contrato>";
-                            m += "<pedido>" + lobras[i].pedido.ToString().Trim() + "</pedido></local>";
-                            qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + prx.ToString() + ", " + lobras[i].cliente.ToString() + ", '" + Escapar(lobras[i].descricao.ToString().Trim()) + "', '";
+                            m = "<local><endereco>" + lobras[i].endereco.Trim() + "</endereco>";
+                            m += "<numero>" + lobras[i].numero.Trim() + "</numero>";
+                            m += "<complemento>" + lobras[i].complemento.Trim() + "</complemento>";
+                            m += "<bairro>" + lobras[i].bairro.Trim() + "</bairro>";
+                            m += "<cidade>" + lobras[i].cidade.Trim() + "</cidade>";
+                            m += "<uf>" + lobras[i].uf.Trim() + "</uf>";
+                            m += "<contrato>" + lobras[i].contrato.Trim() + "</contrato>";
+                            m += "<pedido>" + lobras[i].pedido.Trim() + "</pedido></local>";
+                            qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + prx.ToString() + ", " + lobras[i].cliente.ToString() + ", '" + Escapar(lobras[i].descricao.Trim()) + "', '";
                             qry += DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + Escapar(m.Trim()) + "', True, 0);";
                             try
                             {
@@ -1798,7 +1793,7 @@ public class aComunic : Activity
                         if ( c.Novo == false)
                         {
                             if (lven[i].Data <= DateTime.Parse("01/01/2010")) { lven[i].Data = DateTime.Now; }
-                            if (lven[i].uid == null || lven[i].uid.ToString() == "")
+                            if (lven[i].uid == null || lven[i].uid == "")
                             {
                                 lven[i].uid = Guid.NewGuid().ToString().Trim();
                                 qry = "UPDATE Vendas SET uid = '" + lven[i].uid.Trim() + "' WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";
@@ -2223,7 +2218,7 @@ public class aComunic : Activity
                     try
                     {
                         comandos = "";
-                        if (lven[i].uid == null || lven[i].uid.ToString() == "")
+                        if (lven[i].uid == null || lven[i].uid == "")
                         {
                             lven[i].uid = Guid.NewGuid().ToString().Trim();
                             qry = "UPDATE Vendas SET uid = '" + lven[i].uid.Trim() + "' WHERE (IdVenda = " + lven[i].IdVenda.ToString() + ");";
@@ -2237,7 +2232,7 @@ public class aComunic : Activity
                         if (lven[i].Data <= DateTime.Parse("01/01/2010")) { lven[i].Data = DateTime.Now; }
                         Clientes c = db.LocalizarUmCliente(lven[i].Cliente);
                         if (c.Novo == true) { nt += "Não Transmitido " + lven[i].IdVenda.ToString() + "\n"; continue; }
-                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid.ToString() + "');";
+                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid + "');";
                         if (publico.apiready == false)
                         { await Task.Run(() => { dad = new MySqlDataAdapter(qry, con); tab = new DataTable(); dad.Fill(tab); dad.Dispose(); }); }
                         if (publico.apiready == true)
@@ -2313,7 +2308,7 @@ public class aComunic : Activity
                                     
                                     if (v[f].fator == 0) { v[f].fator = 1; }
                                 }
-                                catch (Exception e2456)
+                                catch (Exception)
                                 {
                                     v[f].fator = 1;
                                 }
@@ -2350,7 +2345,7 @@ public class aComunic : Activity
                     }
                     catch (Exception e8)
                     {
-                        string jm = "Exportar vendas (6): " + e8.ToString() + "\n" + qry + "\n" + e8.StackTrace.ToString();
+                        string jm = "Exportar vendas (6): " + e8.ToString() + "\n" + qry + "\n" + e8.StackTrace;
                         elog l = new elog();
                         l.mensagem = jm;
                         l.hora = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
@@ -2392,9 +2387,9 @@ public class aComunic : Activity
                                     {
                                         d.LoadXml(w[f].parcelas); for (y = 0; y < d.GetElementsByTagName("par").Count; y++)
                                         {
-                                            a.LoadXml(d.GetElementsByTagName("par").Item(y).OuterXml.ToString());
-                                            data = DateTime.ParseExact(a.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
-                                            p_valor = double.Parse(a.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
+                                            a.LoadXml(d.GetElementsByTagName("par").Item(y).OuterXml);
+                                            data = DateTime.ParseExact(a.GetElementsByTagName("vencto").Item(0).InnerText.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
+                                            p_valor = double.Parse(a.GetElementsByTagName("valor").Item(0).InnerText.Trim());
                                             qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID, VlrOriginal, CrtRecebido, Vendedor) VALUES (" + receber.ToString() + ", " + lven[i].Cliente.ToString() + ", 'PDV', '" + prx.ToString("00000000") + "', '" + lven[i].Data.ToString("yyyy-MM-dd") + "', '" + data.ToString("yyyy-MM-dd") + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + w[f].carteira.ToString() + ", " + prx.ToString() + ", " + filial.ToString() + ", 'ANDROID - " + Escapar(lven[i].Obs.Trim()) + "', NULL, '" + uid + "', " + p_valor.ToString("0.00").Replace(",", ".") + ", 0, " + vendedor.ToString() + ");";
                                             comandos = comandos + qry + "_#_";
                                             receber++;
@@ -2551,7 +2546,6 @@ public class aComunic : Activity
         long carga = 0;
         string uidcarga = "";
         string s = "";
-        DataTable tmp = null;
         try
         {
             if (publico.remoto)

@@ -114,7 +114,7 @@ namespace DaltaTro
                         publico.liberapreco = lp;
                     }
                     if (arg1.Item.ItemId == Resource.Id.oFechar) { Finish(); }
-                    if (arg1.Item.ItemId == Resource.Id.oFotos) { var inf = new Intent(this, typeof(global::DaltaTro.capturafoto)); this.StartActivity(inf); }
+                    if (arg1.Item.ItemId == Resource.Id.oFotos) { var inf = new Intent(this, typeof(capturafoto)); this.StartActivity(inf); }
                 };
                 mnu.Show();
             };
@@ -156,7 +156,6 @@ namespace DaltaTro
         private void ConectarBlueTooth(object sender, EventArgs e)
         {
             Conectados lc;
-            int x = 0;
 
             try
             {
@@ -215,7 +214,7 @@ namespace DaltaTro
                 string s = "";
                 foreach (KeyValuePair<string, object> kp in n)
                 {
-                    s += kp.Key.ToString() + "=" + kp.Value.ToString() + "\n";
+                    s += kp.Key + "=" + kp.Value.ToString() + "\n";
                 }
                 tErro.Text = s;
                 publico.t80mm = t80mm.Checked;
