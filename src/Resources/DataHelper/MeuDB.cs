@@ -32,7 +32,6 @@ namespace DaltaTro.Resources.DataHelper
         /// each MeuDB keeps one file handle open.
         /// </summary>
         public SQLiteConnection con { get { return conexao; } set { conexao?.Dispose(); conexao = value; } }
-        private SQLiteCommand cmd;
         private string LocalDB;
         /// <summary>
         /// Every path to janusrs.db is built from this folder, so the live database, CriarDB and
