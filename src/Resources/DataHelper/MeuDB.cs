@@ -143,13 +143,13 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public async void Compartilhar(string arquivo)
         {
-            ShareFileRequest eqz = new ShareFileRequest();
-            eqz.Title = "MeuDB";
+            ShareFileRequest requisicao = new ShareFileRequest();
+            requisicao.Title = "MeuDB";
             // The path must point to an existing file that the share target can read, such as the
             // copy made by LocalArquivo.
-            eqz.File = new ShareFile(arquivo);
+            requisicao.File = new ShareFile(arquivo);
 
-            await Share.RequestAsync(eqz);
+            await Share.RequestAsync(requisicao);
         }
 
         #region Local
