@@ -180,7 +180,7 @@ namespace DaltaTro
 
             catch (System.Exception Error)
             {
-                Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(_context, Error.Message, ToastLength.Long).Show();
                 // The row goes back as far as it was filled; a null from GetView would make the
                 // ListView throw.
                 return view;

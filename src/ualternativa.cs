@@ -107,7 +107,7 @@ namespace DaltaTro
 
             catch (System.Exception Error)
             {
-                Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(_context, Error.Message, ToastLength.Long).Show();
                 
                 return null;
             }
