@@ -67,7 +67,6 @@ namespace DaltaTro
         readonly IList<ProdRow> _items;
         readonly Android.Content.Context _context;
         int _larg;
-        funcoes f = new funcoes();
 
         public ProdRowAdapter(Android.Content.Context context, IList<ProdRow> items,int largura)
         {
