@@ -64,7 +64,7 @@ namespace DaltaTro
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            listarqtdes ffp = _items[position];
+            listarqtdes item = _items[position];
             View view = convertView; //evitar chamadas de view desnecessárias.
 
 
@@ -85,12 +85,12 @@ namespace DaltaTro
                 }
 
                 //Use o nome das variávies que estão no layout axml
-                view.FindViewById<TextView>(Resource.Id.rowdesc).Text = ffp.produto;
-                view.FindViewById<TextView>(Resource.Id.rowqtde).Text = ffp.qtde;
+                view.FindViewById<TextView>(Resource.Id.rowdesc).Text = item.produto;
+                view.FindViewById<TextView>(Resource.Id.rowqtde).Text = item.qtde;
 
                 // Rows already checked get a dark green background. Every other row resets to the
                 // default colour, because recycled views keep the last colour set.
-                if (ffp.conferido == true)
+                if (item.conferido == true)
                 {
                     view.SetBackgroundColor(Android.Graphics.Color.DarkGreen);
                 }else
