@@ -1106,16 +1106,16 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public long PrxVenda()
         {
-            String var = "";
+            String maximo = "";
             long num = -1;
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
-                var = con.ExecuteScalar<string>("SELECT MAX(IdVenda) FROM Vendas;");
-                if (f.IsNumeric(var))
+                maximo = con.ExecuteScalar<string>("SELECT MAX(IdVenda) FROM Vendas;");
+                if (f.IsNumeric(maximo))
                 {
-                    num = Convert.ToInt32(var) + 1;
+                    num = Convert.ToInt32(maximo) + 1;
                 }
                 else
                 {
@@ -1200,16 +1200,16 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public long PrxItem()
         {
-            String var = "";
+            String maximo = "";
             long num = -1;
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
-                var = con.ExecuteScalar<string>("SELECT MAX(IdItem) FROM VendasItens;");
-                if (f.IsNumeric(var))
+                maximo = con.ExecuteScalar<string>("SELECT MAX(IdItem) FROM VendasItens;");
+                if (f.IsNumeric(maximo))
                 {
-                    num = Convert.ToInt32(var) + 1;
+                    num = Convert.ToInt32(maximo) + 1;
                 }
                 else
                 {
