@@ -215,7 +215,7 @@ namespace DaltaTro.Resources.DataHelper
             catch (Exception error)
             {
                 resultado = "Erro (CriarDB): " + error.Message;
-                return false; ;
+                return false;
             }
         }
 
@@ -241,7 +241,7 @@ namespace DaltaTro.Resources.DataHelper
             catch (Exception error)
             {
                 resultado = "Erro (CriarDB): " + error.Message;
-                return false; ;
+                return false;
             }
         }
 
