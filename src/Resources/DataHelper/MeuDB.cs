@@ -1162,7 +1162,7 @@ namespace DaltaTro.Resources.DataHelper
             }
         }
 
-        public bool AtualiarVendas(Vendas cli)
+        public bool AtualiarVendas(Vendas vnd)
         {
             try
             {
@@ -1173,17 +1173,17 @@ namespace DaltaTro.Resources.DataHelper
                 // The round trip through "dd/MM/yyyy" drops the time of day. Parse reads that text
                 // with the current culture, so the culture must read day-first dates. The result
                 // is stored as Ticks, matching how sqlite-net stores DateTime by default.
-                DateTime da = DateTime.Parse(cli.Data.ToString("dd/MM/yyyy"));
+                DateTime da = DateTime.Parse(vnd.Data.ToString("dd/MM/yyyy"));
                 // Money values use the same comma-to-dot conversion as AtualizarProduto. Troca is
                 // set to False, which puts the sale back among those ListarVendasNovas returns.
-                qry = "UPDATE vendas SET Data = " + da.Ticks.ToString() + ", Cliente = " + cli.Cliente.ToString()
-                    + ", VlrMerc = " + cli.VlrMerc.ToString("0.00").Replace(",", ".") + ", VlrFrete = " + cli.VlrFrete.ToString("0.00").Replace(",", ".")
-                    + ", VlrDesconto = " + cli.VlrDesconto.ToString("0.00").Replace(",", ".") + ", VlrTotal = " + cli.VlrTotal.ToString("0.00").Replace(",", ".")
-                    + ", FormaPagto = ?, Obs = ?, Troca = False, Obra = " + cli.Obra.ToString()
-                    + ", uid = ? WHERE (IdVenda = " + cli.IdVenda.ToString() + ");";
+                qry = "UPDATE vendas SET Data = " + da.Ticks.ToString() + ", Cliente = " + vnd.Cliente.ToString()
+                    + ", VlrMerc = " + vnd.VlrMerc.ToString("0.00").Replace(",", ".") + ", VlrFrete = " + vnd.VlrFrete.ToString("0.00").Replace(",", ".")
+                    + ", VlrDesconto = " + vnd.VlrDesconto.ToString("0.00").Replace(",", ".") + ", VlrTotal = " + vnd.VlrTotal.ToString("0.00").Replace(",", ".")
+                    + ", FormaPagto = ?, Obs = ?, Troca = False, Obra = " + vnd.Obra.ToString()
+                    + ", uid = ? WHERE (IdVenda = " + vnd.IdVenda.ToString() + ");";
 
-                con.Execute(qry, cli.FormaPagto.Trim(), cli.Obs.Trim(), cli.uid.Trim());
-                con.Execute(qry, cli.FormaPagto.Trim(), cli.Obs.Trim(), cli.uid.Trim());
+                con.Execute(qry, vnd.FormaPagto.Trim(), vnd.Obs.Trim(), vnd.uid.Trim());
+                con.Execute(qry, vnd.FormaPagto.Trim(), vnd.Obs.Trim(), vnd.uid.Trim());
                 resultado = "OK";
 
                 return true;
