@@ -1312,15 +1312,15 @@ namespace DaltaTro.Resources.DataHelper
 
         public Carteiras LocalizarUmaCarteira(long car)
         {
-            Carteiras vd = new Carteiras();
+            Carteiras carteira = new Carteiras();
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
 
-                vd = con.Get<Carteiras>(car);
+                carteira = con.Get<Carteiras>(car);
                 resultado = "OK";
-                return vd;
+                return carteira;
             }
             catch (Exception error)
             {
