@@ -1346,17 +1346,17 @@ namespace DaltaTro.Resources.DataHelper
             }
         }
 
-        public Contas LocalizarUmaConta(long car)
+        public Contas LocalizarUmaConta(long id)
         {
-            Contas vd = new Contas();
+            Contas conta = new Contas();
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
 
-                vd = con.Get<Contas>(car);
+                conta = con.Get<Contas>(id);
                 resultado = "OK";
-                return vd;
+                return conta;
             }
             catch (Exception error)
             {
