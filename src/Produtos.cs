@@ -67,7 +67,6 @@ namespace DaltaTro
         readonly IList<ProdRow> _items;
         readonly Android.Content.Context _context;
         int _larg;
-        funcoes f = new funcoes();
 
         public ProdRowAdapter(Android.Content.Context context, IList<ProdRow> items,int largura)
         {
@@ -180,7 +179,7 @@ namespace DaltaTro
 
             catch (System.Exception Error)
             {
-                Toast.MakeText(_context, ((string)Error.Message).ToString(), ToastLength.Long).Show();
+                Toast.MakeText(_context, Error.Message, ToastLength.Long).Show();
                 // The row goes back as far as it was filled; a null from GetView would make the
                 // ListView throw.
                 return view;

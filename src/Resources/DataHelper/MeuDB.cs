@@ -32,7 +32,6 @@ namespace DaltaTro.Resources.DataHelper
         /// each MeuDB keeps one file handle open.
         /// </summary>
         public SQLiteConnection con { get { return conexao; } set { conexao?.Dispose(); conexao = value; } }
-        private SQLiteCommand cmd;
         private string LocalDB;
         /// <summary>
         /// Every path to janusrs.db is built from this folder, so the live database, CriarDB and
@@ -144,13 +143,13 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public async void Compartilhar(string arquivo)
         {
-            ShareFileRequest eqz = new ShareFileRequest();
-            eqz.Title = "MeuDB";
+            ShareFileRequest requisicao = new ShareFileRequest();
+            requisicao.Title = "MeuDB";
             // The path must point to an existing file that the share target can read, such as the
             // copy made by LocalArquivo.
-            eqz.File = new ShareFile(arquivo);
+            requisicao.File = new ShareFile(arquivo);
 
-            await Share.RequestAsync(eqz);
+            await Share.RequestAsync(requisicao);
         }
 
         #region Local
@@ -216,7 +215,7 @@ namespace DaltaTro.Resources.DataHelper
             catch (Exception error)
             {
                 resultado = "Erro (CriarDB): " + error.Message;
-                return false; ;
+                return false;
             }
         }
 
@@ -242,7 +241,7 @@ namespace DaltaTro.Resources.DataHelper
             catch (Exception error)
             {
                 resultado = "Erro (CriarDB): " + error.Message;
-                return false; ;
+                return false;
             }
         }
 
@@ -1107,16 +1106,16 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public long PrxVenda()
         {
-            String var = "";
+            String maximo = "";
             long num = -1;
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
-                var = con.ExecuteScalar<string>("SELECT MAX(IdVenda) FROM Vendas;");
-                if (f.IsNumeric(var))
+                maximo = con.ExecuteScalar<string>("SELECT MAX(IdVenda) FROM Vendas;");
+                if (f.IsNumeric(maximo))
                 {
-                    num = Convert.ToInt32(var) + 1;
+                    num = Convert.ToInt32(maximo) + 1;
                 }
                 else
                 {
@@ -1163,7 +1162,7 @@ namespace DaltaTro.Resources.DataHelper
             }
         }
 
-        public bool AtualiarVendas(Vendas cli)
+        public bool AtualiarVendas(Vendas vnd)
         {
             try
             {
@@ -1174,17 +1173,17 @@ namespace DaltaTro.Resources.DataHelper
                 // The round trip through "dd/MM/yyyy" drops the time of day. Parse reads that text
                 // with the current culture, so the culture must read day-first dates. The result
                 // is stored as Ticks, matching how sqlite-net stores DateTime by default.
-                DateTime da = DateTime.Parse(cli.Data.ToString("dd/MM/yyyy"));
+                DateTime da = DateTime.Parse(vnd.Data.ToString("dd/MM/yyyy"));
                 // Money values use the same comma-to-dot conversion as AtualizarProduto. Troca is
                 // set to False, which puts the sale back among those ListarVendasNovas returns.
-                qry = "UPDATE vendas SET Data = " + da.Ticks.ToString() + ", Cliente = " + cli.Cliente.ToString()
-                    + ", VlrMerc = " + cli.VlrMerc.ToString("0.00").Replace(",", ".") + ", VlrFrete = " + cli.VlrFrete.ToString("0.00").Replace(",", ".")
-                    + ", VlrDesconto = " + cli.VlrDesconto.ToString("0.00").Replace(",", ".") + ", VlrTotal = " + cli.VlrTotal.ToString("0.00").Replace(",", ".")
-                    + ", FormaPagto = ?, Obs = ?, Troca = False, Obra = " + cli.Obra.ToString()
-                    + ", uid = ? WHERE (IdVenda = " + cli.IdVenda.ToString() + ");";
+                qry = "UPDATE vendas SET Data = " + da.Ticks.ToString() + ", Cliente = " + vnd.Cliente.ToString()
+                    + ", VlrMerc = " + vnd.VlrMerc.ToString("0.00").Replace(",", ".") + ", VlrFrete = " + vnd.VlrFrete.ToString("0.00").Replace(",", ".")
+                    + ", VlrDesconto = " + vnd.VlrDesconto.ToString("0.00").Replace(",", ".") + ", VlrTotal = " + vnd.VlrTotal.ToString("0.00").Replace(",", ".")
+                    + ", FormaPagto = ?, Obs = ?, Troca = False, Obra = " + vnd.Obra.ToString()
+                    + ", uid = ? WHERE (IdVenda = " + vnd.IdVenda.ToString() + ");";
 
-                con.Execute(qry, cli.FormaPagto.Trim(), cli.Obs.Trim(), cli.uid.Trim());
-                con.Execute(qry, cli.FormaPagto.Trim(), cli.Obs.Trim(), cli.uid.Trim());
+                con.Execute(qry, vnd.FormaPagto.Trim(), vnd.Obs.Trim(), vnd.uid.Trim());
+                con.Execute(qry, vnd.FormaPagto.Trim(), vnd.Obs.Trim(), vnd.uid.Trim());
                 resultado = "OK";
 
                 return true;
@@ -1201,16 +1200,16 @@ namespace DaltaTro.Resources.DataHelper
         /// </summary>
         public long PrxItem()
         {
-            String var = "";
+            String maximo = "";
             long num = -1;
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
-                var = con.ExecuteScalar<string>("SELECT MAX(IdItem) FROM VendasItens;");
-                if (f.IsNumeric(var))
+                maximo = con.ExecuteScalar<string>("SELECT MAX(IdItem) FROM VendasItens;");
+                if (f.IsNumeric(maximo))
                 {
-                    num = Convert.ToInt32(var) + 1;
+                    num = Convert.ToInt32(maximo) + 1;
                 }
                 else
                 {
@@ -1313,15 +1312,15 @@ namespace DaltaTro.Resources.DataHelper
 
         public Carteiras LocalizarUmaCarteira(long car)
         {
-            Carteiras vd = new Carteiras();
+            Carteiras carteira = new Carteiras();
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
 
-                vd = con.Get<Carteiras>(car);
+                carteira = con.Get<Carteiras>(car);
                 resultado = "OK";
-                return vd;
+                return carteira;
             }
             catch (Exception error)
             {
@@ -1347,17 +1346,17 @@ namespace DaltaTro.Resources.DataHelper
             }
         }
 
-        public Contas LocalizarUmaConta(long car)
+        public Contas LocalizarUmaConta(long id)
         {
-            Contas vd = new Contas();
+            Contas conta = new Contas();
             try
             {
                 LocalDB = System.IO.Path.Combine(folder, "janusrs.db");
                 con = new SQLiteConnection(LocalDB);
 
-                vd = con.Get<Contas>(car);
+                conta = con.Get<Contas>(id);
                 resultado = "OK";
-                return vd;
+                return conta;
             }
             catch (Exception error)
             {
