@@ -80,7 +80,7 @@ namespace DaltaTro
                 {
                     // Codes made on the device start at 99000000 and are flagged Novo until the
                     // export gives them the server's code; "V" is the retail price tier. No string
-                    // member may stay null: AtualiarCliente trims them all.
+                    // member may stay null: AtualizarCliente trims them all.
                     cli = new Clientes();
                     cli.Cliente = db.PrxCliente();
                     if (db.resultado != "OK")
@@ -188,7 +188,7 @@ namespace DaltaTro
                     // Atual marks a server customer changed here, so the export sends it as an
                     // update (Novo <> 1 AND Atual = 1).
                     cli.Atual = true;
-                    ok = db.AtualiarCliente(cli);
+                    ok = db.AtualizarCliente(cli);
                 }
                 if (!ok)
                 {

@@ -362,7 +362,7 @@ namespace DaltaTro
 
         /// <summary>
         /// IncluirVenda for a new sale (then it counts as saved, so saving again updates it),
-        /// AtualiarVendas for one already stored.
+        /// AtualizarVendas for one already stored.
         /// </summary>
         private void Gravar()
         {
@@ -380,7 +380,7 @@ namespace DaltaTro
                 }
                 else
                 {
-                    if (!db.AtualiarVendas(venda))
+                    if (!db.AtualizarVendas(venda))
                     {
                         Toast.MakeText(this, db.resultado, ToastLength.Long).Show();
                         Toast.MakeText(this, db.resultado, ToastLength.Long).Show();

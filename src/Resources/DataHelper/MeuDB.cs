@@ -567,7 +567,7 @@ namespace DaltaTro.Resources.DataHelper
         /// Overwrites every editable column of the row with this Cliente code. Each string member
         /// is trimmed, so any null string throws and the method returns false without updating.
         /// </summary>
-        public bool AtualiarCliente(Clientes cli)
+        public bool AtualizarCliente(Clientes cli)
         {
             bool ret;
             try
@@ -1162,7 +1162,7 @@ namespace DaltaTro.Resources.DataHelper
             }
         }
 
-        public bool AtualiarVendas(Vendas vnd)
+        public bool AtualizarVendas(Vendas vnd)
         {
             try
             {
