@@ -142,7 +142,7 @@ namespace DaltaTro
 
         public static async Task<string> GerarLink(string envio)
         {
-            string url = "", link = "";
+            string url = "";
             try
             {
                 mailretorno mr;
@@ -335,7 +335,6 @@ namespace DaltaTro
 
         public static void GravarQtdeCarregada(long produto, string descricao)
         {
-            double qtdeparc = 0.0;
             try
             {
                 if (dmessage != null)
@@ -378,7 +377,6 @@ namespace DaltaTro
         public static DataTable MontarTabela(string xsd, string xml, Context contexto)
         {
             DataTable dt = null;
-            string aux = "";
             try
             {
                 dt = new DataTable();
@@ -402,7 +400,6 @@ namespace DaltaTro
         {
             string r = "";
             int tam = 0;
-            int catu = 0;
             try
             {
                 if (texto.Length >= larg)
@@ -424,7 +421,6 @@ namespace DaltaTro
 
         public static string AEsquerda(string texto, int larg)
         {
-            string r = "";
             if (texto.Length > larg)
             {
                 return texto.Substring(0, larg);
@@ -461,7 +457,6 @@ namespace DaltaTro
             string ar = "";
             string[] palavras = new string[64];
             int cp = 0;
-            int tam = 0;
             try
             {
                 palavras = texto.Split(' ');
@@ -1355,15 +1350,9 @@ namespace DaltaTro
             contratos dCnt = null;
             XmlDocument cpar = new System.Xml.XmlDocument();
             XmlDocument xpar = new System.Xml.XmlDocument();
-            int j = 0;
             int cpag = 0;
-            int cpf = 0;
-            int cpp = 0;
-            bool novapag = true;
             float inix = 20;
             float iniy = 20;
-            float c2x = 0;
-            double totval = 0, totpago = 0, saldo = 0;
             var db = new MeuDB();
             string fim = "";
             try
