@@ -2205,9 +2205,9 @@ namespace DaltaTro
             {
                 sw.Write(texto);
                 sw.Flush();
-                byte[] A1 = ms.ToArray();
-                string A2 = Convert.ToBase64String(A1);
-                return A2;
+                byte[] textodata = ms.ToArray();
+                string texto64 = Convert.ToBase64String(textodata);
+                return texto64;
             }
             catch (Exception e)
             {
@@ -2243,8 +2243,8 @@ namespace DaltaTro
                 byte[] base64EncodedBytes = System.Convert.FromBase64String(texto);
                 ms = new MemoryStream(base64EncodedBytes);
                 sr = new StreamReader(ms);
-                string A2 = sr.ReadToEnd();
-                return A2;
+                string decodificado = sr.ReadToEnd();
+                return decodificado;
             }
             catch (Exception e)
             {
