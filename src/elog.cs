@@ -19,8 +19,3 @@ namespace DaltaTro
         public string detalhes { get; set; }
     }
 }
-
-// publico.cs imports this namespace; no type of it is used any more.
-namespace DaltaTro.Classes
-{
-}

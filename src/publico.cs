@@ -6,7 +6,6 @@ using System.Data;
 using Android.App;
 using MySql.Data.MySqlClient;
 using Android.Widget;
-using DaltaTro.Classes;
 using System.Threading.Tasks;
 using System.IO;
 using System.Net.Http;
