@@ -25,13 +25,11 @@ using Android.Graphics.Drawables;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Threading;
-using static Xamarin.Essentials.Permissions;
 using Plugin.Connectivity;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using Android.Bluetooth;
 using Android;
-using AttributeSet = Android.Util.IAttributeSet;
 
 namespace DaltaTro
 {
