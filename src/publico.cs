@@ -613,9 +613,9 @@ namespace DaltaTro
                             xmldados.LoadXml(pagamentos[i].parcelas);
                             for (j = 0; j < xmldados.GetElementsByTagName("par").Count; j++)
                             {
-                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml.ToString());
-                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim() + " R$ " +
-                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim();
+                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml);
+                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim() + " R$ " +
+                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.Trim();
                                 p = p + ADireita(t, larg) + "\n";
                             }
                         }
@@ -764,9 +764,9 @@ namespace DaltaTro
                             xmldados.LoadXml(pagamentos[i].parcelas);
                             for (j = 0; j < xmldados.GetElementsByTagName("par").Count; j++)
                             {
-                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml.ToString());
-                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim() + " R$ " +
-                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim();
+                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml);
+                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim() + " R$ " +
+                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.Trim();
                                 p = p + ADireita(t, larg) + "\n";
                             }
                         }

@@ -105,8 +105,8 @@ namespace DaltaTro
                         xmlDoc.LoadXml(dadosRetorno);
                         if (xmlDoc.GetElementsByTagName("erro").Count > 0)
                         {
-                            Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.ToString().Trim(), ToastLength.Long).Show();
-                            Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.ToString().Trim(), ToastLength.Long).Show();
+                            Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.Trim(), ToastLength.Long).Show();
+                            Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.Trim(), ToastLength.Long).Show();
                             return "";
                         }
                     }
@@ -144,8 +144,8 @@ namespace DaltaTro
                             xmlDoc.LoadXml(dadosRetorno);
                             if (xmlDoc.GetElementsByTagName("erro").Count > 0)
                             {
-                                Toast.MakeText(contexto, "Post: "+ xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.ToString().Trim(), ToastLength.Long).Show();
-                                Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.ToString().Trim(), ToastLength.Long).Show();
+                                Toast.MakeText(contexto, "Post: "+ xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.Trim(), ToastLength.Long).Show();
+                                Toast.MakeText(contexto, "Post: " + xmlDoc.GetElementsByTagName("erro").Item(0).InnerText.Trim(), ToastLength.Long).Show();
                                 return "";
                             }
                         }
