@@ -1345,8 +1345,6 @@ namespace DaltaTro
             List<VendasItens> itens;
             List<Pagamentos> pagamentos;
             contratos dCnt = null;
-            XmlDocument cpar = new System.Xml.XmlDocument();
-            XmlDocument xpar = new System.Xml.XmlDocument();
             int cpag = 0;
             float inix = 20;
             float iniy = 20;
