@@ -6,7 +6,6 @@ using System.Data;
 using Android.App;
 using MySql.Data.MySqlClient;
 using Android.Widget;
-using DaltaTro.Classes;
 using System.Threading.Tasks;
 using System.IO;
 using System.Net.Http;
@@ -26,13 +25,11 @@ using Android.Graphics.Drawables;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Threading;
-using static Xamarin.Essentials.Permissions;
 using Plugin.Connectivity;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using Android.Bluetooth;
 using Android;
-using AttributeSet = Android.Util.IAttributeSet;
 
 namespace DaltaTro
 {
@@ -142,7 +139,7 @@ namespace DaltaTro
 
         public static async Task<string> GerarLink(string envio)
         {
-            string url = "", link = "";
+            string url = "";
             try
             {
                 mailretorno mr;
@@ -335,7 +332,6 @@ namespace DaltaTro
 
         public static void GravarQtdeCarregada(long produto, string descricao)
         {
-            double qtdeparc = 0.0;
             try
             {
                 if (dmessage != null)
@@ -378,7 +374,6 @@ namespace DaltaTro
         public static DataTable MontarTabela(string xsd, string xml, Context contexto)
         {
             DataTable dt = null;
-            string aux = "";
             try
             {
                 dt = new DataTable();
@@ -402,7 +397,6 @@ namespace DaltaTro
         {
             string r = "";
             int tam = 0;
-            int catu = 0;
             try
             {
                 if (texto.Length >= larg)
@@ -424,7 +418,6 @@ namespace DaltaTro
 
         public static string AEsquerda(string texto, int larg)
         {
-            string r = "";
             if (texto.Length > larg)
             {
                 return texto.Substring(0, larg);
@@ -461,7 +454,6 @@ namespace DaltaTro
             string ar = "";
             string[] palavras = new string[64];
             int cp = 0;
-            int tam = 0;
             try
             {
                 palavras = texto.Split(' ');
@@ -621,9 +613,9 @@ namespace DaltaTro
                             xmldados.LoadXml(pagamentos[i].parcelas);
                             for (j = 0; j < xmldados.GetElementsByTagName("par").Count; j++)
                             {
-                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml.ToString());
-                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim() + " R$ " +
-                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim();
+                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml);
+                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim() + " R$ " +
+                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.Trim();
                                 p = p + ADireita(t, larg) + "\n";
                             }
                         }
@@ -772,9 +764,9 @@ namespace DaltaTro
                             xmldados.LoadXml(pagamentos[i].parcelas);
                             for (j = 0; j < xmldados.GetElementsByTagName("par").Count; j++)
                             {
-                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml.ToString());
-                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim() + " R$ " +
-                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim();
+                                xpar.LoadXml(xmldados.GetElementsByTagName("par").Item(j).OuterXml);
+                                t = " -" + xpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim() + " R$ " +
+                                    xpar.GetElementsByTagName("valor").Item(0).InnerText.Trim();
                                 p = p + ADireita(t, larg) + "\n";
                             }
                         }
@@ -1353,17 +1345,9 @@ namespace DaltaTro
             List<VendasItens> itens;
             List<Pagamentos> pagamentos;
             contratos dCnt = null;
-            XmlDocument cpar = new System.Xml.XmlDocument();
-            XmlDocument xpar = new System.Xml.XmlDocument();
-            int j = 0;
             int cpag = 0;
-            int cpf = 0;
-            int cpp = 0;
-            bool novapag = true;
             float inix = 20;
             float iniy = 20;
-            float c2x = 0;
-            double totval = 0, totpago = 0, saldo = 0;
             var db = new MeuDB();
             string fim = "";
             try
@@ -2216,9 +2200,9 @@ namespace DaltaTro
             {
                 sw.Write(texto);
                 sw.Flush();
-                byte[] A1 = ms.ToArray();
-                string A2 = Convert.ToBase64String(A1);
-                return A2;
+                byte[] textodata = ms.ToArray();
+                string texto64 = Convert.ToBase64String(textodata);
+                return texto64;
             }
             catch (Exception e)
             {
@@ -2254,8 +2238,8 @@ namespace DaltaTro
                 byte[] base64EncodedBytes = System.Convert.FromBase64String(texto);
                 ms = new MemoryStream(base64EncodedBytes);
                 sr = new StreamReader(ms);
-                string A2 = sr.ReadToEnd();
-                return A2;
+                string decodificado = sr.ReadToEnd();
+                return decodificado;
             }
             catch (Exception e)
             {
