@@ -72,7 +72,6 @@ namespace Android.Util
         public float Density { get; } = 2f;
     }
 
-    public interface IAttributeSet { }
 }
 
 namespace Android.Runtime
