@@ -62,7 +62,7 @@ namespace DaltaTro
                 string valorConvertido = valor.ToString(formato, System.Globalization.CultureInfo.InvariantCulture);
                 return valorConvertido;
             }
-            catch (System.Exception x)
+            catch (System.Exception)
             {
                 return "0";
             }
@@ -73,7 +73,7 @@ namespace DaltaTro
         //***********************************PIS*************************************
         public static string PISAliq(double valor, double aliquota, int cst)
         {
-            double xvPis = 0; double pisb = 0; string xaux2; string xauxi;
+            double xvPis = 0; string xaux2; string xauxi;
             try
             {
                 vCPis = 0;
@@ -107,7 +107,7 @@ namespace DaltaTro
         }
         public static string PISQuant(double valor, double aliquota, int cst)
         {
-            double xvPis = 0; double pisb = 0; string xaux2; string xauxi;
+            double xvPis = 0; string xaux2; string xauxi;
             try
             {
                 vCPis = 0;
@@ -162,7 +162,7 @@ namespace DaltaTro
         /// </summary>
         public static string PISOutros(double bcalculo, double valor, int cst)
         {
-            string xauxi = "", xaux2; double xvPis = 0; double pisb = 0;
+            string xauxi = ""; double xvPis = 0;
             try
             {
                 vCPis = 0;
@@ -189,7 +189,7 @@ namespace DaltaTro
         //***********************************COFINS*************************************
         public static string COFINSAliq(double valor, double aliquota, int cst)
         {
-            double xvCof = 0; double cofinsb = 0; string xaux2; string xauxi;
+            double xvCof = 0; string xaux2; string xauxi;
             try
             {
                 vCCof = 0;
@@ -218,7 +218,7 @@ namespace DaltaTro
         }
         public static string COFINSQuant(double valor, double aliquota, int cst)
         {
-            double xvCof = 0; double cofinsb = 0; string xaux2; string xauxi;
+            double xvCof = 0; string xaux2; string xauxi;
             try
             {
                 vCCof = 0;
@@ -266,7 +266,7 @@ namespace DaltaTro
         }
         public static string COFINSOutros(double bcalculo, double valor, int cst)
         {
-            string xauxi = "", xaux2; double xvCof = 0; double cofinsb = 0;
+            string xauxi = ""; double xvCof = 0;
             try
             {
                 vCCof = 0;
@@ -295,7 +295,7 @@ namespace DaltaTro
         public static string ICMS00(double valor, double aliquota, double fcp = 0)
         {
             string xmlIcms;
-            double xicms = 0; double xBase = 0; double xFCP = 0;
+            double xicms = 0; double xFCP = 0;
             try
             {
                 vCICMS = 0;
@@ -340,7 +340,7 @@ namespace DaltaTro
         public static string ICMS10(double valor, double aliquota, double reducao, double stmva, double streducao, double staliquota, double fcp = 0, double fcpst = 0)
         {
             string xmlIcms;
-            double xicms = 0; double bicms = 0; double bst = 0;
+            double xicms = 0; double bicms = 0;
             double xBaseST = 0; double xICMSST = 0; double xFCP = 0; double xFCPST = 0;
             try
             {
@@ -436,7 +436,7 @@ namespace DaltaTro
         public static string ICMS20(double valor, double aliquota, double reducao, double fcp = 0, int motdeson = 0)
         {
             string xmlIcms;
-            double xicms = 0; double bicms = 0; double bst = 0; double xBaseST = 0; double xFCP = 0; double xvalor = 0;
+            double xicms = 0; double bicms = 0; double xFCP = 0; double xvalor = 0;
             try
             {
                 vCICMS = 0;
@@ -740,7 +740,7 @@ namespace DaltaTro
         public static string ICMS70(double valor, double aliquota, double reducao, double stmva, double streducao, double staliquota, double fcp = 0, double fcpst = 0, int motdeson = 0)
         {
             string xmlIcms;
-            double xicms = 0; double bicms = 0; double bst = 0; double xBaseST = 0; double xFCP = 0; double xvalor = 0;
+            double xicms = 0; double bicms = 0; double xBaseST = 0; double xFCP = 0;
             double xICMSST = 0; double xFCPST = 0; double sticms = 0;
             try
             {
@@ -956,7 +956,7 @@ namespace DaltaTro
         public static string ICMS201(double valor, double aliquota, double stmva, double staliquota, double streducao, double reducao)
         {
             string xmlIcms;
-            double bicms = 0; double bst = 0; double xBaseST = 0; double xICMSST = 0; double xvalor = 0; double xval = 0;
+            double xBaseST = 0; double xICMSST = 0; double xvalor = 0; double xval = 0;
             try
             {
                 vCBCST = 0;
@@ -1031,7 +1031,7 @@ namespace DaltaTro
         public static string ICMS202(int cst, double valor, double stmva, double staliquota, double streducao)
         {
             string xmlIcms;
-            double bicms = 0; double bst = 0; double fcpst = 0; double xBaseST = 0; double xICMSST = 0; double xFCPST = 0; double xvalor = 0; double xval = 0; double stred = 0;
+            double xBaseST = 0; double xICMSST = 0; double xvalor = 0; double stred = 0;
 
             try
             {
@@ -1152,7 +1152,7 @@ namespace DaltaTro
         //***********************************IPI*************************************
         public static string CalcIPI(double ibase, double ialiq, double iunid, int icst, double valor = 0)
         {
-            double vipii = 0; double xvalor = 0; string xmlIPI;
+            double vipii = 0; string xmlIPI;
             try
             {
                 // CST 00, 50 and 99 are always taxed. CST 49 is taxed only when a rate or a unit
