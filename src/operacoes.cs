@@ -402,16 +402,16 @@ namespace DaltaTro
                                 if (vtobrasV[cont].pedido == null) { vtobrasV[cont].pedido = ""; }
 
 
-                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.ToString().Trim() + "</endereco>";
-                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.ToString().Trim() + "</numero>";
-                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.ToString().Trim() + "</complemento>";
-                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.ToString().Trim() + "</bairro>";
-                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.ToString().Trim() + "</cidade>";
-                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.ToString().Trim() + "</uf>";
-                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.ToString().Trim() + "</contrato>";
-                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.ToString().Trim() + "</pedido></local>";
+                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.Trim() + "</endereco>";
+                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.Trim() + "</numero>";
+                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.Trim() + "</complemento>";
+                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.Trim() + "</bairro>";
+                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.Trim() + "</cidade>";
+                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.Trim() + "</uf>";
+                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.Trim() + "</contrato>";
+                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.Trim() + "</pedido></local>";
 
-                                qry = "UPDATE clientescc SET Descricao = '" + EscaparSql(vtobrasV[cont].descricao.ToString().Trim()) + "', Obs = '" + EscaparSql(endereco.Trim()) + "' WHERE (Id = " + vtobrasV[cont].id.ToString() + ");";
+                                qry = "UPDATE clientescc SET Descricao = '" + EscaparSql(vtobrasV[cont].descricao.Trim()) + "', Obs = '" + EscaparSql(endereco.Trim()) + "' WHERE (Id = " + vtobrasV[cont].id.ToString() + ");";
 
                                 try
                                 {
@@ -506,16 +506,16 @@ namespace DaltaTro
                                 if (vtobrasV[cont].contrato == null) { vtobrasV[cont].contrato = ""; }
                                 if (vtobrasV[cont].pedido == null) { vtobrasV[cont].pedido = ""; }
 
-                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.ToString().Trim() + "</endereco>";
-                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.ToString().Trim() + "</numero>";
-                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.ToString().Trim() + "</complemento>";
-                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.ToString().Trim() + "</bairro>";
-                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.ToString().Trim() + "</cidade>";
-                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.ToString().Trim() + "</uf>";
-                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.ToString().Trim() + "</contrato>";
-                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.ToString().Trim() + "</pedido></local>";
+                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.Trim() + "</endereco>";
+                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.Trim() + "</numero>";
+                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.Trim() + "</complemento>";
+                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.Trim() + "</bairro>";
+                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.Trim() + "</cidade>";
+                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.Trim() + "</uf>";
+                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.Trim() + "</contrato>";
+                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.Trim() + "</pedido></local>";
 
-                                qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + r1.ToString() + ", " + vtobrasV[cont].cliente.ToString() + ", '" + EscaparSql(vtobrasV[cont].descricao.ToString().Trim()) + "', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + EscaparSql(endereco.Trim()) + "', True, 0);";
+                                qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + r1.ToString() + ", " + vtobrasV[cont].cliente.ToString() + ", '" + EscaparSql(vtobrasV[cont].descricao.Trim()) + "', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + EscaparSql(endereco.Trim()) + "', True, 0);";
 
                                 try
                                 {
@@ -686,7 +686,7 @@ namespace DaltaTro
                             {
                                 vtvendas[cont].Data = DateTime.Now;
                             }
-                            if (vtvendas[cont].uid == null || ((string)vtvendas[cont].uid).ToString() == "")
+                            if (vtvendas[cont].uid == null || vtvendas[cont].uid == "")
                             {
                                 vtvendas[cont].uid = Guid.NewGuid().ToString().Trim();
                                 qry = "UPDATE Vendas SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
@@ -741,7 +741,7 @@ namespace DaltaTro
                                 {
                                     nota = r1.ToString("0000000000");
                                 }
-                                else if (((string)vtvendas[cont].nota).Trim() == "")
+                                else if (vtvendas[cont].nota.Trim() == "")
                                 {
                                     nota = r1.ToString("0000000000");
                                 }
@@ -796,7 +796,7 @@ namespace DaltaTro
                                         valor = valor.Replace(".", "");
                                         valor = valor.Replace(",", ".");
                                         qry = qry + valor + ", ";
-                                        qry = qry + publico.vendedor.ToString() + ", '" + EscaparSql(((string)vtitens[cont2].Compl).ToString()) + "', '" + EscaparSql(((string)vtitens[cont2].Grade).ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
+                                        qry = qry + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[cont2].Compl.ToString()) + "', '" + EscaparSql(vtitens[cont2].Grade.ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
 
                                         cmd = cmd + qry + "_#_";
                                     }
@@ -1237,7 +1237,7 @@ namespace DaltaTro
                     try
                     {
                         cmdexc = "";
-                        if (vtvendas[cont].uid == null || ((string)vtvendas[cont].uid).ToString() == "")
+                        if (vtvendas[cont].uid == null || vtvendas[cont].uid == "")
                         {
                             vtvendas[cont].uid = Guid.NewGuid().ToString().Trim();
                             qry = "UPDATE Vendas SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
@@ -1268,7 +1268,7 @@ namespace DaltaTro
                         }
 
                         //PESQUISA A VENDA PARA NÃO INCLUIR EM DUPLICIDADE
-                        qry = "SELECT * FROM vendas WHERE (UID = '" + ((string)qtd).ToString() + "');";
+                        qry = "SELECT * FROM vendas WHERE (UID = '" + qtd + "');";
                         if (publico.apiready)
                         {
                             string envio = publico.TextoTo64(qry);
@@ -1312,7 +1312,7 @@ namespace DaltaTro
                         {
                             nota = r1.ToString("0000000000");
                         }
-                        else if (((string)vtvendas[cont].nota).Trim() == "")
+                        else if (vtvendas[cont].nota.Trim() == "")
                         {
                             nota = r1.ToString("0000000000");
                         }
@@ -1325,7 +1325,7 @@ namespace DaltaTro
                         qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + EscaparSql(nota) + "',";
                         qry = qry + (vtvendas[cont].VlrTotal + vtvendas[cont].VlrDesconto).ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrDesconto.ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrFrete.ToString("0.00").Replace(",", ".") + ",";
                         qry = qry + "'VER DET.', '" + EscaparSql(vtvendas[cont].FormaPagto.Trim()) + "'," + xcaixa.ToString() + ", " + publico.filial.ToString() + ", " + vtvendas[cont].VlrTotal.ToString("0.00").Replace(",", ".") + ",";
-                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + ((string)qtd).ToString() + "');";
+                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + qtd + "');";
 
                         cmdexc = cmdexc + qry + "_#_";
 
@@ -1362,19 +1362,19 @@ namespace DaltaTro
                                     vtitens[rr1].fator = 1;
                                 }
 
-                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '', 0, '" + ((string)qtd).ToString().Trim() + "');";
+                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '', 0, '" + qtd.Trim() + "');";
 
                                 cmdexc = cmdexc + qry + "_#_";
 
                                 if (!naofinanc)
                                 {
-                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + ((string)qtd).ToString() + "');";
+                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + qtd + "');";
                                     cmdexc = cmdexc + qry + "_#_";
                                     r3++;
 
                                     if (caix != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
                                     {
-                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + ((string)esta).Trim() + "');";
+                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + esta.Trim() + "');";
                                         cmdexc = cmdexc + qry + "_#_";
                                         r3++;
 
@@ -1400,7 +1400,7 @@ namespace DaltaTro
                     }
                     catch (Exception xr)
                     {
-                        erro = "Exportar vendas (6): " + xr.ToString() + "\n" + qry + "\n" + xr.StackTrace.ToString();
+                        erro = "Exportar vendas (6): " + xr.ToString() + "\n" + qry + "\n" + xr.StackTrace;
                         continue;
                     }
 
@@ -1423,9 +1423,9 @@ namespace DaltaTro
                                     {
                                         if (vtpagtos[rr2].parcelas.Trim() == "")
                                         {
-                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + ((string)qtd).ToString() + "');";
+                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + qtd + "');";
                                             cmdexc = cmdexc + qry + "_#_";
-                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + ((string)qtd).ToString() + "', " + vtpagtos[rr2].carteira.ToString() + ");";
+                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + qtd + "', " + vtpagtos[rr2].carteira.ToString() + ");";
                                             cmdexc = cmdexc + qry + "_#_";
                                             r2++;
                                         }
@@ -1435,20 +1435,20 @@ namespace DaltaTro
 
                                             for (rr1 = 0; rr1 < xpedpar.GetElementsByTagName("par").Count; rr1++)
                                             {
-                                                xdocpar.LoadXml(xpedpar.GetElementsByTagName("par").Item(rr1).OuterXml.ToString());
-                                                xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
-                                                xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
+                                                xdocpar.LoadXml(xpedpar.GetElementsByTagName("par").Item(rr1).OuterXml);
+                                                xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
+                                                xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.Trim());
 
-                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + ((string)qtd).ToString().Trim() + "');";
+                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + qtd.Trim() + "');";
                                                 cmdexc = cmdexc + qry + "_#_";
                                                 r2++;
                                             }
                                         }
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + ((string)tmacred).ToString() + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + ((string)qtd).ToString().Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmacred + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + qtd.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + ((string)tmadeb).ToString() + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + ((string)qtd).ToString().Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmadeb + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + qtd.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
                                     }
                                 }
