@@ -598,7 +598,7 @@ namespace DaltaTro
             long r1 = 0, r2 = 0, r3 = 0;
             List<Vendas> vtvendas;
             List<VendasItens> vtitens;
-            string qtd = "";
+            string uid = "";
             string nota = "";
             string troca = "0";
             string cmd = "";
@@ -694,10 +694,10 @@ namespace DaltaTro
                                 qry = "UPDATE VendasItens SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                                 ClasseLocal.ExecutarCMD(qry);
                             }
-                            qtd = EscaparSql(vtvendas[cont].uid.Trim());
+                            uid = EscaparSql(vtvendas[cont].uid.Trim());
 
                             troca = "5a";
-                            qry = "SELECT * FROM orcamentos WHERE UID = '" + qtd.Trim() + "';";
+                            qry = "SELECT * FROM orcamentos WHERE UID = '" + uid.Trim() + "';";
                             if (publico.apiready)
                             {
                                 string envio = publico.TextoTo64(qry);
@@ -772,7 +772,7 @@ namespace DaltaTro
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                qry = qry + publico.vendedor.ToString() + ", '', 0, '" + qtd.Trim() + "', 0);";
+                                qry = qry + publico.vendedor.ToString() + ", '', 0, '" + uid.Trim() + "', 0);";
 
                                 cmd = qry + "_#_";
 
@@ -857,7 +857,7 @@ namespace DaltaTro
             Carteiras CCe;
             long caixa = 0;
             List<Pagamentos> vtpagtos;
-            string qtd = "";
+            string uid = "";
             string nota = "";
             string cmdexc = "";
             System.Xml.XmlDocument xpedpar = new System.Xml.XmlDocument();
@@ -1246,7 +1246,7 @@ namespace DaltaTro
                             ClasseLocal.ExecutarCMD(qry);
                         }
 
-                        qtd = EscaparSql(vtvendas[cont].uid.Trim());
+                        uid = EscaparSql(vtvendas[cont].uid.Trim());
 
                         if (naofinanc)
                         {
@@ -1268,7 +1268,7 @@ namespace DaltaTro
                         }
 
                         //PESQUISA A VENDA PARA NÃO INCLUIR EM DUPLICIDADE
-                        qry = "SELECT * FROM vendas WHERE (UID = '" + qtd + "');";
+                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid + "');";
                         if (publico.apiready)
                         {
                             string envio = publico.TextoTo64(qry);
@@ -1325,7 +1325,7 @@ namespace DaltaTro
                         qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + EscaparSql(nota) + "',";
                         qry = qry + (vtvendas[cont].VlrTotal + vtvendas[cont].VlrDesconto).ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrDesconto.ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrFrete.ToString("0.00").Replace(",", ".") + ",";
                         qry = qry + "'VER DET.', '" + EscaparSql(vtvendas[cont].FormaPagto.Trim()) + "'," + xcaixa.ToString() + ", " + publico.filial.ToString() + ", " + vtvendas[cont].VlrTotal.ToString("0.00").Replace(",", ".") + ",";
-                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + qtd + "');";
+                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + uid + "');";
 
                         cmdexc = cmdexc + qry + "_#_";
 
@@ -1362,13 +1362,13 @@ namespace DaltaTro
                                     vtitens[rr1].fator = 1;
                                 }
 
-                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '', 0, '" + qtd.Trim() + "');";
+                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '', 0, '" + uid.Trim() + "');";
 
                                 cmdexc = cmdexc + qry + "_#_";
 
                                 if (!naofinanc)
                                 {
-                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + qtd + "');";
+                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + uid + "');";
                                     cmdexc = cmdexc + qry + "_#_";
                                     r3++;
 
@@ -1423,9 +1423,9 @@ namespace DaltaTro
                                     {
                                         if (vtpagtos[rr2].parcelas.Trim() == "")
                                         {
-                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + qtd + "');";
+                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + uid + "');";
                                             cmdexc = cmdexc + qry + "_#_";
-                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + qtd + "', " + vtpagtos[rr2].carteira.ToString() + ");";
+                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + uid + "', " + vtpagtos[rr2].carteira.ToString() + ");";
                                             cmdexc = cmdexc + qry + "_#_";
                                             r2++;
                                         }
@@ -1439,16 +1439,16 @@ namespace DaltaTro
                                                 xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
                                                 xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.Trim());
 
-                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + qtd.Trim() + "');";
+                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + uid.Trim() + "');";
                                                 cmdexc = cmdexc + qry + "_#_";
                                                 r2++;
                                             }
                                         }
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmacred + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + qtd.Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmacred + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + uid.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmadeb + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + qtd.Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmadeb + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + uid.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
                                     }
                                 }
