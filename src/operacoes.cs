@@ -31,7 +31,7 @@ namespace DaltaTro
             string Gravado = "";
             string falhas = "";
             DataTable dtc = null;
-            bool OkXX = false;
+            bool incluir = false;
             Clientes objeto;
             Obras obra;
 
@@ -194,7 +194,7 @@ namespace DaltaTro
 
                     Gravado = vtlocs[cont].CNPJ.Trim();
                     Consultado = vtlocs[cont].Nome.Trim();
-                    OkXX = true;
+                    incluir = true;
 
                     try
                     {
@@ -258,7 +258,7 @@ namespace DaltaTro
                                 {
                                     erro = ClasseLocal.resultado;
                                 }
-                                OkXX = false;
+                                incluir = false;
                             }
 
                             dtc.Dispose();
@@ -272,7 +272,7 @@ namespace DaltaTro
                         continue;
                     }
 
-                    if (OkXX)
+                    if (incluir)
                     {
                         qry = "INSERT INTO `clientes` (`Cliente`,`Nome`,`Tipo`,`CPFCNPJ`,`RGIEST`,`DDD`,`Telefone1`,`Telefone2`,`Telefone3`,`CEP`,`Endereco`,`Numero`,`Complemento`,`Bairro`,`Cidade`,`UF`,`Limite`,`Suspenso`,`Notas`,`EMail`,`SemImp`,`CodCidade`,`CodUF`,`Tabela`,`Rota`,`Fantasia`,`TipoPreco`,`DataCadastro`, `Obs`, `Forn`, `TaxaEntrega`) VALUES (";
                         qry = qry + r1.ToString() + ", '" + EscaparSql(vtlocs[cont].Nome.Trim()) + "','J','" + EscaparSql(vtlocs[cont].CNPJ.Trim()) + "',";
