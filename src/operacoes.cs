@@ -600,7 +600,7 @@ namespace DaltaTro
             List<VendasItens> vtitens;
             string uid = "";
             string nota = "";
-            string troca = "0";
+            string etapa = "0";
             string cmd = "";
             Clientes objeto;
 
@@ -609,7 +609,7 @@ namespace DaltaTro
 
             try
             {
-                troca = "1";
+                etapa = "1";
                 r2 = publico.vendedor * 100000000L;
                 r3 = publico.vendedor * 100000000L + 99999999L;
                 qry = "SELECT Orcamento FROM orcamentos WHERE (Orcamento BETWEEN " + r2.ToString() + " AND " + r3.ToString() + ") ORDER BY Orcamento DESC LIMIT 0,2;";
@@ -645,7 +645,7 @@ namespace DaltaTro
                     GC.Collect();
                 }
 
-                troca = "2";
+                etapa = "2";
                 if (taxa.Rows.Count > 0)
                 {
                     try
@@ -665,7 +665,7 @@ namespace DaltaTro
 
                 taxa.Dispose();
 
-                troca = "3";
+                etapa = "3";
                 vtvendas = ClasseLocal.ListarVendasNovas();
                 if (vtvendas == null)
                 {
@@ -673,10 +673,10 @@ namespace DaltaTro
                     return;
                 }
 
-                troca = "4";
+                etapa = "4";
                 for (cont = 0; cont <= vtvendas.Count - 1; cont++)
                 {
-                    troca = "5";
+                    etapa = "5";
                     objeto = ClasseLocal.LocalizarUmCliente(vtvendas[cont].Cliente);
                     if (objeto != null)
                     {
@@ -696,7 +696,7 @@ namespace DaltaTro
                             }
                             uid = EscaparSql(vtvendas[cont].uid.Trim());
 
-                            troca = "5a";
+                            etapa = "5a";
                             qry = "SELECT * FROM orcamentos WHERE UID = '" + uid.Trim() + "';";
                             if (publico.apiready)
                             {
@@ -750,7 +750,7 @@ namespace DaltaTro
                                     nota = vtvendas[cont].nota.Trim();
                                 }
 
-                                troca = "6";
+                                etapa = "6";
 
                                 qry = "INSERT INTO `orcamentos` (`Orcamento`,`Cliente`,`Data`,`Nota`,`ValorTotal`,`Desconto`,`Acrescimo`,`Observacoes`,`Filial`,`Realizado`,`VlrMercadoria`,`Vendedor`, `Avulso`, `Pedido`, `UID`, Auxiliar) VALUES (";
                                 qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "',";
@@ -781,7 +781,7 @@ namespace DaltaTro
                                 {
                                     for (cont2 = 0; cont2 <= vtitens.Count - 1; cont2++)
                                     {
-                                        troca = "7-" + cont2.ToString();
+                                        etapa = "7-" + cont2.ToString();
                                         qry = "INSERT INTO `orcamentositens` (`Orcamento`,`ItemNo`,`Produto`,`Qtde`,`VlrUnitario`,`VlrTotal`,`Vendedor`,`Descricao`,`Grade`, `Unidade`, `VlrOriginal`, `Situacao`, `DataSit`, `Responsavel`) VALUES (";
                                         qry = qry + r1.ToString() + ", " + (cont2 + 1).ToString() + ", " + vtitens[cont2].Produto.ToString() + ", ";
                                         valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtitens[cont2].Qtde);
@@ -826,7 +826,7 @@ namespace DaltaTro
                                     GC.Collect();
                                 }
 
-                                troca = "8";
+                                etapa = "8";
                                 qry = "UPDATE Vendas SET Troca = True WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                                 if (!ClasseLocal.ExecutarCMD(qry))
                                 {
@@ -844,7 +844,7 @@ namespace DaltaTro
             }
             catch (Exception xx)
             {
-                erro = "Exportar Vendas: (" + troca.Trim() + ") " + xx.ToString();
+                erro = "Exportar Vendas: (" + etapa.Trim() + ") " + xx.ToString();
             }
         }
         public static async Task ExportarPedidos(Context contexto, bool naofinanc)
