@@ -870,7 +870,7 @@ namespace DaltaTro
             Clientes objeto;
             string esta = "";
             string naotransm = "";
-            long caix = 0;
+            long carga = 0;
             DataTable taxa = null;
             Produtos Pd;
 
@@ -1035,12 +1035,12 @@ namespace DaltaTro
                         taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
                         GC.Collect();
                     }
-                    caix = 0;
+                    carga = 0;
                     if (taxa != null)
                     {
                         if (taxa.Rows.Count > 0)
                         {
-                            caix = long.Parse(taxa.Rows[0][0].ToString());
+                            carga = long.Parse(taxa.Rows[0][0].ToString());
                             esta = EscaparSql(taxa.Rows[0][1].ToString().Trim());
                         }
                         taxa.Dispose();
@@ -1372,21 +1372,21 @@ namespace DaltaTro
                                     cmdexc = cmdexc + qry + "_#_";
                                     r3++;
 
-                                    if (caix != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
+                                    if (carga != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
                                     {
                                         qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + esta.Trim() + "');";
                                         cmdexc = cmdexc + qry + "_#_";
                                         r3++;
 
-                                        qry = "INSERT INTO carregamento_vendas SELECT 0 AS Id, " + caix.ToString() + " AS Carregamento, " + vtitens[rr1].Produto.ToString() + " AS Produto, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " AS Qtde, " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + " AS Unitario, " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + " AS Valor, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "' AS Data, " + r1.ToString() + " AS Pedido;";
+                                        qry = "INSERT INTO carregamento_vendas SELECT 0 AS Id, " + carga.ToString() + " AS Carregamento, " + vtitens[rr1].Produto.ToString() + " AS Produto, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " AS Qtde, " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + " AS Unitario, " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + " AS Valor, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "' AS Data, " + r1.ToString() + " AS Pedido;";
                                         cmdexc = cmdexc + qry + "_#_";
 
-                                        qry = "UPDATE carregamento_saldo SET Saldo = Saldo - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", Valor = Valor - " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + "WHERE ((Carregamento = " + caix.ToString() + ") AND (Produto = " + vtitens[rr1].Produto.ToString() + "));";
+                                        qry = "UPDATE carregamento_saldo SET Saldo = Saldo - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", Valor = Valor - " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + "WHERE ((Carregamento = " + carga.ToString() + ") AND (Produto = " + vtitens[rr1].Produto.ToString() + "));";
                                         cmdexc = cmdexc + qry + "_#_";
 
                                     }
 
-                                    if (caix == 0)//TEM QUE BAIXAR DO ESTOQUE REAL
+                                    if (carga == 0)//TEM QUE BAIXAR DO ESTOQUE REAL
                                     {
                                         qry = "UPDATE produtos SET Estoque = Estoque - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " WHERE (CodProduto = " + vtitens[rr1].Produto.ToString() + ");";
                                         cmdexc = cmdexc + qry + "_#_";
