@@ -868,7 +868,7 @@ namespace DaltaTro
             string tmadeb = "";
             int xcaixa = 1;
             Clientes objeto;
-            string esta = "";
+            string uidcarga = "";
             string naotransm = "";
             long carga = 0;
             DataTable taxa = null;
@@ -1041,7 +1041,7 @@ namespace DaltaTro
                         if (taxa.Rows.Count > 0)
                         {
                             carga = long.Parse(taxa.Rows[0][0].ToString());
-                            esta = EscaparSql(taxa.Rows[0][1].ToString().Trim());
+                            uidcarga = EscaparSql(taxa.Rows[0][1].ToString().Trim());
                         }
                         taxa.Dispose();
                     }
@@ -1374,7 +1374,7 @@ namespace DaltaTro
 
                                     if (carga != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
                                     {
-                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + esta.Trim() + "');";
+                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + uidcarga.Trim() + "');";
                                         cmdexc = cmdexc + qry + "_#_";
                                         r3++;
 
