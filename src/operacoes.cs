@@ -31,7 +31,7 @@ namespace DaltaTro
             string Gravado = "";
             string falhas = "";
             DataTable dtc = null;
-            bool OkXX = false;
+            bool incluir = false;
             Clientes objeto;
             Obras obra;
 
@@ -194,7 +194,7 @@ namespace DaltaTro
 
                     Gravado = vtlocs[cont].CNPJ.Trim();
                     Consultado = vtlocs[cont].Nome.Trim();
-                    OkXX = true;
+                    incluir = true;
 
                     try
                     {
@@ -258,7 +258,7 @@ namespace DaltaTro
                                 {
                                     erro = ClasseLocal.resultado;
                                 }
-                                OkXX = false;
+                                incluir = false;
                             }
 
                             dtc.Dispose();
@@ -272,7 +272,7 @@ namespace DaltaTro
                         continue;
                     }
 
-                    if (OkXX)
+                    if (incluir)
                     {
                         qry = "INSERT INTO `clientes` (`Cliente`,`Nome`,`Tipo`,`CPFCNPJ`,`RGIEST`,`DDD`,`Telefone1`,`Telefone2`,`Telefone3`,`CEP`,`Endereco`,`Numero`,`Complemento`,`Bairro`,`Cidade`,`UF`,`Limite`,`Suspenso`,`Notas`,`EMail`,`SemImp`,`CodCidade`,`CodUF`,`Tabela`,`Rota`,`Fantasia`,`TipoPreco`,`DataCadastro`, `Obs`, `Forn`, `TaxaEntrega`) VALUES (";
                         qry = qry + r1.ToString() + ", '" + EscaparSql(vtlocs[cont].Nome.Trim()) + "','J','" + EscaparSql(vtlocs[cont].CNPJ.Trim()) + "',";
@@ -402,16 +402,16 @@ namespace DaltaTro
                                 if (vtobrasV[cont].pedido == null) { vtobrasV[cont].pedido = ""; }
 
 
-                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.ToString().Trim() + "</endereco>";
-                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.ToString().Trim() + "</numero>";
-                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.ToString().Trim() + "</complemento>";
-                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.ToString().Trim() + "</bairro>";
-                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.ToString().Trim() + "</cidade>";
-                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.ToString().Trim() + "</uf>";
-                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.ToString().Trim() + "</contrato>";
-                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.ToString().Trim() + "</pedido></local>";
+                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.Trim() + "</endereco>";
+                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.Trim() + "</numero>";
+                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.Trim() + "</complemento>";
+                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.Trim() + "</bairro>";
+                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.Trim() + "</cidade>";
+                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.Trim() + "</uf>";
+                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.Trim() + "</contrato>";
+                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.Trim() + "</pedido></local>";
 
-                                qry = "UPDATE clientescc SET Descricao = '" + EscaparSql(vtobrasV[cont].descricao.ToString().Trim()) + "', Obs = '" + EscaparSql(endereco.Trim()) + "' WHERE (Id = " + vtobrasV[cont].id.ToString() + ");";
+                                qry = "UPDATE clientescc SET Descricao = '" + EscaparSql(vtobrasV[cont].descricao.Trim()) + "', Obs = '" + EscaparSql(endereco.Trim()) + "' WHERE (Id = " + vtobrasV[cont].id.ToString() + ");";
 
                                 try
                                 {
@@ -506,16 +506,16 @@ namespace DaltaTro
                                 if (vtobrasV[cont].contrato == null) { vtobrasV[cont].contrato = ""; }
                                 if (vtobrasV[cont].pedido == null) { vtobrasV[cont].pedido = ""; }
 
-                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.ToString().Trim() + "</endereco>";
-                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.ToString().Trim() + "</numero>";
-                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.ToString().Trim() + "</complemento>";
-                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.ToString().Trim() + "</bairro>";
-                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.ToString().Trim() + "</cidade>";
-                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.ToString().Trim() + "</uf>";
-                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.ToString().Trim() + "</contrato>";
-                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.ToString().Trim() + "</pedido></local>";
+                                string endereco = "<local><endereco>" + vtobrasV[cont].endereco.Trim() + "</endereco>";
+                                endereco = endereco + "<numero>" + vtobrasV[cont].numero.Trim() + "</numero>";
+                                endereco = endereco + "<complemento>" + vtobrasV[cont].complemento.Trim() + "</complemento>";
+                                endereco = endereco + "<bairro>" + vtobrasV[cont].bairro.Trim() + "</bairro>";
+                                endereco = endereco + "<cidade>" + vtobrasV[cont].cidade.Trim() + "</cidade>";
+                                endereco = endereco + "<uf>" + vtobrasV[cont].uf.Trim() + "</uf>";
+                                endereco = endereco + "<contrato>" + vtobrasV[cont].contrato.Trim() + "</contrato>";
+                                endereco = endereco + "<pedido>" + vtobrasV[cont].pedido.Trim() + "</pedido></local>";
 
-                                qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + r1.ToString() + ", " + vtobrasV[cont].cliente.ToString() + ", '" + EscaparSql(vtobrasV[cont].descricao.ToString().Trim()) + "', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + EscaparSql(endereco.Trim()) + "', True, 0);";
+                                qry = "INSERT INTO clientescc (Id, Cliente, Descricao, DataInicio, DataFim, Obs, Ativo, Laves) VALUE (" + r1.ToString() + ", " + vtobrasV[cont].cliente.ToString() + ", '" + EscaparSql(vtobrasV[cont].descricao.Trim()) + "', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', '" + DateTime.Now.AddDays(365).ToString("yyyy-MM-dd") + "', '" + EscaparSql(endereco.Trim()) + "', True, 0);";
 
                                 try
                                 {
@@ -598,9 +598,9 @@ namespace DaltaTro
             long r1 = 0, r2 = 0, r3 = 0;
             List<Vendas> vtvendas;
             List<VendasItens> vtitens;
-            string qtd = "";
+            string uid = "";
             string nota = "";
-            string troca = "0";
+            string etapa = "0";
             string cmd = "";
             Clientes objeto;
 
@@ -609,7 +609,7 @@ namespace DaltaTro
 
             try
             {
-                troca = "1";
+                etapa = "1";
                 r2 = publico.vendedor * 100000000L;
                 r3 = publico.vendedor * 100000000L + 99999999L;
                 qry = "SELECT Orcamento FROM orcamentos WHERE (Orcamento BETWEEN " + r2.ToString() + " AND " + r3.ToString() + ") ORDER BY Orcamento DESC LIMIT 0,2;";
@@ -645,7 +645,7 @@ namespace DaltaTro
                     GC.Collect();
                 }
 
-                troca = "2";
+                etapa = "2";
                 if (taxa.Rows.Count > 0)
                 {
                     try
@@ -665,7 +665,7 @@ namespace DaltaTro
 
                 taxa.Dispose();
 
-                troca = "3";
+                etapa = "3";
                 vtvendas = ClasseLocal.ListarVendasNovas();
                 if (vtvendas == null)
                 {
@@ -673,10 +673,10 @@ namespace DaltaTro
                     return;
                 }
 
-                troca = "4";
+                etapa = "4";
                 for (cont = 0; cont <= vtvendas.Count - 1; cont++)
                 {
-                    troca = "5";
+                    etapa = "5";
                     objeto = ClasseLocal.LocalizarUmCliente(vtvendas[cont].Cliente);
                     if (objeto != null)
                     {
@@ -686,7 +686,7 @@ namespace DaltaTro
                             {
                                 vtvendas[cont].Data = DateTime.Now;
                             }
-                            if (vtvendas[cont].uid == null || ((string)vtvendas[cont].uid).ToString() == "")
+                            if (vtvendas[cont].uid == null || vtvendas[cont].uid == "")
                             {
                                 vtvendas[cont].uid = Guid.NewGuid().ToString().Trim();
                                 qry = "UPDATE Vendas SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
@@ -694,10 +694,10 @@ namespace DaltaTro
                                 qry = "UPDATE VendasItens SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                                 ClasseLocal.ExecutarCMD(qry);
                             }
-                            qtd = EscaparSql(vtvendas[cont].uid.Trim());
+                            uid = EscaparSql(vtvendas[cont].uid.Trim());
 
-                            troca = "5a";
-                            qry = "SELECT * FROM orcamentos WHERE UID = '" + qtd.Trim() + "';";
+                            etapa = "5a";
+                            qry = "SELECT * FROM orcamentos WHERE UID = '" + uid.Trim() + "';";
                             if (publico.apiready)
                             {
                                 string envio = publico.TextoTo64(qry);
@@ -741,7 +741,7 @@ namespace DaltaTro
                                 {
                                     nota = r1.ToString("0000000000");
                                 }
-                                else if (((string)vtvendas[cont].nota).Trim() == "")
+                                else if (vtvendas[cont].nota.Trim() == "")
                                 {
                                     nota = r1.ToString("0000000000");
                                 }
@@ -750,7 +750,7 @@ namespace DaltaTro
                                     nota = vtvendas[cont].nota.Trim();
                                 }
 
-                                troca = "6";
+                                etapa = "6";
 
                                 qry = "INSERT INTO `orcamentos` (`Orcamento`,`Cliente`,`Data`,`Nota`,`ValorTotal`,`Desconto`,`Acrescimo`,`Observacoes`,`Filial`,`Realizado`,`VlrMercadoria`,`Vendedor`, `Avulso`, `Pedido`, `UID`, Auxiliar) VALUES (";
                                 qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "',";
@@ -772,7 +772,7 @@ namespace DaltaTro
                                 valor = valor.Replace(".", "");
                                 valor = valor.Replace(",", ".");
                                 qry = qry + valor + ", ";
-                                qry = qry + publico.vendedor.ToString() + ", '', 0, '" + qtd.Trim() + "', 0);";
+                                qry = qry + publico.vendedor.ToString() + ", '', 0, '" + uid.Trim() + "', 0);";
 
                                 cmd = qry + "_#_";
 
@@ -781,7 +781,7 @@ namespace DaltaTro
                                 {
                                     for (cont2 = 0; cont2 <= vtitens.Count - 1; cont2++)
                                     {
-                                        troca = "7-" + cont2.ToString();
+                                        etapa = "7-" + cont2.ToString();
                                         qry = "INSERT INTO `orcamentositens` (`Orcamento`,`ItemNo`,`Produto`,`Qtde`,`VlrUnitario`,`VlrTotal`,`Vendedor`,`Descricao`,`Grade`, `Unidade`, `VlrOriginal`, `Situacao`, `DataSit`, `Responsavel`) VALUES (";
                                         qry = qry + r1.ToString() + ", " + (cont2 + 1).ToString() + ", " + vtitens[cont2].Produto.ToString() + ", ";
                                         valor = string.Format(CultureInfo.GetCultureInfo("pt-BR"), "{0:N2}", vtitens[cont2].Qtde);
@@ -796,7 +796,7 @@ namespace DaltaTro
                                         valor = valor.Replace(".", "");
                                         valor = valor.Replace(",", ".");
                                         qry = qry + valor + ", ";
-                                        qry = qry + publico.vendedor.ToString() + ", '" + EscaparSql(((string)vtitens[cont2].Compl).ToString()) + "', '" + EscaparSql(((string)vtitens[cont2].Grade).ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
+                                        qry = qry + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[cont2].Compl.ToString()) + "', '" + EscaparSql(vtitens[cont2].Grade.ToString()) + "', 'UN'," + valor + ", 'A', '" + DateTime.Now.ToString("yyyy-MM-dd") + "', 'Android');";
 
                                         cmd = cmd + qry + "_#_";
                                     }
@@ -826,7 +826,7 @@ namespace DaltaTro
                                     GC.Collect();
                                 }
 
-                                troca = "8";
+                                etapa = "8";
                                 qry = "UPDATE Vendas SET Troca = True WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                                 if (!ClasseLocal.ExecutarCMD(qry))
                                 {
@@ -844,7 +844,7 @@ namespace DaltaTro
             }
             catch (Exception xx)
             {
-                erro = "Exportar Vendas: (" + troca.Trim() + ") " + xx.ToString();
+                erro = "Exportar Vendas: (" + etapa.Trim() + ") " + xx.ToString();
             }
         }
         public static async Task ExportarPedidos(Context contexto, bool naofinanc)
@@ -857,7 +857,7 @@ namespace DaltaTro
             Carteiras CCe;
             long caixa = 0;
             List<Pagamentos> vtpagtos;
-            string qtd = "";
+            string uid = "";
             string nota = "";
             string cmdexc = "";
             System.Xml.XmlDocument xpedpar = new System.Xml.XmlDocument();
@@ -868,9 +868,9 @@ namespace DaltaTro
             string tmadeb = "";
             int xcaixa = 1;
             Clientes objeto;
-            string esta = "";
+            string uidcarga = "";
             string naotransm = "";
-            long caix = 0;
+            long carga = 0;
             DataTable taxa = null;
             Produtos Pd;
 
@@ -1035,13 +1035,13 @@ namespace DaltaTro
                         taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
                         GC.Collect();
                     }
-                    caix = 0;
+                    carga = 0;
                     if (taxa != null)
                     {
                         if (taxa.Rows.Count > 0)
                         {
-                            caix = long.Parse(taxa.Rows[0][0].ToString());
-                            esta = EscaparSql(taxa.Rows[0][1].ToString().Trim());
+                            carga = long.Parse(taxa.Rows[0][0].ToString());
+                            uidcarga = EscaparSql(taxa.Rows[0][1].ToString().Trim());
                         }
                         taxa.Dispose();
                     }
@@ -1237,7 +1237,7 @@ namespace DaltaTro
                     try
                     {
                         cmdexc = "";
-                        if (vtvendas[cont].uid == null || ((string)vtvendas[cont].uid).ToString() == "")
+                        if (vtvendas[cont].uid == null || vtvendas[cont].uid == "")
                         {
                             vtvendas[cont].uid = Guid.NewGuid().ToString().Trim();
                             qry = "UPDATE Vendas SET uid = '" + vtvendas[cont].uid.Trim() + "' WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
@@ -1246,7 +1246,7 @@ namespace DaltaTro
                             ClasseLocal.ExecutarCMD(qry);
                         }
 
-                        qtd = EscaparSql(vtvendas[cont].uid.Trim());
+                        uid = EscaparSql(vtvendas[cont].uid.Trim());
 
                         if (naofinanc)
                         {
@@ -1268,7 +1268,7 @@ namespace DaltaTro
                         }
 
                         //PESQUISA A VENDA PARA NÃO INCLUIR EM DUPLICIDADE
-                        qry = "SELECT * FROM vendas WHERE (UID = '" + ((string)qtd).ToString() + "');";
+                        qry = "SELECT * FROM vendas WHERE (UID = '" + uid + "');";
                         if (publico.apiready)
                         {
                             string envio = publico.TextoTo64(qry);
@@ -1312,7 +1312,7 @@ namespace DaltaTro
                         {
                             nota = r1.ToString("0000000000");
                         }
-                        else if (((string)vtvendas[cont].nota).Trim() == "")
+                        else if (vtvendas[cont].nota.Trim() == "")
                         {
                             nota = r1.ToString("0000000000");
                         }
@@ -1325,7 +1325,7 @@ namespace DaltaTro
                         qry = qry + r1.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + EscaparSql(nota) + "',";
                         qry = qry + (vtvendas[cont].VlrTotal + vtvendas[cont].VlrDesconto).ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrDesconto.ToString("0.00").Replace(",", ".") + ", " + vtvendas[cont].VlrFrete.ToString("0.00").Replace(",", ".") + ",";
                         qry = qry + "'VER DET.', '" + EscaparSql(vtvendas[cont].FormaPagto.Trim()) + "'," + xcaixa.ToString() + ", " + publico.filial.ToString() + ", " + vtvendas[cont].VlrTotal.ToString("0.00").Replace(",", ".") + ",";
-                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + ((string)qtd).ToString() + "');";
+                        qry = qry + "'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', 0, 0, " + publico.vendedor.ToString() + ", 0, '1991-01-01', '" + uid + "');";
 
                         cmdexc = cmdexc + qry + "_#_";
 
@@ -1362,31 +1362,31 @@ namespace DaltaTro
                                     vtitens[rr1].fator = 1;
                                 }
 
-                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '', 0, '" + ((string)qtd).ToString().Trim() + "');";
+                                qry = "INSERT INTO vendasitens (Controle, ItemNo, Produto, Qtde, VlrUnitario, VlrTotal, Desconto, Cancelado, Custo, Vendedor, Grade, Descricao, Pedir, UID) VALUES (" + r1.ToString() + ", " + (rr1 + 1).ToString() + ", " + vtitens[rr1].Produto.ToString() + ", " + vtitens[rr1].Qtde.ToString("0.000").Replace(",", ".") + ", " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + ", " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + ", 0, 0, " + Pd.Custo.ToString("0.0000").Replace(",", ".") + ", " + publico.vendedor.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '', 0, '" + uid.Trim() + "');";
 
                                 cmdexc = cmdexc + qry + "_#_";
 
                                 if (!naofinanc)
                                 {
-                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + ((string)qtd).ToString() + "');";
+                                    qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 0, 0, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 'VENDAS', 'PDV', " + r1.ToString() + ", " + publico.filial.ToString() + ", 0, '" + uid + "');";
                                     cmdexc = cmdexc + qry + "_#_";
                                     r3++;
 
-                                    if (caix != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
+                                    if (carga != 0)//TEM QUE BAIXAR DO DO ESTOQUE VENDIDO
                                     {
-                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(((string)vtitens[rr1].Grade).Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + ((string)esta).Trim() + "');";
+                                        qry = "INSERT INTO movtoprodutos (CodMovimento, CodProduto, Grade, Data, QtdeEntrada, VlrEntrada, QtdeSaida, VlrSaida, Operacao, Ponto, CadastroPor, Filial, Lote, UID) VALUES (" + r3.ToString() + ", " + vtitens[rr1].Produto.ToString() + ", '" + EscaparSql(vtitens[rr1].Grade.Trim()) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", " + (vtitens[rr1].Qtde * vtitens[rr1].fator * Pd.Custo).ToString("0.00").Replace(",", ".") + ", 0, 0, 'CARGA', 'EST', 0, " + publico.filial.ToString() + ", " + r1.ToString() + ", '" + uidcarga.Trim() + "');";
                                         cmdexc = cmdexc + qry + "_#_";
                                         r3++;
 
-                                        qry = "INSERT INTO carregamento_vendas SELECT 0 AS Id, " + caix.ToString() + " AS Carregamento, " + vtitens[rr1].Produto.ToString() + " AS Produto, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " AS Qtde, " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + " AS Unitario, " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + " AS Valor, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "' AS Data, " + r1.ToString() + " AS Pedido;";
+                                        qry = "INSERT INTO carregamento_vendas SELECT 0 AS Id, " + carga.ToString() + " AS Carregamento, " + vtitens[rr1].Produto.ToString() + " AS Produto, " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " AS Qtde, " + vtitens[rr1].Unitario.ToString("0.0000").Replace(",", ".") + " AS Unitario, " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + " AS Valor, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "' AS Data, " + r1.ToString() + " AS Pedido;";
                                         cmdexc = cmdexc + qry + "_#_";
 
-                                        qry = "UPDATE carregamento_saldo SET Saldo = Saldo - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", Valor = Valor - " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + "WHERE ((Carregamento = " + caix.ToString() + ") AND (Produto = " + vtitens[rr1].Produto.ToString() + "));";
+                                        qry = "UPDATE carregamento_saldo SET Saldo = Saldo - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + ", Valor = Valor - " + vtitens[rr1].Total.ToString("0.00").Replace(",", ".") + "WHERE ((Carregamento = " + carga.ToString() + ") AND (Produto = " + vtitens[rr1].Produto.ToString() + "));";
                                         cmdexc = cmdexc + qry + "_#_";
 
                                     }
 
-                                    if (caix == 0)//TEM QUE BAIXAR DO ESTOQUE REAL
+                                    if (carga == 0)//TEM QUE BAIXAR DO ESTOQUE REAL
                                     {
                                         qry = "UPDATE produtos SET Estoque = Estoque - " + (vtitens[rr1].Qtde * vtitens[rr1].fator).ToString("0.000").Replace(",", ".") + " WHERE (CodProduto = " + vtitens[rr1].Produto.ToString() + ");";
                                         cmdexc = cmdexc + qry + "_#_";
@@ -1400,7 +1400,7 @@ namespace DaltaTro
                     }
                     catch (Exception xr)
                     {
-                        erro = "Exportar vendas (6): " + xr.ToString() + "\n" + qry + "\n" + xr.StackTrace.ToString();
+                        erro = "Exportar vendas (6): " + xr.ToString() + "\n" + qry + "\n" + xr.StackTrace;
                         continue;
                     }
 
@@ -1423,9 +1423,9 @@ namespace DaltaTro
                                     {
                                         if (vtpagtos[rr2].parcelas.Trim() == "")
                                         {
-                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + ((string)qtd).ToString() + "');";
+                                            qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, 'P', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', '" + uid + "');";
                                             cmdexc = cmdexc + qry + "_#_";
-                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + ((string)qtd).ToString() + "', " + vtpagtos[rr2].carteira.ToString() + ");";
+                                            qry = "INSERT INTO recebimentos (Sequencia, Conta, Data, Valor, Desconto, Juros, Filial, Obs, UID, Carteira) VALUES (0, " + r2.ToString() + ", '" + string.Format("{0:yyyy-MM-dd}", vtvendas[cont].Data) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, 0, " + publico.filial.ToString() + ", 'FEITO PELO ANDROID', '" + uid + "', " + vtpagtos[rr2].carteira.ToString() + ");";
                                             cmdexc = cmdexc + qry + "_#_";
                                             r2++;
                                         }
@@ -1435,20 +1435,20 @@ namespace DaltaTro
 
                                             for (rr1 = 0; rr1 < xpedpar.GetElementsByTagName("par").Count; rr1++)
                                             {
-                                                xdocpar.LoadXml(xpedpar.GetElementsByTagName("par").Item(rr1).OuterXml.ToString());
-                                                xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.ToString().Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
-                                                xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.ToString().Trim());
+                                                xdocpar.LoadXml(xpedpar.GetElementsByTagName("par").Item(rr1).OuterXml);
+                                                xvenc = DateTime.ParseExact(xdocpar.GetElementsByTagName("vencto").Item(0).InnerText.Trim(), "dd/MM/yyyy", CultureInfo.CurrentCulture);
+                                                xvalr = double.Parse(xdocpar.GetElementsByTagName("valor").Item(0).InnerText.Trim());
 
-                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + ((string)qtd).ToString().Trim() + "');";
+                                                qry = "INSERT INTO areceber (Controle, Cliente, Origem, Documento, Emissao, Vencto, Valor, Pago, Juros, Desconto, Condicao, Carteira, Gerado, Filial, Obs, DtaPagto, UID) VALUES (" + r2.ToString() + ", " + vtvendas[cont].Cliente.ToString() + ", 'PDV', '" + string.Format("{0:00000000}", r1) + "', '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', '" + xvenc.ToString("yyyy-MM-dd") + "', " + xvalr.ToString("0.00").Replace(",", ".") + ", 0, 0, 0, 'A', " + vtpagtos[rr2].carteira.ToString() + ", " + r1.ToString() + ", " + publico.filial.ToString() + ", 'ANDROID - " + EscaparSql(vtvendas[cont].Obs.Trim()) + "', NULL, '" + uid.Trim() + "');";
                                                 cmdexc = cmdexc + qry + "_#_";
                                                 r2++;
                                             }
                                         }
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + ((string)tmacred).ToString() + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + ((string)qtd).ToString().Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmacred + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + uid.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
 
-                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + ((string)tmadeb).ToString() + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + ((string)qtd).ToString().Trim() + "', 0);";
+                                        qry = "INSERT INTO movtocaixa (Controle, Data, Historico, Entrada, Saida, Movto, Conta, Hora, Terminal, Filial, Alocacao, Pedido, UID, CCusto) VALUES (0, '" + vtvendas[cont].Data.ToString("yyyy-MM-dd") + "', 'Ped. " + r1.ToString() + " ANDROID - " + EscaparSql(CCe.Descricao.Trim()) + "', " + vtpagtos[rr2].valor.ToString("0.00").Replace(",", ".") + ", 0, '" + tmadeb + "', " + r1.ToString() + ", '" + DateTime.Now.ToString("HH:mm") + "', " + publico.vendedor.ToString() + ", " + publico.filial.ToString() + ", " + caixa.ToString() + ", " + r1.ToString() + ", '" + uid.Trim() + "', 0);";
                                         cmdexc = cmdexc + qry + "_#_";
                                     }
                                 }
