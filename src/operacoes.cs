@@ -36,7 +36,7 @@ namespace DaltaTro
             Obras obra;
 
             Resources.DataHelper.MeuDB ClasseLocal = new Resources.DataHelper.MeuDB();
-            DataTable taxa = null;
+            DataTable tab = null;
             List<Clientes> vtlocs = new List<Clientes>();
 
             List<Obras> vtobrasV;
@@ -144,19 +144,19 @@ namespace DaltaTro
                         return;
                     }
 
-                    taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                    if (taxa == null)
+                    tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                    if (tab == null)
                     {
                         erro = "Importar Prx.Cliente: " + publico.erro;
                         return;
                     }
                     GC.Collect();
                 }
-                if (taxa.Rows.Count > 0)
+                if (tab.Rows.Count > 0)
                 {
                     try
                     {
-                        r1 = System.Convert.ToInt32(taxa.Rows[0].ItemArray[0]);
+                        r1 = System.Convert.ToInt32(tab.Rows[0].ItemArray[0]);
                         r1++;
                     }
                     catch (Exception)
@@ -164,7 +164,7 @@ namespace DaltaTro
                         r1 = 1;
                     }
                 }
-                taxa.Dispose();
+                tab.Dispose();
 
                 vtlocs = ClasseLocal.ListarClientesNovos();
                 if (vtlocs == null)
@@ -473,19 +473,19 @@ namespace DaltaTro
                                     return;
                                 }
 
-                                taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                                if (taxa == null)
+                                tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                                if (tab == null)
                                 {
                                     erro = "Cliente Existe: " + publico.erro;
                                     return;
                                 }
                                 GC.Collect();
                             }
-                            if (taxa.Rows.Count > 0)
+                            if (tab.Rows.Count > 0)
                             {
                                 try
                                 {
-                                    r1 = long.Parse(taxa.Rows[0]["Id"].ToString());
+                                    r1 = long.Parse(tab.Rows[0]["Id"].ToString());
                                     r1++;
                                 }
                                 catch (Exception)
@@ -493,7 +493,7 @@ namespace DaltaTro
                                     r1 = 1;
                                 }
                             }
-                            taxa.Dispose();
+                            tab.Dispose();
 
                             for (int cont = 0; cont < vtobrasV.Count; cont++)
                             {
@@ -605,7 +605,7 @@ namespace DaltaTro
             Clientes objeto;
 
             Resources.DataHelper.MeuDB ClasseLocal = new Resources.DataHelper.MeuDB();
-            DataTable taxa = null;
+            DataTable tab = null;
 
             try
             {
@@ -636,8 +636,8 @@ namespace DaltaTro
                         return;
                     }
 
-                    taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                    if (taxa == null)
+                    tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                    if (tab == null)
                     {
                         erro = "Proximo Orçamento: " + publico.erro;
                         return;
@@ -646,11 +646,11 @@ namespace DaltaTro
                 }
 
                 etapa = "2";
-                if (taxa.Rows.Count > 0)
+                if (tab.Rows.Count > 0)
                 {
                     try
                     {
-                        r1 = System.Convert.ToInt64(taxa.Rows[0].ItemArray[0]);
+                        r1 = System.Convert.ToInt64(tab.Rows[0].ItemArray[0]);
                         r1++;
                     }
                     catch (Exception)
@@ -663,7 +663,7 @@ namespace DaltaTro
                     r1 = r2 + 1;
                 }
 
-                taxa.Dispose();
+                tab.Dispose();
 
                 etapa = "3";
                 vtvendas = ClasseLocal.ListarVendasNovas();
@@ -720,23 +720,23 @@ namespace DaltaTro
                                     return;
                                 }
 
-                                taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                                if (taxa == null)
+                                tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                                if (tab == null)
                                 {
                                     erro = "Orçamento Existe: " + publico.erro;
                                     return;
                                 }
                                 GC.Collect();
                             }
-                            if (taxa.Rows.Count > 0)
+                            if (tab.Rows.Count > 0)
                             {
                                 qry = "UPDATE Vendas SET Troca = True WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                                 ClasseLocal.ExecutarCMD(qry);
-                                taxa.Dispose();
+                                tab.Dispose();
                             }
                             else
                             {
-                                taxa.Dispose();
+                                tab.Dispose();
                                 if (vtvendas[cont].nota == null)
                                 {
                                     nota = r1.ToString("0000000000");
@@ -871,7 +871,7 @@ namespace DaltaTro
             string uidcarga = "";
             string naotransm = "";
             long carga = 0;
-            DataTable taxa = null;
+            DataTable tab = null;
             Produtos Pd;
 
             Resources.DataHelper.MeuDB ClasseLocal = new Resources.DataHelper.MeuDB();
@@ -920,17 +920,17 @@ namespace DaltaTro
                             return;
                         }
 
-                        taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                        if (taxa == null)
+                        tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                        if (tab == null)
                         {
                             erro = "Ler Conta: " + publico.erro;
                             return;
                         }
                         GC.Collect();
                     }
-                    if (taxa.Rows.Count < 1)
+                    if (tab.Rows.Count < 1)
                     {
-                        taxa.Dispose();
+                        tab.Dispose();
                         //CASO NÃO, INCLUI A CONTA
                         qry = "INSERT INTO contas (Conta, Descricao, Detalhes) VALUES (0, 'VENDAS ANDROID','');";
                         if (publico.apiready)
@@ -980,8 +980,8 @@ namespace DaltaTro
                                 return;
                             }
 
-                            taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                            if (taxa == null)
+                            tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                            if (tab == null)
                             {
                                 erro = "Ler Conta(1): " + publico.erro;
                                 return;
@@ -989,15 +989,15 @@ namespace DaltaTro
                             GC.Collect();
                         }
 
-                        if (taxa.Rows.Count < 1)
+                        if (tab.Rows.Count < 1)
                         {
                             Toast.MakeText(contexto, "Não há conta para receber os lançamentos...", ToastLength.Long).Show();
                             Toast.MakeText(contexto, "Não há conta para receber os lançamentos...", ToastLength.Long).Show();
                             return;
                         }
                     }
-                    caixa = long.Parse(taxa.Rows[0]["Conta"].ToString());
-                    taxa.Dispose();
+                    caixa = long.Parse(tab.Rows[0]["Conta"].ToString());
+                    tab.Dispose();
                 }
                 catch (Exception xi)
                 {
@@ -1032,18 +1032,18 @@ namespace DaltaTro
                             return;
                         }
 
-                        taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                        tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
                         GC.Collect();
                     }
                     carga = 0;
-                    if (taxa != null)
+                    if (tab != null)
                     {
-                        if (taxa.Rows.Count > 0)
+                        if (tab.Rows.Count > 0)
                         {
-                            carga = long.Parse(taxa.Rows[0][0].ToString());
-                            uidcarga = EscaparSql(taxa.Rows[0][1].ToString().Trim());
+                            carga = long.Parse(tab.Rows[0][0].ToString());
+                            uidcarga = EscaparSql(tab.Rows[0][1].ToString().Trim());
                         }
-                        taxa.Dispose();
+                        tab.Dispose();
                     }
                 }
                 catch (Exception uu)
@@ -1080,8 +1080,8 @@ namespace DaltaTro
                             return;
                         }
 
-                        taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                        if (taxa == null)
+                        tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                        if (tab == null)
                         {
                             erro = "Ler Prx.Venda: " + publico.erro;
                             return;
@@ -1089,11 +1089,11 @@ namespace DaltaTro
                         GC.Collect();
 
                     }
-                    if (taxa.Rows.Count > 0)
+                    if (tab.Rows.Count > 0)
                     {
                         try
                         {
-                            r1 = long.Parse(taxa.Rows[0].ItemArray[0].ToString());
+                            r1 = long.Parse(tab.Rows[0].ItemArray[0].ToString());
                             r1++;
                         }
                         catch (Exception)
@@ -1105,7 +1105,7 @@ namespace DaltaTro
                     {
                         r1 = faixaini + 1;
                     }
-                    taxa.Dispose();
+                    tab.Dispose();
                 }
                 catch (Exception xo)
                 {
@@ -1139,8 +1139,8 @@ namespace DaltaTro
                             return;
                         }
 
-                        taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                        if (taxa == null)
+                        tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                        if (tab == null)
                         {
                             erro = "Ler Prx.Conta: " + publico.erro;
                             return;
@@ -1148,11 +1148,11 @@ namespace DaltaTro
                         GC.Collect();
 
                     }
-                    if (taxa.Rows.Count > 0)
+                    if (tab.Rows.Count > 0)
                     {
                         try
                         {
-                            r2 = long.Parse(taxa.Rows[0].ItemArray[0].ToString());
+                            r2 = long.Parse(tab.Rows[0].ItemArray[0].ToString());
                             r2++;
                         }
                         catch (Exception)
@@ -1164,7 +1164,7 @@ namespace DaltaTro
                     {
                         r2 = faixaini + 1;
                     }
-                    taxa.Dispose();
+                    tab.Dispose();
                 }
                 catch (Exception xp)
                 {
@@ -1198,19 +1198,19 @@ namespace DaltaTro
                             return;
                         }
 
-                        taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                        if (taxa == null)
+                        tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                        if (tab == null)
                         {
                             erro = "Ler Prx.Movto: " + publico.erro;
                             return;
                         }
                         GC.Collect();
                     }
-                    if (taxa.Rows.Count > 0)
+                    if (tab.Rows.Count > 0)
                     {
                         try
                         {
-                            r3 = long.Parse(taxa.Rows[0].ItemArray[0].ToString());
+                            r3 = long.Parse(tab.Rows[0].ItemArray[0].ToString());
                             r3++;
                         }
                         catch (Exception)
@@ -1222,7 +1222,7 @@ namespace DaltaTro
                     {
                         r3 = faixaini + 1;
                     }
-                    taxa.Dispose();
+                    tab.Dispose();
                 }
                 catch (Exception xq)
                 {
@@ -1291,23 +1291,23 @@ namespace DaltaTro
                                 return;
                             }
 
-                            taxa = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
-                            if (taxa == null)
+                            tab = publico.MontarTabela(publico.TextoFrom64(publico.dados.xsd), publico.TextoFrom64(publico.dados.xml), contexto);
+                            if (tab == null)
                             {
                                 erro = "Venda Existe: " + publico.erro;
                                 return;
                             }
                             GC.Collect();
                         }
-                        if (taxa.Rows.Count > 0)
+                        if (tab.Rows.Count > 0)
                         {
-                            qry = "UPDATE Vendas SET Troca = True, registro = " + taxa.Rows[0]["Controle"].ToString() + " WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
+                            qry = "UPDATE Vendas SET Troca = True, registro = " + tab.Rows[0]["Controle"].ToString() + " WHERE (IdVenda = " + vtvendas[cont].IdVenda.ToString() + ");";
                             ClasseLocal.ExecutarCMD(qry);
-                            taxa.Dispose();
+                            tab.Dispose();
                             continue;
                         }
 
-                        taxa.Dispose();
+                        tab.Dispose();
                         if (vtvendas[cont].nota == null)
                         {
                             nota = r1.ToString("0000000000");
