@@ -2459,7 +2459,7 @@ namespace DaltaTro
         public static void requestBlePermissions(Activity activity, int requestCode)
         {
 
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 ActivityCompat.RequestPermissions(activity, ANDROID_12_BLE_PERMISSIONS, requestCode);
 

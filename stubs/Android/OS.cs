@@ -27,7 +27,7 @@ namespace Android.OS
         }
     }
 
-    public enum BuildVersionCodes { Tiramisu = 33 }
+    public enum BuildVersionCodes { S = 31, Tiramisu = 33 }
 
     public static class Build
     {
